@@ -1,0 +1,9 @@
+/// <summary>
+/// Which animation editor view is active.
+/// </summary>
+public enum ActiveAnimationView
+{ 
+    Dope,
+    Graph,
+    Simulate
+}

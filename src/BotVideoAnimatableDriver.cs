@@ -1,0 +1,117 @@
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
+using UnityEngine;
+using Newtonsoft.Json;
+
+public class BotVideoAnimatableDriver : BotMediaAnimatableDriver
+{
+    private bool keyframeReset = false;
+
+    public BotVideoAnimatableDriver(BotMediaEffector mediaEffector) :
+        base(mediaEffector)
+    {
+    }
+
+    /// <summary>
+    /// Scrubbing jumps straight to the target time without starting playback; with no keyframe it
+    /// rewinds to 0 and hides the display.
+    /// </summary>
+    public void ExpressScrub(IAnimatableDriverTarget driverTarget)
+    {
+        if (botMediaEffector.hasError)
+        {
+            return;
+        }
+
+        // Assumes the target is a MediaDriverTarget; anything else turns into null here and fails
+        // on the next line.
+        MediaDriverTarget driverTargetCast = driverTarget as MediaDriverTarget;
+        if (driverTargetCast.parentKeyframe == null)
+        {
+            botMediaEffector.SetPlaybackOffsetFromStart(0);
+            EventsManager.Instance.SendEvent(new UIEvent_VideoEffectorPauseDisplay(botMediaEffector as BotVideoEffector));
+            return;
+        }
+        EventsManager.Instance.SendEvent(new UIEvent_VideoEffectorResumeDisplay(botMediaEffector as BotVideoEffector));
+        
+
+        botMediaEffector.SetPlaybackOffsetFromStart(driverTargetCast.timeFromStart);
+    }
+
+    public override void ExpressTarget(IAnimatableDriverTarget driverTarget)
+    {
+        if (botMediaEffector.hasError)
+        {
+            return;
+        }
+
+        MediaDriverTarget driverTargetCast = driverTarget as MediaDriverTarget;
+        // Acts only when the keyframe changes, so the same target repeated each frame does not
+        // restart or seek playback.
+        if (driverTargetCast.parentKeyframe != playingKeyframe)
+        {
+            // Moving straight from one keyframe to another sets a pending rewind so the new clip
+            // starts from 0 rather than continuing.
+            if (driverTargetCast.parentKeyframe != null && playingKeyframe != null)
+            {
+                keyframeReset = true;
+            }
+            playingKeyframe = driverTargetCast.parentKeyframe;
+            lastExpressedTarget = driverTarget;
+            UpdatePlayStatus();
+        }
+    }
+
+    public override void HandleMute(bool muted)
+    {
+        (botMediaEffector as BotVideoEffector).videoPlayback.SetMuted(muted);
+    }
+
+    /// <summary>
+    /// Clears the keyframe and any pending rewind so UpdatePlayStatus pauses the video.
+    /// </summary>
+    public override void HandleStop()
+    {
+        if (botMediaEffector.hasError)
+        {
+            return;
+        }
+        playingKeyframe = null;
+        keyframeReset = false;
+        UpdatePlayStatus();
+    }
+
+    public override void UpdatePlayStatus()
+    {
+        if (botMediaEffector.hasError)
+        {
+            return;
+        }
+        BotVideoEffector videoMediaEffector = botMediaEffector as BotVideoEffector;
+        if (videoMediaEffector.videoPlayback != null)
+        {
+            // The display is hidden only during animation playback; a pause from scrubbing leaves
+            // the last frame visible.
+            if (botMediaEffector.IsPlaying() && playingKeyframe == null)
+            {
+                if (AnimationManager.Instance.animationPlayer.Playing)
+                {
+                    EventsManager.Instance.SendEvent(new UIEvent_VideoEffectorPauseDisplay(botMediaEffector as BotVideoEffector));
+                }
+                botMediaEffector.Pause();
+            }
+            else if (keyframeReset)
+            {
+                botMediaEffector.SetPlaybackOffsetFromStart(0);
+                keyframeReset = false;
+            }
+            else if (playingKeyframe != null && !botMediaEffector.IsPlaying())
+            {
+                EventsManager.Instance.SendEvent(new UIEvent_VideoEffectorResumeDisplay(botMediaEffector as BotVideoEffector));
+                botMediaEffector.Play();
+            }
+        }
+    }
+
+}
