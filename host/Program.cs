@@ -1,0 +1,28 @@
+// The start: plays the engine's part for the program's scripts. It creates the objects the
+// program's scene holds, runs frames until it is stopped (Ctrl+C), and shows the log.
+using System;
+using System.Threading;
+using UnityEngine;
+
+public static class Program
+{
+    public static void Main(string[] args)
+    {
+        bool running = true;
+        Console.CancelKeyPress += (sender, e) =>
+        {
+            e.Cancel = true;
+            running = false;
+        };
+
+        Scene.Load();
+
+        const float frameTime = 1f / 60f;
+        while (running)
+        {
+            EngineLoop.Step(frameTime);
+            Thread.Sleep(TimeSpan.FromSeconds(frameTime));
+        }
+        EngineLoop.Reset();
+    }
+}
