@@ -91,12 +91,12 @@ namespace BotTangoSerial
 		/// </summary>
 		public static bool operator ==(Command left, Command right)
 		{
-			return Object.Equals(left, right);
+			return object.Equals(left, right);
 		}
 
 		public static bool operator !=(Command left, Command right)
 		{
-			return !Object.Equals(left, right);
+			return !object.Equals(left, right);
 		}
 		public override string ToString()
 		{

@@ -13,7 +13,7 @@ namespace UnityEngine
         private readonly List<Component> components = new List<Component>();
         private bool active = true;
 
-        public Transform transform { get; }
+        public Transform transform { get; private set; }
 
         public GameObject() : this("New Game Object")
         {
@@ -49,6 +49,10 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
+            if (type == typeof(RectTransform))
+            {
+                return ReplaceTransform();
+            }
             var component = (Component)Activator.CreateInstance(type, true);
             component.Attach(this);
             components.Add(component);
@@ -57,6 +61,24 @@ namespace UnityEngine
                 behaviour.RunAwake();
             }
             return component;
+        }
+
+        /// <summary>
+        /// A UI object's Transform is a RectTransform: adding one takes the Transform's place, with
+        /// its parent, children and local position, as the engine does.
+        /// </summary>
+        private RectTransform ReplaceTransform()
+        {
+            if (transform is RectTransform existing)
+            {
+                return existing;
+            }
+            var rectTransform = new RectTransform();
+            rectTransform.Attach(this);
+            rectTransform.TakePlaceOf(transform);
+            components[components.IndexOf(transform)] = rectTransform;
+            transform = rectTransform;
+            return rectTransform;
         }
 
         public T GetComponent<T>()
@@ -180,6 +202,10 @@ namespace UnityEngine
         internal GameObject CopyHierarchy(Transform parent, Dictionary<object, object> map)
         {
             var copy = new GameObject(name);
+            if (transform is RectTransform)
+            {
+                copy.ReplaceTransform();
+            }
             copy.active = active;
             copy.transform.CopyFrom(transform);
             copy.transform.SetParent(parent, false);

@@ -73,6 +73,18 @@ namespace UnityEngine
             return parent == null ? 0 : parent.children.IndexOf(this);
         }
 
+        internal void TakePlaceOf(Transform other)
+        {
+            CopyFrom(other);
+            foreach (Transform child in other.ToList())
+            {
+                child.SetParent(this, false);
+            }
+            Transform oldParent = other.parent;
+            other.SetParent(null, false);
+            SetParent(oldParent, false);
+        }
+
         internal virtual void CopyFrom(Transform other)
         {
             localPosition = other.localPosition;

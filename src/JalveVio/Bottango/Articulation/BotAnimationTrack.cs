@@ -565,29 +565,29 @@ namespace JalveVio.Bottango.Articulation
                     bool forceFullBalance = neighbor1 != null && neighbor2 != null;
                     if (!forceFullBalance)
                     {
-                        ((targetKeyframe as MovementKeyframe).ReballanceAutoBezier(false));
+                        (targetKeyframe as MovementKeyframe).ReballanceAutoBezier(false);
                     }
                     if (!supressRecacheAutoX)
-                        ((targetKeyframe as MovementKeyframe).CacheDesiredXForAutoBezier());
+                        (targetKeyframe as MovementKeyframe).CacheDesiredXForAutoBezier();
 
 
                     if (neighbor1 != null && neighbor1 is MovementKeyframe)
                     {
                         if (!forceFullBalance)
                         {
-                            ((neighbor1 as MovementKeyframe).ReballanceAutoBezier(false));
+                            (neighbor1 as MovementKeyframe).ReballanceAutoBezier(false);
                         }
                         if (!supressRecacheAutoX)
-                            ((neighbor1 as MovementKeyframe).CacheDesiredXForAutoBezier());
+                            (neighbor1 as MovementKeyframe).CacheDesiredXForAutoBezier();
                     }
                     if (neighbor2 != null && neighbor2 is MovementKeyframe)
                     {
                         if (!forceFullBalance)
                         {
-                            ((neighbor2 as MovementKeyframe).ReballanceAutoBezier(false));
+                            (neighbor2 as MovementKeyframe).ReballanceAutoBezier(false);
                         }
                         if (!supressRecacheAutoX)
-                            ((neighbor2 as MovementKeyframe).CacheDesiredXForAutoBezier());
+                            (neighbor2 as MovementKeyframe).CacheDesiredXForAutoBezier();
                     }
                 }
             }

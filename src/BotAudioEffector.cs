@@ -1,0 +1,6 @@
+/// <summary>
+/// An audio media track, played through an AudioSource.
+/// </summary>
+public abstract class BotAudioEffector : BotMediaEffector
+{
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace JalveVio.Bottango.UI
+{
+    /// <summary>
+    /// Selects the items inside a box dragged out with the pointer, from the interactions that the
+    /// views on top pass down to it.
+    /// </summary>
+    public class UIBoxSelection : MonoBehaviour, IPassDownInteractionHandler
+    {
+    }
+}

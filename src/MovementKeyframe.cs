@@ -1,0 +1,111 @@
+using BotTangoSerial;
+using JalveVio.Bottango.Articulation;
+
+/// <summary>
+/// A keyframe of a movement track: a normalized movement (0..1) at its frame, with bezier handles
+/// kept relative to the keyframe as (seconds, movement) offsets. An auto-bezier keyframe sets its
+/// handles from its neighbours: each reaches a third of the way to its neighbour (its desired x),
+/// along the slope between the neighbours, flat at the ends of the track and at a peak or dip.
+/// </summary>
+public class MovementKeyframe : BotKeyframe
+{
+    public enum MovementHandleType
+    {
+        AutoBezier,
+        Bezier
+    }
+
+    public float Movement;
+    public Point InTangent = new Point(0f, 0f);
+    public Point OutTangent = new Point(0f, 0f);
+    public MovementHandleType HandleType;
+
+    public MovementKeyframe(BotAnimationTrack track, int frame, float movement, bool autoBezier)
+    {
+        animationTrack = track;
+        Frame = frame;
+        Movement = movement;
+        HandleType = autoBezier ? MovementHandleType.AutoBezier : MovementHandleType.Bezier;
+    }
+
+    /// <summary>
+    /// Sets an auto-bezier keyframe's handles on the slope between its neighbours, keeping their
+    /// lengths; with rebalanceNeighbors, its auto-bezier neighbours are rebalanced too.
+    /// </summary>
+    public void ReballanceAutoBezier(bool rebalanceNeighbors)
+    {
+        BotKeyframe previous = animationTrack.GetKeyframeBeforeKeyframe(this);
+        BotKeyframe next = animationTrack.GetKeyframeAfterKeyframe(this);
+
+        if (HandleType == MovementHandleType.AutoBezier)
+        {
+            float slope = 0f;
+            MovementKeyframe previousMovement = previous as MovementKeyframe;
+            MovementKeyframe nextMovement = next as MovementKeyframe;
+            if (previousMovement != null && nextMovement != null)
+            {
+                bool peakOrDip = (Movement - previousMovement.Movement) * (nextMovement.Movement - Movement) <= 0f;
+                if (!peakOrDip)
+                {
+                    slope = (nextMovement.Movement - previousMovement.Movement) / (TimeOf(nextMovement) - TimeOf(previousMovement));
+                }
+            }
+            SetHandles(InTangent.X, OutTangent.X, slope);
+        }
+
+        if (rebalanceNeighbors)
+        {
+            (previous as MovementKeyframe)?.ReballanceAutoBezier(false);
+            (next as MovementKeyframe)?.ReballanceAutoBezier(false);
+        }
+    }
+
+    /// <summary>
+    /// Sets an auto-bezier keyframe's handle lengths to a third of the time to each neighbour
+    /// (none toward a side without one), keeping their slope.
+    /// </summary>
+    public void CacheDesiredXForAutoBezier()
+    {
+        if (HandleType != MovementHandleType.AutoBezier)
+        {
+            return;
+        }
+        BotKeyframe previous = animationTrack.GetKeyframeBeforeKeyframe(this);
+        BotKeyframe next = animationTrack.GetKeyframeAfterKeyframe(this);
+        float inX = previous == null ? 0f : (TimeOf(previous) - TimeOf(this)) / 3f;
+        float outX = next == null ? 0f : (TimeOf(next) - TimeOf(this)) / 3f;
+        float slope = OutTangent.X != 0f ? OutTangent.Y / OutTangent.X : InTangent.X != 0f ? InTangent.Y / InTangent.X : 0f;
+        SetHandles(inX, outX, slope);
+    }
+
+    private void SetHandles(float inX, float outX, float slope)
+    {
+        InTangent = new Point(inX, inX * slope);
+        OutTangent = new Point(outX, outX * slope);
+    }
+
+    private float TimeOf(BotKeyframe keyframe)
+    {
+        return (float)keyframe.Frame / animationTrack.parentClip.FPS;
+    }
+
+    public override ICommandState ReplaceDataFromNewKeyframe(BotKeyframe botKeyframe)
+    {
+        MovementKeyframeEditedCommandState commandState = new MovementKeyframeEditedCommandState(this);
+        MovementKeyframe other = botKeyframe as MovementKeyframe;
+        Movement = other.Movement;
+        InTangent = new Point(other.InTangent.X, other.InTangent.Y);
+        OutTangent = new Point(other.OutTangent.X, other.OutTangent.Y);
+        HandleType = other.HandleType;
+        commandState.Recapture();
+        return commandState;
+    }
+
+    public override BotKeyframe CreateClone(BotAnimationTrack parentTrack)
+    {
+        MovementKeyframe clone = new MovementKeyframe(parentTrack, Frame, Movement, HandleType == MovementHandleType.AutoBezier);
+        clone.InTangent = new Point(InTangent.X, InTangent.Y);
+        clone.OutTangent = new Point(OutTangent.X, OutTangent.Y);
+        return clone;
+    }
+}

@@ -1,0 +1,51 @@
+// Stand-in for the game engine's UI.Graphic: a UI object drawn from a mesh. Setting its vertices
+// dirty has the mesh rebuilt through OnPopulateMesh at the end of the frame, as the engine's canvas
+// update does; the stand-in keeps the last built mesh in `mesh` (it draws nothing).
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public abstract class Graphic : UIBehaviour
+    {
+        protected static Texture2D s_WhiteTexture = new Texture2D(4, 4);
+
+        private bool rebuildRegistered;
+
+        /// <summary>
+        /// Stand-in only: the mesh of the last rebuild, which the engine would hand the renderer.
+        /// </summary>
+        public VertexHelper mesh { get; } = new VertexHelper();
+
+        public virtual Texture mainTexture => s_WhiteTexture;
+
+        public RectTransform rectTransform => transform as RectTransform;
+
+        public virtual void SetVerticesDirty()
+        {
+            if (!rebuildRegistered)
+            {
+                rebuildRegistered = true;
+                EngineLoop.EndOfFrame += Rebuild;
+            }
+        }
+
+        public virtual void SetMaterialDirty()
+        {
+        }
+
+        protected virtual void OnPopulateMesh(VertexHelper vh)
+        {
+            vh.Clear();
+        }
+
+        private void Rebuild()
+        {
+            EngineLoop.EndOfFrame -= Rebuild;
+            rebuildRegistered = false;
+            if (this != null && isActiveAndEnabled)
+            {
+                OnPopulateMesh(mesh);
+            }
+        }
+    }
+}
