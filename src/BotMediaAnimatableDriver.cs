@@ -102,6 +102,6 @@ public abstract class BotMediaAnimatableDriver : IAnimatableDriver
     /// </summary>
     public ISerialCurve ConvertMovementCurveToSerialCurve(IMovementCurve movementCurve)
     {
-        return new TriggerCurve(movementCurve.GetStartTimeInMS());
+        return new TriggerCurve(movementCurve.GetStartTimeInSeconds());
     }
 }

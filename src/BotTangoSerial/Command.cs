@@ -86,7 +86,7 @@ namespace BotTangoSerial
 		}
 
 		/// <summary>
-		/// Object.Equals handles null on either side before calling the override, so comparing
+		/// object.Equals handles null on either side before calling the override, so comparing
 		/// against null does not throw.
 		/// </summary>
 		public static bool operator ==(Command left, Command right)

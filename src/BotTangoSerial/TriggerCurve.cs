@@ -1,28 +1,27 @@
 namespace BotTangoSerial
 {
     /// <summary>
-    /// A trigger event at one time in milliseconds; it has no length.
+    /// A trigger event at one time (seconds, or milliseconds once cloned for the device); it has no
+    /// length.
     /// </summary>
     public class TriggerCurve : ISerialCurve
     {
-        private readonly long timeInMS;
-
-        public TriggerCurve(long timeInMS)
+        public TriggerCurve(float time)
         {
-            this.timeInMS = timeInMS;
+            StartTime = time;
         }
 
-        public float StartTime => timeInMS;
-        public float EndTime => timeInMS;
+        public float StartTime { get; }
+        public float EndTime => StartTime;
 
         public ISerialCurve CloneWithMSRelativeToStartTime(long now)
         {
-            return new TriggerCurve(timeInMS + now);
+            return new TriggerCurve(StartTime * 1000 + now);
         }
 
         public Command GetSetCurveCommand(SerialController serialController, string identifier, bool offsetFromLastSync, bool allowInstant)
         {
-            return new Command.SetTriggerCurve(serialController, identifier, offsetFromLastSync, timeInMS);
+            return new Command.SetTriggerCurve(serialController, identifier, offsetFromLastSync, (long)StartTime);
         }
     }
 }
