@@ -188,8 +188,7 @@ public class MediaMovementCurve : IMovementCurve
     public List<BotKeyframe> ConvertToKeyframes(BotAnimationTrack parentTrack)
     {
         List<BotKeyframe> keyframeList = new List<BotKeyframe>();
-        // The frame index is computed as seconds divided by FPS, following the code as written.
-        keyframeList.Add(new MediaKeyframe(parentTrack, UnityEngine.Mathf.RoundToInt((startTimeInMS / 1000f) / parentTrack.parentClip.FPS), durationInMS / 1000f));
+        keyframeList.Add(new MediaKeyframe(parentTrack, UnityEngine.Mathf.RoundToInt((startTimeInMS / 1000f) * parentTrack.parentClip.FPS), durationInMS / 1000f));
         return keyframeList;
     }
 
