@@ -86,17 +86,17 @@ namespace BotTangoSerial
 		}
 
 		/// <summary>
-		/// Object.Equals handles null on either side before calling the override, so comparing
+		/// object.Equals handles null on either side before calling the override, so comparing
 		/// against null does not throw.
 		/// </summary>
 		public static bool operator ==(Command left, Command right)
 		{
-			return Object.Equals(left, right);
+			return object.Equals(left, right);
 		}
 
 		public static bool operator !=(Command left, Command right)
 		{
-			return !Object.Equals(left, right);
+			return !object.Equals(left, right);
 		}
 		public override string ToString()
 		{

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using System.Text;
 
 namespace BotTangoSerial
 {
@@ -32,6 +33,24 @@ namespace BotTangoSerial
                 Log($"ASSERTION FAILED: Cannot be null");
                 throw new Exception("Cannot be null");
             }
+        }
+
+        /// <summary>
+        /// The line a bridge writes for a command, without its newline: Raw, then ",h" and the sum
+        /// of Raw's UTF-8 bytes. Raw is read once, since reading it can stamp the sync time. The
+        /// line is logged behind ">>> ", the four characters that mark an outgoing line.
+        /// </summary>
+        internal static string WireLine(Command command, string controllerName)
+        {
+            string raw = command.Raw;
+            int sum = 0;
+            foreach (byte b in Encoding.UTF8.GetBytes(raw))
+            {
+                sum += b;
+            }
+            string line = raw + ",h" + sum;
+            Log($">>> (t{SerialTime.Now:0,0}) {controllerName} \"{line}\"");
+            return line;
         }
 
         /// <summary>
