@@ -107,7 +107,9 @@ namespace UnityEngine
             GameObject copyRoot = sourceRoot.CopyHierarchy(parent, map);
             foreach (var pair in map.ToList())
             {
-                if (pair.Key is Component source)
+                // Transforms are copied by CopyHierarchy; copying their fields would share the
+                // source's children.
+                if (pair.Key is Component source && !(source is Transform))
                 {
                     CopyFields(source, (Component)pair.Value, map);
                 }
