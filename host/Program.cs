@@ -16,6 +16,7 @@ public static class Program
         };
 
         Scene.Load();
+        Scene.NewProject();
 
         const float frameTime = 1f / 60f;
         while (running)

@@ -454,6 +454,7 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
                 // LastOpenedPort is set before Start so the handshake callback can copy it into
                 // LastSuccessfulPort.
                 metaData.LastOpenedPort = foundPort;
+                controller.SignalPrecision = metaData.driverSignalPrecision;
                 controller.Start(foundPort, metaData.BaudRate, DRIVER_VERSION, this);
                 // A retry after a handshake timeout keeps showing HandshakeTimedOut instead of
                 // flipping back to WaitingForHandshake on every attempt.
@@ -483,6 +484,7 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
 
             metaData.LastOpenedPort = metaData.networkPort.ToString();
             UpdateStatus(controller, SerialControllerStatus.WaitingForNetworkConnection);
+            controller.SignalPrecision = metaData.driverSignalPrecision;
             controller.Start(metaData.networkPort, NETWORK_DRIVER_VERSION, this);
         }
     }

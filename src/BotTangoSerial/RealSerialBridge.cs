@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.IO.Ports;
 using System.Text;
 
@@ -33,7 +34,8 @@ namespace BotTangoSerial
         }
 
         /// <summary>
-        /// One line without its line end, or null when no whole line came in time.
+        /// One line without its line end, or null when no whole line came in time or the device
+        /// has gone (the manager's port check then stops the controller).
         /// </summary>
         public string Read()
         {
@@ -41,7 +43,7 @@ namespace BotTangoSerial
             {
                 return port.ReadLine().TrimEnd('\r');
             }
-            catch (TimeoutException)
+            catch (Exception exception) when (exception is TimeoutException || !File.Exists(port.PortName))
             {
                 return null;
             }
@@ -55,9 +57,15 @@ namespace BotTangoSerial
             port.Write((safe ? "\n" : string.Empty) + Utils.WireLine(command, controllerName) + "\n");
         }
 
+        /// <summary>
+        /// A port whose device has gone is left: closing waits for writes that can no longer end.
+        /// </summary>
         public void ClosePort()
         {
-            port.Close();
+            if (File.Exists(port.PortName))
+            {
+                port.Close();
+            }
         }
 
         public bool CanBeginHandshake()

@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.Linq;
 using BotTangoSerial;
@@ -7,8 +8,13 @@ using Xunit;
 namespace Studio.Tests.Serial
 {
     [Collection("Serial")]
-    public class CommandTests
+    public class CommandTests : IDisposable
     {
+        public void Dispose()
+        {
+            SerialTime._time = new SystemTimeProvider();
+        }
+
         [Fact]
         public void EveryCommandKindWritesInvariantTextUnderADecimalCommaCulture()
         {
