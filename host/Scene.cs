@@ -13,6 +13,7 @@ public static class Scene
         new GameObject("ProjectDefaults", typeof(ProjectDefaults));
         new GameObject("APIManager", typeof(APIManager));
         new GameObject("SerialCommsManager", typeof(SerialCommsManager));
+        new GameObject("StudioUndo", typeof(StudioUndo));
     }
 
     /// <summary>
