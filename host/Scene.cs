@@ -1,26 +1,142 @@
 // The program's scene, as loading it in the engine would build it: the managers' objects, in the
-// order the scripts need them, and their serialized fields.
+// order the scripts need them, the hardware menu's objects, and their serialized fields.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
+using JalveVio.Core.Transitionable;
+using JalveVio.Core.UI;
+using JalveVio.Core.Utility;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class Scene
 {
+    public static HardwareMenu hardwareMenu;
+
     public static void Load()
     {
         new GameObject("EventsManager", typeof(EventsManager));
         new GameObject("LogManager", typeof(LogManager));
+        new GameObject("DelayedCallManager", typeof(DelayedCallManager));
         new GameObject("ProjectDefaults", typeof(ProjectDefaults));
         new GameObject("APIManager", typeof(APIManager));
         new GameObject("SerialCommsManager", typeof(SerialCommsManager));
         new GameObject("StudioUndo", typeof(StudioUndo));
+        new GameObject("HardwareArduinoLoader", typeof(HardwareArduinoLoader));
+        hardwareMenu = LoadHardwareMenu();
     }
 
     /// <summary>
-    /// Opens a new, empty project, as the program does at start.
+    /// Opens a new, empty project, as the program does at start, and opens the hardware menu on it.
     /// </summary>
     public static void NewProject()
     {
         EventsManager.Instance.SendEvent(new UIEvent_NewProjectLoaded());
+        hardwareMenu.Configure();
+    }
+
+    /// <summary>
+    /// The hardware menu, closed: its tabs, its status, configure and log groups, and the inactive
+    /// templates of its lines and cells.
+    /// </summary>
+    private static HardwareMenu LoadHardwareMenu()
+    {
+        var root = new GameObject("HardwareMenu");
+        root.SetActive(false);
+        var menu = root.AddComponent<HardwareMenu>();
+        var groups = new Dictionary<string, GameObject>();
+        foreach (string mode in new[] { "status", "configure", "log" })
+        {
+            var tab = Child<ModeTab>(root, mode + "Tab");
+            Set(tab, "activeHighlight", Child(tab.gameObject, "Highlight"));
+            Set(menu, mode + "Tab", tab);
+            Set(menu, mode + "Nose", Child(root, mode + "Nose"));
+            groups[mode] = Child(root, mode + "Group");
+            Set(menu, mode + "Group", groups[mode]);
+        }
+
+        var statusMenu = Child<HardwareStatusMenu>(groups["status"], "StatusMenu");
+        Set(statusMenu, "lineTemplate", Template<TextMeshProUGUI>(statusMenu.gameObject, "Line"));
+        Set(menu, "statusMenu", statusMenu);
+
+        var portsList = Child<HardwareMenuPortsList>(groups["configure"], "PortsList");
+        Set(portsList, "portTemplate", Template<TextMeshProUGUI>(portsList.gameObject, "Port"));
+        Set(menu, "portsList", portsList);
+
+        var driversList = Child<HardwareMenuDriversList>(groups["configure"], "DriversList");
+        var driverCell = Template<HardwareMenuDriverCell>(driversList.gameObject, "DriverCell");
+        driverCell.controllerName = Child<TextMeshProUGUI>(driverCell.gameObject, "Name");
+        driverCell.selectedTransition = Child<TransitionableObject>(driverCell.gameObject, "SelectedTransition");
+        Child(driverCell.selectedTransition.gameObject, "selected");
+        Child(driverCell.selectedTransition.gameObject, "unselected");
+        driverCell.controllerStatusIndicator = Child<ControllerStatusIndicator>(driverCell.gameObject, "StatusIndicator");
+        foreach (StatusIndicatiorColor color in Enum.GetValues<StatusIndicatiorColor>())
+        {
+            Child(driverCell.controllerStatusIndicator.gameObject, color.ToString());
+        }
+        Set(driversList, "driverCellTemplate", driverCell);
+        Set(driversList, "content", Child(driversList.gameObject, "Content").transform);
+        Set(menu, "driversList", driversList);
+
+        var driverDetails = Child<HardwareMenuDriverDetails>(groups["configure"], "DriverDetails");
+        foreach (string field in new[] { "nameField", "pathField", "baudRateField", "networkPortField" })
+        {
+            Set(driverDetails, field, Child<TextMeshProUGUI>(driverDetails.gameObject, field));
+        }
+        Set(menu, "driverDetails", driverDetails);
+
+        var logMenu = Child<HardwareLogMenu>(groups["log"], "LogMenu");
+        Set(logMenu, "scrollRect", logMenu.gameObject.AddComponent<ScrollRect>());
+        Set(logMenu, "truncatedMessage", Child(logMenu.gameObject, "TruncatedMessage"));
+        var logCell = Template<HardwareLogCell>(Child(logMenu.gameObject, "Content"), "LogCell");
+        Set(logCell, "text", Child<TextMeshProUGUI>(logCell.gameObject, "Text"));
+        var colors = new Dictionary<string, Color>
+        {
+            ["log"] = Color.white,
+            ["err"] = new Color(1f, 0.3f, 0.3f),
+            ["in"] = new Color(0.4f, 1f, 0.4f),
+            ["out"] = new Color(0.4f, 0.7f, 1f),
+            ["warn"] = new Color(1f, 0.8f, 0.2f),
+        };
+        foreach (KeyValuePair<string, Color> type in colors)
+        {
+            Set(logCell, type.Key + "Color", type.Value);
+            GameObject image = Child(logCell.gameObject, type.Key + "Image");
+            image.SetActive(false);
+            Set(logCell, type.Key + "Image", image);
+        }
+        Set(logMenu, "driverLogCellTemplate", logCell);
+        Set(menu, "driverLogMenu", logMenu);
+        return menu;
+    }
+
+    private static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    private static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        return Child(parent, name).AddComponent<T>();
+    }
+
+    private static T Template<T>(GameObject parent, string name) where T : Component
+    {
+        T template = Child<T>(parent, name);
+        template.gameObject.SetActive(false);
+        return template;
+    }
+
+    /// <summary>
+    /// Sets a serialized field, as loading the scene does.
+    /// </summary>
+    private static void Set(Component target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
     }
 }

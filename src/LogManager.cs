@@ -1,8 +1,10 @@
 using System.Collections.Generic;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
 using UnityEngine;
 
 /// <summary>
-/// Keeps every message of the program's log, in the order they were logged.
+/// Keeps every message of the program's log, in the order they were logged, and tells of each.
 /// </summary>
 public class LogManager : MonoBehaviour
 {
@@ -28,7 +30,9 @@ public class LogManager : MonoBehaviour
     /// </summary>
     public void Log(string message)
     {
-        logMessages.Add(new LogMessage(message));
+        LogMessage logMessage = new LogMessage(message);
+        logMessages.Add(logMessage);
         Debug.Log(message);
+        EventsManager.Instance.SendEvent(new UIEvent_LogUpdated(logMessage));
     }
 }

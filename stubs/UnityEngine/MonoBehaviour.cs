@@ -11,8 +11,11 @@ namespace UnityEngine
     {
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
+        [NonSerialized]
         private bool awoken;
+        [NonSerialized]
         private bool started;
+        [NonSerialized]
         private bool enabledCalled;
         private readonly List<Coroutine> coroutines = new List<Coroutine>();
 

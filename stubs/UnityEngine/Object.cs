@@ -123,13 +123,24 @@ namespace UnityEngine
             return Instantiate(original, null);
         }
 
+        /// <summary>
+        /// The fields the engine serializes, and so copies: a script's public and [SerializeField]
+        /// fields, and the stand-in components' own settings; not readonly or [NonSerialized] ones
+        /// (the stand-in's lifecycle state).
+        /// </summary>
+        private static bool Serialized(FieldInfo field)
+        {
+            return !field.IsInitOnly && !field.IsNotSerialized &&
+                (field.IsPublic || field.IsDefined(typeof(SerializeField)) || field.DeclaringType.Assembly == typeof(Object).Assembly);
+        }
+
         private static void CopyFields(Component source, Component copy, Dictionary<object, object> map)
         {
             for (Type type = source.GetType(); type != null && type != typeof(Component); type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.DeclaringType.Namespace == "UnityEngine" && field.DeclaringType != type)
+                    if (!Serialized(field))
                     {
                         continue;
                     }

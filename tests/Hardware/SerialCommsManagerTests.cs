@@ -58,23 +58,10 @@ public class SerialCommsManagerTests : IDisposable
         Assert.True(manager.live);
     }
 
-    /// <summary>
-    /// A pair of joined pseudo-terminals: the program opens the first, the board the second.
-    /// </summary>
-    private Process PseudoTerminals(out string appPort, out string boardPath)
-    {
-        string folder = Directory.CreateTempSubdirectory().FullName;
-        var socat = Process.Start("socat", $"pty,raw,echo=0,link={folder}/app pty,raw,echo=0,link={folder}/dev");
-        RunningStudio.Until(() => File.Exists($"{folder}/app") && File.Exists($"{folder}/dev"));
-        appPort = new FileInfo($"{folder}/app").ResolveLinkTarget(true).FullName;
-        boardPath = $"{folder}/dev";
-        return socat;
-    }
-
     [Fact]
     public void SerialDriverConnectsToBoardOnPseudoTerminalAndLosesIt()
     {
-        Process socat = PseudoTerminals(out string appPort, out string boardPath);
+        Process socat = TestBoard.PseudoTerminals(out string appPort, out string boardPath);
         TestBoard board = TestBoard.OpenDevice(boardPath);
         SerialController controller = manager.GetDefaultController();
 
@@ -90,7 +77,7 @@ public class SerialCommsManagerTests : IDisposable
     [Fact]
     public void SerialDriverQueriesAreCheckedBeforeOpening()
     {
-        Process socat = PseudoTerminals(out string appPort, out string boardPath);
+        Process socat = TestBoard.PseudoTerminals(out string appPort, out string boardPath);
         SerialController first = manager.GetDefaultController();
         SerialController second = manager.CreateController("Second");
         Meta(first).UseExactPath = false;

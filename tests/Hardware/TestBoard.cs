@@ -52,6 +52,19 @@ public sealed class TestBoard : IDisposable
     }
 
     /// <summary>
+    /// A pair of joined pseudo-terminals: the program opens the first, the board the second.
+    /// </summary>
+    public static Process PseudoTerminals(out string appPort, out string boardPath)
+    {
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        var socat = Process.Start("socat", $"pty,raw,echo=0,link={folder}/app pty,raw,echo=0,link={folder}/dev");
+        RunningStudio.Until(() => File.Exists($"{folder}/app") && File.Exists($"{folder}/dev"));
+        appPort = new FileInfo($"{folder}/app").ResolveLinkTarget(true).FullName;
+        boardPath = $"{folder}/dev";
+        return socat;
+    }
+
+    /// <summary>
     /// A board of the given version: the handshake reply and OK to the request, OK to the rest.
     /// </summary>
     public static string[] Standard(string raw, string version, bool accepting)

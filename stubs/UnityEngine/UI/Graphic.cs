@@ -9,7 +9,10 @@ namespace UnityEngine.UI
     {
         protected static Texture2D s_WhiteTexture = new Texture2D(4, 4);
 
+        [System.NonSerialized]
         private bool rebuildRegistered;
+
+        public virtual Color color { get; set; } = Color.white;
 
         /// <summary>
         /// Stand-in only: the mesh of the last rebuild, which the engine would hand the renderer.
