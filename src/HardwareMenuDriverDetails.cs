@@ -52,8 +52,8 @@ public class HardwareMenuDriverDetails : MonoBehaviour, IEventResponder
         }
         else if (baseEvent is UIEvent_ControllerDestroyed destroyed && destroyed.controller == serialController)
         {
-            // Undo can remove the shown driver; the panel goes back to the default one.
-            Configure(SerialCommsManager.Instance.GetDefaultController());
+            // Undo can remove the shown driver; the default one is selected in its place.
+            EventsManager.Instance.SendEvent(new UIEvent_ControllerSelected(SerialCommsManager.Instance.GetDefaultController()));
         }
         else if (baseEvent is UIEvent_UndoStackChanged undoStackChanged && undoStackChanged.commandState is SerialControllerNameChangedCommandState nameState && nameState.controller == serialController)
         {
