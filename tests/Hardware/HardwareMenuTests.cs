@@ -92,6 +92,7 @@ public class HardwareMenuTests : IDisposable
 
         StudioUndo.Instance.Undo();
         Assert.Equal(new[] { "Default Driver" }, DriverCells().Select(c => c.controllerName.text));
+        Assert.True(Selected(DriverCells().Single()));
         Assert.Single(manager.GetAllControllers());
 
         manager.CreateController("Third");
