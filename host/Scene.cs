@@ -14,6 +14,7 @@ public static class Scene
         new GameObject("APIManager", typeof(APIManager));
         new GameObject("SerialCommsManager", typeof(SerialCommsManager));
         new GameObject("StudioUndo", typeof(StudioUndo));
+        new GameObject("MediaManager", typeof(MediaManager));
     }
 
     /// <summary>

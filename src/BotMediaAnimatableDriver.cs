@@ -2,22 +2,65 @@ using System.Collections.Generic;
 using BotTangoSerial;
 
 /// <summary>
-/// Drives one media effector: its target is the media keyframe playing and the time into it. On
-/// hardware the media is a trigger event, sent at the start of each keyframe's curve.
+/// Drives one media effector: its target is the media keyframe playing and the time into it. In
+/// the view it plays, pauses and seeks the effector as the keyframe changes; on hardware the media
+/// is a trigger event, sent at the start of each keyframe's curve.
 /// </summary>
-public abstract class BotMediaAnimatableDriver : IAnimatableDriver
+public class BotMediaAnimatableDriver : IAnimatableDriver
 {
     protected BotMediaEffector botMediaEffector;
     protected IAnimatableDriverTarget lastExpressedTarget;
+    protected MediaKeyframe playingKeyframe;
 
     public BotMediaAnimatableDriver(BotMediaEffector mediaEffector)
     {
         botMediaEffector = mediaEffector;
     }
 
-    public abstract void ExpressTarget(IAnimatableDriverTarget driverTarget);
-    public abstract void HandleMute(bool muted);
-    public abstract void HandleStop();
+    /// <summary>
+    /// Acts only when the keyframe changes: a new keyframe seeks to the target's time into it and
+    /// plays, no keyframe pauses. The same keyframe each frame lets the media play on.
+    /// </summary>
+    public virtual void ExpressTarget(IAnimatableDriverTarget driverTarget)
+    {
+        MediaDriverTarget mediaTarget = driverTarget as MediaDriverTarget;
+        lastExpressedTarget = driverTarget;
+        if (mediaTarget.parentKeyframe != playingKeyframe)
+        {
+            playingKeyframe = mediaTarget.parentKeyframe;
+            if (playingKeyframe != null)
+            {
+                botMediaEffector.SetPlaybackOffsetFromStart(mediaTarget.timeFromStart);
+            }
+            UpdatePlayStatus();
+        }
+    }
+
+    public virtual void HandleMute(bool muted)
+    {
+        botMediaEffector.GetAudioSource().mute = muted;
+    }
+
+    public virtual void HandleStop()
+    {
+        playingKeyframe = null;
+        UpdatePlayStatus();
+    }
+
+    /// <summary>
+    /// Plays while a keyframe is playing and pauses otherwise.
+    /// </summary>
+    public virtual void UpdatePlayStatus()
+    {
+        if (playingKeyframe == null && botMediaEffector.IsPlaying())
+        {
+            botMediaEffector.Pause();
+        }
+        else if (playingKeyframe != null && !botMediaEffector.IsPlaying())
+        {
+            botMediaEffector.Play();
+        }
+    }
 
     public IAnimatable GetAnimatable()
     {

@@ -126,12 +126,11 @@ public class MediaMovementCurve : IMovementCurve
     }
 
     /// <summary>
-    /// Records trimStartTime as the lookup offset, then optionally rebases the start to zero and
-    /// clamps the duration to fit the window.
+    /// Optionally rebases the start to zero, adding trimStartTime to the lookup offset so the
+    /// track is still read at the untrimmed time, then clamps the duration to fit the window.
     /// </summary>
     public void Trim(float trimStartTime, float trimEndTime, bool offsetStartToZero)
     {
-        workAreaOffset = trimStartTime;
         float startTime = startTimeInMS / 1000f;
         float duration = durationInMS / 1000f;
         float endTime = startTime + duration;
@@ -140,6 +139,7 @@ public class MediaMovementCurve : IMovementCurve
 
         if (offsetStartToZero)
         {
+            workAreaOffset += trimStartTime;
             startTime -= trimStartTime;
             if(startTime < 0)
             {
@@ -147,13 +147,14 @@ public class MediaMovementCurve : IMovementCurve
             }
 
             endTime -= trimStartTime;
+            trimEndTime -= trimStartTime;
         }
 
         if (endTime > trimEndTime)
         {
-            // For example, with a window of 2–5 s, a rebased start of 1 s and a rebased end of 6
+            // For example, with a window of 2–5 s, a rebased start of 1 s and a rebased end of 4
             // s, the duration becomes 3 - 1 = 2 s.
-            duration = workAreaDuration - startTime;
+            duration = trimEndTime - startTime;
         }
 
         if (duration > workAreaDuration)
