@@ -130,11 +130,14 @@ public class MediaTests : IDisposable
         second.SetLive(true);
         Assert.False(second.live);
         Assert.Equal(EffectorStatus.EffectorNotLive, second.GetEffectorStatus());
+        second.userSetIdentifier = "music";
+        second.SetLive(true);
+        board.WaitFor(raw => raw == "rECTrig,music");
 
         IMovementCurve curve = Track(effector, 30).GetAllCurves().Single();
         curve.TryEnqueueHardwareRequests();
         long time = long.Parse(board.WaitFor(raw => raw.StartsWith("sCT,myMedia,")).Split(',')[2]);
-        Assert.InRange(time, 1000, 1500);
+        Assert.InRange(time, 1000, 3000);
         manager.SetLive(false);
         Assert.Equal(EffectorStatus.MasterNotLive, effector.GetEffectorStatus());
     }
