@@ -205,9 +205,9 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
     public SerialController CreateController(string name)
     {
         Utils.Log("Create controller with name: " + name);
-        SerialController newController = serialCoordinator.CreateController(() => name);
-
         SerialControllerMetaData cMetaData = new SerialControllerMetaData(name);
+        SerialController newController = serialCoordinator.CreateController(() => cMetaData.Name);
+
         controllerMetaData.Add(newController, cMetaData);
         EventsManager.Instance.SendEvent(new UIEvent_ControllerCreated(newController, cMetaData));
         AttemptOpenSerialController(newController);

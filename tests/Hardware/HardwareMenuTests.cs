@@ -144,6 +144,7 @@ public class HardwareMenuTests : IDisposable
 
         details.SetName("Arm Driver");
         Assert.Equal("Arm Driver", cell.controllerName.text);
+        Assert.Equal("Arm Driver", controller.Name);
         StudioUndo.Instance.Undo();
         Assert.Equal("Default Driver", cell.controllerName.text);
         Assert.Equal("Default Driver", metaData.Name);
