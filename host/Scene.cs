@@ -1,5 +1,6 @@
 // The program's scene, as loading it in the engine would build it: the managers' objects, in the
 // order the scripts need them, and their serialized fields.
+using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
@@ -14,6 +15,10 @@ public static class Scene
         new GameObject("APIManager", typeof(APIManager));
         new GameObject("SerialCommsManager", typeof(SerialCommsManager));
         new GameObject("StudioUndo", typeof(StudioUndo));
+        new GameObject("StudioSelectionManager", typeof(StudioSelectionManager));
+        new GameObject("PartDepot", typeof(PartDepot));
+        new GameObject("AnimationManager", typeof(AnimationManager));
+        new GameObject("MovementManager", typeof(MovementManager));
     }
 
     /// <summary>

@@ -62,7 +62,8 @@ public class MovementKeyframe : BotKeyframe
 
     /// <summary>
     /// Sets an auto-bezier keyframe's handle lengths to a third of the time to each neighbour
-    /// (none toward a side without one), keeping their slope.
+    /// (none toward a side without one), then balances it. A keyframe put between two others is
+    /// balanced only here (AddKeyframes).
     /// </summary>
     public void CacheDesiredXForAutoBezier()
     {
@@ -74,8 +75,18 @@ public class MovementKeyframe : BotKeyframe
         BotKeyframe next = animationTrack.GetKeyframeAfterKeyframe(this);
         float inX = previous == null ? 0f : (TimeOf(previous) - TimeOf(this)) / 3f;
         float outX = next == null ? 0f : (TimeOf(next) - TimeOf(this)) / 3f;
-        float slope = OutTangent.X != 0f ? OutTangent.Y / OutTangent.X : InTangent.X != 0f ? InTangent.Y / InTangent.X : 0f;
-        SetHandles(inX, outX, slope);
+        SetHandles(inX, outX, 0f);
+        ReballanceAutoBezier(false);
+    }
+
+    /// <summary>
+    /// Moves the keyframe's movement by delta within 0..1; it and its auto-bezier neighbours are
+    /// balanced again.
+    /// </summary>
+    public void ModifyMovement(float delta)
+    {
+        Movement = UnityEngine.Mathf.Clamp01(Movement + delta);
+        ReballanceAutoBezier(true);
     }
 
     private void SetHandles(float inX, float outX, float slope)

@@ -5,14 +5,14 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 
 /// <summary>
-/// An edit of a movement keyframe's movement and handles: their values when made, and after
+/// An edit of a movement keyframe's frame, movement and handles: their values when made, and after
 /// Recapture the values edited to.
 /// </summary>
 public class MovementKeyframeEditedCommandState : ICommandState
 {
     public MovementKeyframe keyframe;
-    private (float movement, Point inTangent, Point outTangent, MovementKeyframe.MovementHandleType handleType) before;
-    private (float movement, Point inTangent, Point outTangent, MovementKeyframe.MovementHandleType handleType) after;
+    private (int frame, float movement, Point inTangent, Point outTangent, MovementKeyframe.MovementHandleType handleType) before;
+    private (int frame, float movement, Point inTangent, Point outTangent, MovementKeyframe.MovementHandleType handleType) after;
 
     public MovementKeyframeEditedCommandState(MovementKeyframe keyframe)
     {
@@ -26,9 +26,9 @@ public class MovementKeyframeEditedCommandState : ICommandState
         after = Capture();
     }
 
-    private (float, Point, Point, MovementKeyframe.MovementHandleType) Capture()
+    private (int, float, Point, Point, MovementKeyframe.MovementHandleType) Capture()
     {
-        return (keyframe.Movement, keyframe.InTangent, keyframe.OutTangent, keyframe.HandleType);
+        return (keyframe.Frame, keyframe.Movement, keyframe.InTangent, keyframe.OutTangent, keyframe.HandleType);
     }
 
     public void Apply()
@@ -41,13 +41,18 @@ public class MovementKeyframeEditedCommandState : ICommandState
         Set(before);
     }
 
-    private void Set((float movement, Point inTangent, Point outTangent, MovementKeyframe.MovementHandleType handleType) state)
+    private void Set((int frame, float movement, Point inTangent, Point outTangent, MovementKeyframe.MovementHandleType handleType) state)
     {
+        bool timeChanged = keyframe.Frame != state.frame;
+        if (timeChanged)
+        {
+            keyframe.animationTrack.MoveKeyframe(keyframe, state.frame);
+        }
         keyframe.Movement = state.movement;
         keyframe.InTangent = state.inTangent;
         keyframe.OutTangent = state.outTangent;
         keyframe.HandleType = state.handleType;
-        EventsManager.Instance.SendEvent(new UIEvent_AnimationKeyframesChanged(keyframe.animationTrack, new List<BotKeyframe> { keyframe }, false));
+        EventsManager.Instance.SendEvent(new UIEvent_AnimationKeyframesChanged(keyframe.animationTrack, new List<BotKeyframe> { keyframe }, timeChanged));
     }
 
     /// <summary>

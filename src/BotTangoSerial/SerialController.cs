@@ -152,7 +152,17 @@ namespace BotTangoSerial
             AddPriorityCommand(new Command.ClearAllCurves(this));
         }
 
-        public ISerialEffector AddEventCaster(TriggerEventCasterHardwareConfiguration configuration)
+        public ISerialEffector AddEventCaster(ISerialHardwareConfiguration configuration)
+        {
+            return AddEffector(configuration);
+        }
+
+        public ISerialEffector AddMotor(ISerialHardwareConfiguration configuration)
+        {
+            return AddEffector(configuration);
+        }
+
+        private ISerialEffector AddEffector(ISerialHardwareConfiguration configuration)
         {
             var effector = new SerialEffector(this, configuration);
             lock (effectors)

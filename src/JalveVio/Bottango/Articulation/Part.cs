@@ -1,10 +1,18 @@
+using JalveVio.Bottango.ArticulationView;
+
 namespace JalveVio.Bottango.Articulation
 {
     /// <summary>
-    /// One item the user lays out in the project.
+    /// One item the user lays out in the project, shown in the view by its part view.
     /// </summary>
     public class Part : ISelectable
     {
         public string Name { get; set; }
+        public PartView partView;
+
+        public Part(string name)
+        {
+            Name = name;
+        }
     }
 }

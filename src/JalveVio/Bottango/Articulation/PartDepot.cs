@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace JalveVio.Bottango.Articulation
@@ -28,6 +29,24 @@ namespace JalveVio.Bottango.Articulation
         public List<Part> GetAllParts()
         {
             return parts;
+        }
+
+        public List<T> GetParts<T>()
+        {
+            return parts.OfType<T>().ToList();
+        }
+
+        public List<IAnimatable> GetAllAnimatables()
+        {
+            return GetParts<IAnimatable>();
+        }
+
+        /// <summary>
+        /// A jog of the animatables to their home targets.
+        /// </summary>
+        public Jogger.JogParams GetJogToHomeParams(List<IAnimatable> animatables)
+        {
+            return new Jogger.JogParams(animatables.Select(a => a.GetAnimatableDriver().GetHomeTarget()).ToList());
         }
     }
 }

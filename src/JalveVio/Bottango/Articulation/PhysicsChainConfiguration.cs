@@ -1,0 +1,9 @@
+namespace JalveVio.Bottango.Articulation
+{
+    /// <summary>
+    /// The settings of a physics chain.
+    /// </summary>
+    public class PhysicsChainConfiguration
+    {
+    }
+}
