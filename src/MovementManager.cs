@@ -204,6 +204,9 @@ public class MovementManager : MonoBehaviour, IEventResponder
                 if (!danglingAnimatableFollowedByNewSequence)
                 {
                     curvesToPlay.Add(curve);
+                    if (!driversToCurvesInOrder.ContainsKey(curve.GetAnimatableDriver()))
+                        driversToCurvesInOrder.Add(curve.GetAnimatableDriver(), new List<IMovementCurve>());
+                    driversToCurvesInOrder[curve.GetAnimatableDriver()].Add(curve);
                 }
             }
         }
@@ -242,9 +245,8 @@ public class MovementManager : MonoBehaviour, IEventResponder
                 }
                 else
                 {
-                    // For a driver that is new to this sequence, the original curve is added
-                    // without the time offset.
-                    curvesToAdd.Add(otherCurve);
+                    // A driver that is new to this sequence takes the shifted copy as it is.
+                    curvesToAdd.Add(cloneForThisSequence);
                     curvesToEnqueue.Add(cloneForHardware);
                 }
             }

@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using BotTangoSerial;
+using JalveVio.Bottango.Articulation;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class JogTests : IDisposable
+{
+    private readonly RunningStudio studio = new RunningStudio();
+    // 1000..2000 at 1000 a second: the whole range in 1 s; home 1500 is movement 0.5.
+    private readonly Motor motor = new Motor("Jaw", 9, 1000, 2000, 1000, 1500);
+    private readonly MotorView view = new GameObject("Jaw", typeof(MotorView)).GetComponent<MotorView>();
+    private TestBoard board;
+
+    public JogTests()
+    {
+        motor.partView = view;
+        PartDepot.Instance.parts.Add(motor);
+    }
+
+    private Jogger.JogParams JogTo(float movement)
+    {
+        return new Jogger.JogParams(new List<IAnimatableDriverTarget> { new MovementDriverTarget(motor.GetAnimatableDriver(), movement) });
+    }
+
+    [Fact]
+    public void MotorJogMovesViewOverTheTimeItsSpeedAllowsOrAtOnce()
+    {
+        SerialTime.Now = 0;
+        bool? completed = null;
+        Jogger.JogParams jog = JogTo(1f);
+        jog.onComplete = c => completed = c;
+        Jogger.SendJog(jog);
+
+        // Half the range at full speed is 0.5 s, doubled for a jog; eased, half the time is half way.
+        SerialTime.Now = 500;
+        EngineLoop.Step(0.02f);
+        Assert.Equal(0.75f, view.movement, 3);
+        Assert.Null(completed);
+        SerialTime.Now = 1000;
+        EngineLoop.Step(0.02f);
+        Assert.Equal(1f, view.movement);
+        Assert.True(completed);
+
+        Jogger.JogParams instant = JogTo(0.2f);
+        instant.instant = true;
+        Jogger.SendJog(instant);
+        Assert.Equal(0.2f, view.movement);
+    }
+
+    [Fact]
+    public void MotorJogOnConnectedDriverRegistersServoThenSendsCurve()
+    {
+        SerialController controller = SerialCommsManager.Instance.GetDefaultController();
+        board = AnimationBoards.Synced(controller);
+        motor.RegisterWithSerialController(controller);
+        motor.SetLive(true);
+        Assert.Equal("rSVPin,9,1000,2000,1000,1500", board.WaitFor(raw => raw.StartsWith("r")));
+
+        Jogger.SendJog(JogTo(1f));
+        // Fields: start, duration 1000 ms, 0.5 with its handle 500 ms on, 1 with its handle 500 ms back.
+        Assert.Matches("^sC,9,[0-9]+,1000,500,500,0,1000,-500,0$", board.WaitFor(raw => raw.StartsWith("sC,")));
+        RunningStudio.Until(() => view.movement == 1f);
+    }
+
+    public void Dispose()
+    {
+        SerialTime._time = new SystemTimeProvider();
+        studio.Dispose();
+        board?.Dispose();
+    }
+}
