@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using Xunit;
+
+/// <summary>
+/// Keyframes and markers on a motor's track in a 30 fps clip of 90 frames.
+/// </summary>
+[Collection("Engine")]
+public class KeyframeTests : IDisposable
+{
+    private readonly RunningStudio studio = new RunningStudio();
+    private readonly Motor motor = new Motor("Jaw", 9, 1000, 2000, 1000, 1500);
+    private readonly BotAnimationClip clip = new BotAnimationClip(30, 90);
+    private readonly MovementAnimationTrack track;
+
+    public KeyframeTests()
+    {
+        AnimationManager.Instance.SelectAnimationClip(clip);
+        track = motor.CreateNewTrack(clip) as MovementAnimationTrack;
+        clip.AddTrack(track);
+    }
+
+    private MovementKeyframe Key(int frame, float movement)
+    {
+        return new MovementKeyframe(track, frame, movement, true);
+    }
+
+    private float MovementAt(float playTime)
+    {
+        return (track.GetDriverTarget(playTime) as MovementDriverTarget).targetMovement;
+    }
+
+    [Fact]
+    public void KeyframesAreAddedMovedAndRemovedWithEventsAndUndo()
+    {
+        MovementKeyframe first = Key(0, 0f), middle = Key(30, 0.5f), last = Key(60, 1f);
+        var added = new List<BotKeyframe> { first, middle, last };
+        track.AddKeyframes(added);
+        StudioUndo.Instance.RegisterCommandState(new KeyframesAddedCommandState(new Dictionary<BotAnimationTrack, List<BotKeyframe>> { { track, added } }, new List<KeyframeInsertionNeighbor>()));
+        Assert.Equal(added, studio.Events.OfType<UIEvent_AnimationKeyframesAddedToTrack>().Single().keyframes);
+        // Handles reach a third of the way to the neighbour (1/3 s), flat at the ends, the middle
+        // one along the slope between its neighbours (1 in 2 s). Time then runs evenly along the
+        // Bézier: at 0.25 s, 3(1-u)u^2 (0.5 - 1/6) + u^3 0.5.
+        Assert.Equal(1f / 6f, middle.OutTangent.Y, 4);
+        Assert.Equal(0.0546875f, MovementAt(0.25f), 3);
+
+        // Moving the last key to frame 45 steepens the middle key, as a drag does.
+        var edits = new List<ICommandState> { new MovementKeyframeEditedCommandState(last), new MovementKeyframeEditedCommandState(middle) };
+        track.MoveKeyframe(last, 45);
+        last.ReballanceAutoBezier(true);
+        edits.ForEach(e => (e as MovementKeyframeEditedCommandState).Recapture());
+        StudioUndo.Instance.RegisterCommandState(new MultipleCommandWrapper(edits, "Keyframe Edited"));
+        Assert.Equal(1f / 1.5f / 3f, middle.OutTangent.Y, 4);
+        Assert.Same(last, track.GetKeyframeAfterKeyframe(middle));
+
+        StudioUndo.Instance.Undo();
+        Assert.Equal(60, last.Frame);
+        Assert.Same(last, track.GetKeyframeFromFrame(60));
+        Assert.Null(track.GetKeyframeFromFrame(45));
+        Assert.Equal(1f / 6f, middle.OutTangent.Y, 4);
+        Assert.Contains(studio.Events.OfType<UIEvent_AnimationKeyframesChanged>(), e => e.timeChanged && e.keyframes.Contains(last));
+        StudioUndo.Instance.Redo();
+        Assert.Same(last, track.GetKeyframeFromFrame(45));
+
+        track.RemoveKeyframes(new List<BotKeyframe> { middle });
+        StudioUndo.Instance.RegisterCommandState(new KeyframesRemovedCommandState(new Dictionary<BotAnimationTrack, List<BotKeyframe>> { { track, new List<BotKeyframe> { middle } } }, new List<KeyframeInsertionNeighbor>(), false));
+        Assert.Same(last, track.GetKeyframeAfterKeyframe(first));
+        StudioUndo.Instance.Undo();
+        Assert.Same(middle, track.GetKeyframeAfterKeyframe(first));
+        StudioUndo.Instance.Undo();
+        StudioUndo.Instance.Undo();
+        Assert.False(track.HasKeyframes());
+        Assert.Equal(2, studio.Events.OfType<UIEvent_AnimationKeyframesRemovedFromTrack>().Count());
+    }
+
+    [Fact]
+    public void MarkersAreOnePerFrameWithEvents()
+    {
+        AnimationMarker marker = track.AddMarker(10);
+        Assert.Null(track.AddMarker(10));
+        track.AddMarker(5);
+        track.SortMarkers();
+        Assert.Equal(new[] { 5, 10 }, track.markers.Select(m => m.frame));
+        track.DeleteMarkers(new List<AnimationMarker> { marker });
+        Assert.Null(track.GetMarkerForFrame(10));
+        Assert.Equal(2, studio.Events.OfType<UIEvent_AnimationMarkersAdded>().Count());
+        Assert.Equal(marker, studio.Events.OfType<UIEvent_AnimationMarkersRemoved>().Single().markers.Single());
+    }
+
+    public void Dispose()
+    {
+        studio.Dispose();
+    }
+}
