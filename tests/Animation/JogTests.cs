@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 using BotTangoSerial;
 using JalveVio.Bottango.Articulation;
 using UnityEngine;
@@ -63,6 +65,52 @@ public class JogTests : IDisposable
         // Fields: start, duration 1000 ms, 0.5 with its handle 500 ms on, 1 with its handle 500 ms back.
         Assert.Matches("^sC,9,[0-9]+,1000,500,500,0,1000,-500,0$", board.WaitFor(raw => raw.StartsWith("sC,")));
         RunningStudio.Until(() => view.movement == 1f);
+    }
+
+    /// <summary>
+    /// Waits until the board has taken a line matching each pattern, in any order.
+    /// </summary>
+    private void Receives(params string[] patterns)
+    {
+        List<string> left = patterns.ToList();
+        while (left.Count > 0)
+        {
+            string raw = board.WaitFor(r => left.Any(p => Regex.IsMatch(r, p)));
+            left.Remove(left.First(p => Regex.IsMatch(raw, p)));
+        }
+    }
+
+    [Fact]
+    public void OtherKindsJogToTheirTargetsAndSendTheirCommands()
+    {
+        SerialController controller = SerialCommsManager.Instance.GetDefaultController();
+        board = AnimationBoards.Synced(controller);
+        OnOffEvent lamp = new OnOffEvent("Lamp", "lamp");
+        TriggerEvent pop = new TriggerEvent("Pop", "pop");
+        ColorLight eye = new ColorLight("Eye", "eye", Color.black);
+        PoseMixer mixer = new PoseMixer("Face", new List<TargetPose> { new TargetPose("Open", new List<IAnimatableDriverTarget> { new MovementDriverTarget(motor.GetAnimatableDriver(), 1f) }) });
+        foreach (EffectorPart part in new EffectorPart[] { lamp, pop, eye, motor })
+        {
+            part.RegisterWithSerialController(controller);
+            part.SetLive(true);
+        }
+        Receives("^rECOnOff,lamp,0$", "^rECTrig,pop$", "^rECColor,eye,0,0,0$", "^rSVPin,9,");
+
+        Jogger.JogParams jog = new Jogger.JogParams(new List<IAnimatableDriverTarget>
+        {
+            new OnOffDriverTarget(lamp.GetAnimatableDriver(), true),
+            new TriggerDriverTarget(pop.GetAnimatableDriver()),
+            ColorDriverTargetUtil.ColorToDimensionalTarget(eye.GetAnimatableDriver(), new Color(1f, 0.5f, 0f)),
+            new DimensionalMovementDriverTarget(mixer.GetAnimatableDriver(), new List<MovementDriverTarget> { new MovementDriverTarget(mixer.GetAnimatableDriver(), 1f) })
+        });
+        jog.instant = true;
+        Jogger.SendJog(jog);
+
+        Assert.True((lamp.GetAnimatableDriver().GetCurrentTarget() as OnOffDriverTarget).on);
+        Assert.IsType<TriggerDriverTarget>(pop.GetAnimatableDriver().GetCurrentTarget());
+        Assert.Equal(new Color(1f, 0.5f, 0f), ColorDriverTargetUtil.DimensionalTargetToColor(eye.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget));
+        Assert.Equal(1f, view.movement);
+        Receives("^sCO,lamp,-?[0-9]+,1$", "^sCT,pop,-?[0-9]+$", "^sCCI,eye,255,128,0$", "^sCI,9,1000$");
     }
 
     public void Dispose()
