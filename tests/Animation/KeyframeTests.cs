@@ -77,6 +77,28 @@ public class KeyframeTests : IDisposable
     }
 
     [Fact]
+    public void FrameLookupsFindKeysAtBeforeAndAfterATime()
+    {
+        MovementKeyframe seven = Key(7, 0f), twenty = Key(20, 1f);
+        track.AddKeyframes(new List<BotKeyframe> { seven, twenty });
+        // 7/30 s divided by 1/30 s gives 6.9999995 frames: the key on frame 7 was missed.
+        Assert.Same(seven, track.GetKeyframeFromExactPlaytime(7f / 30f));
+        Assert.Null(track.GetKeyframeFromExactPlaytime(7.5f / 30f));
+        Assert.Same(seven, track.GetKeyframeOrEarlier(10f / 30f));
+        Assert.Same(twenty, track.GetKeyframeOrLater(10f / 30f));
+        Assert.Null(track.GetKeyframeOrEarlier(5f / 30f));
+        Assert.Same(seven, track.GetKeyframeBeforeFrame(20));
+        Assert.Null(track.GetKeyframeBeforeFrame(7));
+        Assert.Same(twenty, track.GetKeyframeAfterFrame(7));
+
+        BotAnimationTrack.TimeframePosition between = track.GetTimeframePosition(13.5f / 30f, 30);
+        Assert.Equal((seven, twenty), (between.botKeyframe1, between.botKeyframe2));
+        Assert.Equal(0.5f, between.normalizedPosition, 5);
+        Assert.Same(seven, track.GetTimeframePosition(0f, 30).botKeyframe1);
+        Assert.Same(twenty, track.GetTimeframePosition(3f, 30).botKeyframe1);
+    }
+
+    [Fact]
     public void MarkersAreOnePerFrameWithEvents()
     {
         AnimationMarker marker = track.AddMarker(10);

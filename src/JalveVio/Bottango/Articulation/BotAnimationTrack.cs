@@ -262,8 +262,9 @@ namespace JalveVio.Bottango.Articulation
         }
 
         /// <summary>
-        /// Returns a keyframe only when playTime falls exactly on a frame. Any float remainder
-        /// gives null, so callers fall back to the earlier or later searches.
+        /// Returns a keyframe only when playTime falls on a frame, to a hundredth of a frame (the
+        /// float error of frame / FPS). Any other remainder gives null, so callers fall back to the
+        /// earlier or later searches.
         /// </summary>
         public BotKeyframe GetKeyframeFromExactPlaytime(float playTime)
         {
@@ -272,7 +273,7 @@ namespace JalveVio.Bottango.Articulation
                 UnityEngine.Debug.Log(playTime);
             }
             // The frame is playTime * FPS. For example, 2.0 s at 30 fps is frame 60.
-            float exactFrame = playTime / (1f / (float)parentClip.FPS);
+            float exactFrame = (float)Math.Round(playTime * parentClip.FPS, 2);
             if(exactFrame % 1 > 0.0f)
             {
                 return null;
