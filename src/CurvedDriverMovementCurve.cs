@@ -21,10 +21,10 @@ public class CurvedDriverMovementCurve : IMovementCurve
         this.bezierCurve = new BezierCurve(bezierCurve);
 
         //we only round the start and end, which determine duration
-        bezierCurve.Start = new Point(
+        this.bezierCurve.Start = new Point(
             (float)Math.Round(bezierCurve.Start.X, 3),
             (float)Math.Round(bezierCurve.Start.Y, 4));
-        bezierCurve.End = new Point(
+        this.bezierCurve.End = new Point(
             (float)Math.Round(bezierCurve.End.X, 3),
             (float)Math.Round(bezierCurve.End.Y, 4));
 
