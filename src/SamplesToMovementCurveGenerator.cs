@@ -231,18 +231,18 @@ public class SamplesToMovementCurveGenerator
                         {
                             returnCurves.Add(first);
                         }
-                        currentBisectPointIndex++;
-                        if (currentBisectPointIndex >= bisectTimePoints.Count)
-                        {
-                            break;
-                        }
-                        currentBisectTimePoint = bisectTimePoints[currentBisectPointIndex];
                         if (second == null)
                         {
                             break;
                         }
                         currentCurve = second;
                         currentCurveRemainingStartTime = currentBisectTimePoint;
+                        currentBisectPointIndex++;
+                        if (currentBisectPointIndex >= bisectTimePoints.Count)
+                        {
+                            break;
+                        }
+                        currentBisectTimePoint = bisectTimePoints[currentBisectPointIndex];
                     }
 
                     // Adds the last remaining piece, or the whole segment when no break time fell
