@@ -67,9 +67,10 @@ public static class ObscuredAnimatableUtility
                 {
                     if (animatable2 != null && (animatable != animatable2))
                     {
-                        if (siblings.Contains(animatable2) && !preservedAnimatables.Contains(animatable) && !siblingObscuredAnimatables.Contains(animatable))
+                        if (siblings.Contains(animatable2) && !siblingObscuredAnimatables.Contains(animatable))
                         {
-                            preservedAnimatables.Add(animatable);
+                            if (!preservedAnimatables.Contains(animatable))
+                                preservedAnimatables.Add(animatable);
                             if (!siblingObscuredAnimatables.Contains(animatable2))
                                 siblingObscuredAnimatables.Add(animatable2);
                         }
