@@ -77,6 +77,25 @@ public class KeyframeTests : IDisposable
     }
 
     [Fact]
+    public void InsertedKeyframeReturnsTheNeighboursItRebalancedForUndo()
+    {
+        MovementKeyframe first = Key(0, 0f), last = Key(60, 1f);
+        track.AddKeyframes(new List<BotKeyframe> { first, last });
+        Assert.Equal(2f / 3f, first.OutTangent.X, 4);
+
+        BotAnimationTrack.KeyframeInsertResult insert = track.SetKeyframeOrGetAnInsert(new MovementDriverTarget(motor.GetAnimatableDriver(), 0.5f), 30, null).Single();
+        Assert.Same(insert.insertedFrame, track.GetKeyframeFromFrame(30));
+        Assert.Equal(1f / 3f, first.OutTangent.X, 4);
+        insert.prevNeighbor.editedCommandState.Revert();
+        Assert.Equal(2f / 3f, first.OutTangent.X, 4);
+        Assert.Empty(track.SetKeyframeOrGetAnInsert(new MovementDriverTarget(motor.GetAnimatableDriver(), 0.9f), 30, null));
+
+        BotAnimationTrack clone = track.CreateClone(new BotAnimationClip(30, 90));
+        Assert.Equal(new[] { 0, 30, 60 }, clone.GetAllKeyframes().Select(k => k.Frame));
+        Assert.All(clone.GetAllKeyframes(), k => Assert.Same(clone, k.animationTrack));
+    }
+
+    [Fact]
     public void FrameLookupsFindKeysAtBeforeAndAfterATime()
     {
         MovementKeyframe seven = Key(7, 0f), twenty = Key(20, 1f);
