@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.Transitionable;
@@ -27,6 +28,10 @@ public static class Scene
         new GameObject("StudioUndo", typeof(StudioUndo));
         new GameObject("MediaManager", typeof(MediaManager));
         new GameObject("HardwareArduinoLoader", typeof(HardwareArduinoLoader));
+        new GameObject("StudioSelectionManager", typeof(StudioSelectionManager));
+        new GameObject("PartDepot", typeof(PartDepot));
+        new GameObject("AnimationManager", typeof(AnimationManager));
+        new GameObject("MovementManager", typeof(MovementManager));
         hardwareMenu = LoadHardwareMenu();
     }
 
