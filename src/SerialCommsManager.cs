@@ -466,6 +466,13 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
         }
         else if (metaData.communicationType == SerialCommunicationType.NetworkedSockets)
         {
+            // A controller still finishing its stop would close the new listener as it ends.
+            if (stoppingControllers.Contains(controller))
+            {
+                UpdateStatus(controller, SerialControllerStatus.PortStillClosing);
+                return;
+            }
+
             // For network controllers the port number string serves as the port name, so two
             // controllers on one network port collide here.
             if (GetControllerForPortName(metaData.networkPort.ToString()) != null)
