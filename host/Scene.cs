@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.ArticulationView;
 using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using JalveVio.Core.Transitionable;
@@ -29,7 +30,7 @@ public static class Scene
         new GameObject("MediaManager", typeof(MediaManager));
         new GameObject("HardwareArduinoLoader", typeof(HardwareArduinoLoader));
         new GameObject("StudioSelectionManager", typeof(StudioSelectionManager));
-        new GameObject("PartDepot", typeof(PartDepot));
+        LoadPartViews(new GameObject("PartDepot").AddComponent<PartDepot>());
         new GameObject("AnimationManager", typeof(AnimationManager));
         new GameObject("MovementManager", typeof(MovementManager));
         hardwareMenu = LoadHardwareMenu();
@@ -117,6 +118,24 @@ public static class Scene
         Set(logMenu, "driverLogCellTemplate", logCell);
         Set(menu, "driverLogMenu", logMenu);
         return menu;
+    }
+
+    /// <summary>
+    /// The inactive templates of the part views, each with its model parent and material.
+    /// </summary>
+    private static void LoadPartViews(PartDepot depot)
+    {
+        var structureMaterial = new Material();
+        depot.viewTemplates[typeof(Structure)] = PartViewTemplate<StrctureEmptyPointView>(depot, structureMaterial);
+        depot.viewTemplates[typeof(StructureSphere)] = PartViewTemplate<StructureSphereView>(depot, structureMaterial);
+    }
+
+    private static T PartViewTemplate<T>(PartDepot depot, Material material) where T : StructureView
+    {
+        T view = Template<T>(depot.gameObject, typeof(T).Name);
+        view.modelParent = Child(view.gameObject, "Model");
+        Set(view, "mat", material);
+        return view;
     }
 
     private static GameObject Child(GameObject parent, string name)

@@ -1,4 +1,5 @@
 using JalveVio.Bottango.ArticulationView;
+using UnityEngine;
 
 namespace JalveVio.Bottango.Articulation
 {
@@ -9,6 +10,26 @@ namespace JalveVio.Bottango.Articulation
     {
         public string Name { get; set; }
         public PartView partView;
+        private Vector3 size;
+
+        /// <summary>
+        /// The part's extent on each axis; its view follows a change.
+        /// </summary>
+        public Vector3 Size
+        {
+            get
+            {
+                return size;
+            }
+            set
+            {
+                size = value;
+                if (partView != null)
+                {
+                    partView.UpdateViewSize();
+                }
+            }
+        }
 
         public Part(string name)
         {

@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using JalveVio.Bottango.ArticulationView;
 using UnityEngine;
 
 namespace JalveVio.Bottango.Articulation
@@ -25,6 +27,25 @@ namespace JalveVio.Bottango.Articulation
         #endregion
 
         public List<Part> parts = new List<Part>();
+        /// <summary>
+        /// The view template of each kind of part that has a view in the scene.
+        /// </summary>
+        public Dictionary<Type, PartView> viewTemplates = new Dictionary<Type, PartView>();
+
+        /// <summary>
+        /// Brings a part into the project, and a copy of its kind's view into the scene; a new part
+        /// is one the user just made, not one loaded.
+        /// </summary>
+        public void AddPart(Part part, bool isNew)
+        {
+            parts.Add(part);
+            if (viewTemplates.TryGetValue(part.GetType(), out PartView template))
+            {
+                PartView view = Instantiate(template, transform);
+                view.gameObject.SetActive(true);
+                view.Configure(new PartSpawnArguments(part, isNew));
+            }
+        }
 
         public List<Part> GetAllParts()
         {
