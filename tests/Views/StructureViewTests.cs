@@ -39,12 +39,18 @@ public class StructureViewTests : IDisposable
 
         sphere.Size = new Vector3(4f, 4f, 4f);
         Assert.Equal(2f, sphereCollider.radius);
+        // Standing on its bottom pivot, the mesh and its collider both span 0..4 up (the mesh was
+        // offset by half the pivot, to -1..3).
+        sphere.SetPivot(Pivot.Bottom);
+        Assert.True(sphereCollider.center == new Vector3(0f, 2f, 0f));
+        Assert.True(MeshBounds(view) == (new Vector3(-2f, 0f, -2f), new Vector3(2f, 4f, 2f)));
 
         sphere.Hemisphere = 0.5f;
         var box = (BoxCollider)view.partColliders.Single();
         Assert.True(box.enabled && !sphereCollider.enabled);
         Assert.Equal(new Vector3(4f, 2f, 4f), box.size);
-        Assert.True(MeshBounds(view) == (new Vector3(-2f, -1f, -2f), new Vector3(2f, 1f, 2f)));
+        Assert.True(box.center == new Vector3(0f, 2f, 0f));
+        Assert.True(MeshBounds(view) == (new Vector3(-2f, 1f, -2f), new Vector3(2f, 3f, 2f)));
     }
 
     [Fact]

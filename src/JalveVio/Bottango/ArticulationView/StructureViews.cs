@@ -92,7 +92,7 @@ namespace JalveVio.Bottango.ArticulationView
 
 
             //respect pivot
-            modelParent.transform.localPosition = pivot/2f;
+            modelParent.transform.localPosition = pivot;
 
             // Past a quarter hemisphere cut, the shape is too flat for a sphere collider, so a box
             // is used. Its height is diameter*(1-hemisphere); for example radius 1 and hemisphere
