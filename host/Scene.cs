@@ -33,6 +33,7 @@ public static class Scene
         new GameObject("AnimationManager", typeof(AnimationManager));
         new GameObject("MovementManager", typeof(MovementManager));
         hardwareMenu = LoadHardwareMenu();
+        Timeline.Load();
     }
 
     /// <summary>

@@ -8,6 +8,13 @@ public class SelectionSet
 {
     private List<ISelectable> currentSelection = new List<ISelectable>();
 
+    public IReadOnlyList<ISelectable> CurrentSelection => currentSelection;
+
+    public void SetSelection(List<ISelectable> selectables)
+    {
+        currentSelection = new List<ISelectable>(selectables);
+    }
+
     public void RemoveFromSelection(List<ISelectable> selectables)
     {
         currentSelection.RemoveAll(selectables.Contains);

@@ -1,6 +1,7 @@
 // Stand-in for the game engine's UI.Graphic: a UI object drawn from a mesh. Setting its vertices
 // dirty has the mesh rebuilt through OnPopulateMesh at the end of the frame, as the engine's canvas
-// update does; the stand-in keeps the last built mesh in `mesh` (it draws nothing).
+// update does, then has the object's mesh effects change it; the stand-in keeps the last built
+// mesh in `mesh` (it draws nothing).
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -48,6 +49,10 @@ namespace UnityEngine.UI
             if (this != null && isActiveAndEnabled)
             {
                 OnPopulateMesh(mesh);
+                foreach (BaseMeshEffect effect in gameObject.GetComponents<BaseMeshEffect>())
+                {
+                    effect.ModifyMesh(mesh);
+                }
             }
         }
     }

@@ -25,6 +25,16 @@ namespace UnityEngine.UI
             this.indices.AddRange(indices);
         }
 
+        public void PopulateUIVertex(ref UIVertex vertex, int i)
+        {
+            vertex = vertices[i];
+        }
+
+        public void SetUIVertex(UIVertex vertex, int i)
+        {
+            vertices[i] = vertex;
+        }
+
         /// <summary>
         /// Gives the mesh as a list of triangles: three vertices for each triangle, in index order.
         /// </summary>

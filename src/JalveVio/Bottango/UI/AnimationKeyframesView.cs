@@ -1,11 +1,157 @@
+using System.Collections.Generic;
+using System.Linq;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Core.Events;
 using UnityEngine;
 
 namespace JalveVio.Bottango.UI
 {
     /// <summary>
-    /// The keyframes area of the animation view, which holds a combined keyframe view per track.
+    /// The keyframes area of the animation view: a combined keyframe row per track of the selected
+    /// clip, made from the template for the track's kind when the clip or its tracks change, and
+    /// the data each row reads (the keyframes and selection at each frame of its track).
     /// </summary>
-    public class AnimationKeyframesView : MonoBehaviour
+    public class AnimationKeyframesView : MonoBehaviour, IConsolodatedTrackKeyframesViewDataProvider, IEventResponder
     {
+        [SerializeField] protected ConsolidatedTrackKeyframesView rowTemplate;
+        [SerializeField] protected ConsolidatedTrackKeyframesView onOffRowTemplate;
+        [SerializeField] protected ConsolidatedTrackKeyframesView mediaRowTemplate;
+        [SerializeField] protected ConsolidatedTrackKeyframesView colorRowTemplate;
+        [SerializeField] protected Transform rowParent;
+        [SerializeField] protected float rowHeight;
+
+        protected Dictionary<ConsolidatedTrackKeyframesView, BotAnimationTrack> rows = new Dictionary<ConsolidatedTrackKeyframesView, BotAnimationTrack>();
+        private BotAnimationClip shownClip;
+        private List<BotAnimationTrack> shownTracks = new List<BotAnimationTrack>();
+
+        private void Awake()
+        {
+            EventsManager.Instance.RegisterResponder(this, true);
+        }
+
+        private void OnDestroy()
+        {
+            if (EventsManager.Instance != null)
+            {
+                EventsManager.Instance.RegisterResponder(this, false);
+            }
+        }
+
+        private void Update()
+        {
+            BotAnimationClip clip = AnimationManager.Instance.selectedAnimationClip;
+            if (clip != shownClip || (clip != null && !clip.animationTracks.SequenceEqual(shownTracks)))
+            {
+                RebuildRows(clip);
+            }
+        }
+
+        public void HandleEvent(BaseEvent baseEvent)
+        {
+            if (baseEvent is UIEvent_AnimationKeyframesAddedToTrack || baseEvent is UIEvent_AnimationKeyframesRemovedFromTrack || baseEvent is UIEvent_AnimationKeyframesChanged)
+            {
+                foreach (ConsolidatedTrackKeyframesView row in rows.Keys)
+                {
+                    row.SetDirty();
+                }
+            }
+        }
+
+        private void RebuildRows(BotAnimationClip clip)
+        {
+            foreach (ConsolidatedTrackKeyframesView row in rows.Keys)
+            {
+                row.Dispose();
+                Destroy(row.gameObject);
+            }
+            rows.Clear();
+            shownClip = clip;
+            shownTracks = clip == null ? new List<BotAnimationTrack>() : clip.animationTracks.ToList();
+            foreach (BotAnimationTrack track in shownTracks)
+            {
+                ConsolidatedTrackKeyframesView template = TemplateForTrack(track);
+                if (template == null)
+                {
+                    continue;
+                }
+                ConsolidatedTrackKeyframesView row = Instantiate(template, rowParent);
+                row.gameObject.SetActive(true);
+                row.SetYPos(-rows.Count * rowHeight);
+                rows[row] = track;
+                RowCreated(row, track);
+                row.SetDataProvider(this);
+            }
+        }
+
+        protected virtual ConsolidatedTrackKeyframesView TemplateForTrack(BotAnimationTrack track)
+        {
+            if (track is OnOffAnimationTrack)
+                return onOffRowTemplate;
+            if (track is MediaAnimationTrack)
+                return mediaRowTemplate;
+            if (track.animatable is ColorLight)
+                return colorRowTemplate;
+            return rowTemplate;
+        }
+
+        protected virtual void RowCreated(ConsolidatedTrackKeyframesView row, BotAnimationTrack track)
+        {
+        }
+
+        #region IConsolodatedTrackKeyframesViewDataProvider
+
+        public int GetFrameDurration()
+        {
+            return shownClip.durationInFrames;
+        }
+
+        /// <summary>
+        /// One slot a frame, the clip's last frame included; a frame where several of the track's
+        /// dimensions have a key shows the first.
+        /// </summary>
+        public IFrameContainer[] GetFrameContainersAtFrameIndexes(ConsolidatedTrackKeyframesView consolidatedView)
+        {
+            IFrameContainer[] frames = new IFrameContainer[shownClip.durationInFrames + 1];
+            foreach (BotKeyframe keyframe in rows[consolidatedView].GetAllKeyframes().Where(k => k.Frame < frames.Length))
+            {
+                frames[keyframe.Frame] ??= keyframe;
+            }
+            return frames;
+        }
+
+        public bool[] GetSelectedFramesAtFrameIndexes(ConsolidatedTrackKeyframesView consolidatedView)
+        {
+            bool[] selected = new bool[shownClip.durationInFrames + 1];
+            IReadOnlyList<ISelectable> selection = StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection;
+            foreach (BotKeyframe keyframe in rows[consolidatedView].GetAllKeyframes().Where(k => k.Frame < selected.Length && selection.Contains(k)))
+            {
+                selected[keyframe.Frame] = true;
+            }
+            return selected;
+        }
+
+        /// <summary>
+        /// A press on a keyframe makes it the selection.
+        /// </summary>
+        public void HandleTrackClickPointerDown(IFrameContainer selected)
+        {
+            StudioSelectionManager.Instance.KeyframeSelectionSet.SetSelection(new List<ISelectable> { selected as ISelectable });
+            foreach (ConsolidatedTrackKeyframesView row in rows.Keys)
+            {
+                row.SetSelectionOnlyDirty();
+            }
+        }
+
+        public List<ISelectable> GetSelectablesForFrame(ConsolidatedTrackKeyframesView consolidatedView, int frame)
+        {
+            return rows[consolidatedView].GetAllKeyframes().Where(k => k.Frame == frame).Cast<ISelectable>().ToList();
+        }
+
+        public List<BotAnimationTrack> GetAnimationTracksForFrameContainer(IFrameContainer frameContainer)
+        {
+            return new List<BotAnimationTrack> { (frameContainer as BotKeyframe).animationTrack };
+        }
+
+        #endregion
     }
 }

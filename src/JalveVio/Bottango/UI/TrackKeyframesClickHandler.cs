@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace JalveVio.Bottango.UI
 {
@@ -21,6 +22,31 @@ namespace JalveVio.Bottango.UI
         public void LockInteraction(bool locked)
         {
             interactionLocked = locked;
+        }
+
+        /// <summary>
+        /// A press on a keyframe selects it.
+        /// </summary>
+        public void HandlePointerDownOnFrame(IFrameContainer frame, PointerEventData eventData)
+        {
+            if (!interactionLocked)
+            {
+                view.dataProvider.HandleTrackClickPointerDown(frame);
+            }
+        }
+
+        // Dragging keyframes goes to KeyframeDragHandler, which comes into the build with the
+        // player (issue 8's drag job).
+        public void OnBeginDrag(PointerEventData eventData)
+        {
+        }
+
+        public void OnDrag(PointerEventData eventData)
+        {
+        }
+
+        public void OnEndDrag(PointerEventData eventData)
+        {
         }
 
         public void Dispose()

@@ -1,0 +1,27 @@
+using JalveVio.Bottango.Articulation;
+using UnityEngine;
+
+namespace JalveVio.Bottango.UI
+{
+    /// <summary>
+    /// The graph view of the keyframes area: a graph row for each movement track that can be graphed, its
+    /// keys and lines placed by value between graphPadding and the row's height less graphPadding.
+    /// </summary>
+    public class AnimationKeyframesView_Graph : AnimationKeyframesView
+    {
+        [SerializeField] private ConsolidatedGraphTrackKeyframesView graphRowTemplate;
+        [SerializeField] private float graphPadding;
+
+        protected override ConsolidatedTrackKeyframesView TemplateForTrack(BotAnimationTrack track)
+        {
+            return track is MovementAnimationTrack && track.IsGraphable() ? graphRowTemplate : null;
+        }
+
+        protected override void RowCreated(ConsolidatedTrackKeyframesView row, BotAnimationTrack track)
+        {
+            ConsolidatedGraphTrackKeyframesView graphRow = row as ConsolidatedGraphTrackKeyframesView;
+            graphRow.track = track;
+            graphRow.UpdateYMinMax(new Vector2(graphPadding, rowHeight - graphPadding));
+        }
+    }
+}
