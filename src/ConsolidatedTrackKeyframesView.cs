@@ -121,6 +121,7 @@ public class ConsolidatedTrackKeyframesView : UIBehaviour
         }
         else if (keyframePositionOnlyDirty)
         {
+            keyframes = dataProvider.GetFrameContainersAtFrameIndexes(this);
             selected = dataProvider.GetSelectedFramesAtFrameIndexes(this);
             imageBuilder.SetDirty();
             RebuildOthers();

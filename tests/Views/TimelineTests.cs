@@ -45,6 +45,13 @@ public class TimelineTests : IDisposable
         return vertices;
     }
 
+    private static List<UIVertex> Quads(Graphic graphic)
+    {
+        List<UIVertex> triangles = new List<UIVertex>();
+        graphic.mesh.GetUIVertexStream(triangles);
+        return triangles;
+    }
+
     [Fact]
     public void GraphLinesFollowTheBezierBetweenKeysAndFlagWhatIsTooFast()
     {
@@ -65,7 +72,8 @@ public class TimelineTests : IDisposable
     public void OnOffRowDrawsEachKeyInItsOnOrOffLook()
     {
         OnOffAnimationTrack track = Track<OnOffAnimationTrack>(new OnOffEvent("Lamp", "lamp"));
-        track.AddKeyframes(new List<BotKeyframe> { new OnOffKeyframe(track, 0, false), new OnOffKeyframe(track, 45, true) });
+        OnOffKeyframe on = new OnOffKeyframe(track, 45, true);
+        track.AddKeyframes(new List<BotKeyframe> { new OnOffKeyframe(track, 0, false), on });
         AnimationManager.Instance.SelectAnimationClip(clip);
         List<UIVertex> triangles = Mesh<ConsolidatedOnOffTrackKeyframesImageBuilder>();
         // An 18 wide quad centred on each key's x at the row's bottom: frame 0 from the off
@@ -73,6 +81,11 @@ public class TimelineTests : IDisposable
         Assert.Equal(12, triangles.Count);
         Assert.Equal(new[] { (-459f, -20f, 0.5f), (-441f, -2f, 0.75f), (-9f, -20f, 0f), (9f, -2f, 0.25f) },
             new[] { 0, 1, 6, 7 }.Select(i => (triangles[i].position.x, triangles[i].position.y, triangles[i].uv0.x)));
+
+        // A position-only refresh after the key moves to frame 60 redraws it there.
+        track.MoveKeyframe(on, 60);
+        UnityEngine.Object.FindObjectsOfType<ConsolidatedTrackKeyframesView>().Single(r => r.imageBuilder is ConsolidatedOnOffTrackKeyframesImageBuilder).SetPositionOnlyDirty();
+        Mesh<ConsolidatedOnOffTrackKeyframesImageBuilder>(g => g.mesh.currentVertCount == 8 && Quads(g)[6].position.x == 141f);
     }
 
     [Fact]
