@@ -31,7 +31,8 @@ public class TimelineTests : IDisposable
     }
 
     /// <summary>
-    /// Selects the clip and runs frames until the graphic of the given kind has a mesh.
+    /// Runs frames until a graphic of the given kind (and, if given, which) has a mesh; gives it
+    /// as triangles.
     /// </summary>
     private static List<UIVertex> Mesh<T>(Func<T, bool> which = null) where T : Graphic
     {
