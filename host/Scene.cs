@@ -30,7 +30,9 @@ public static class Scene
         new GameObject("HardwareArduinoLoader", typeof(HardwareArduinoLoader));
         new GameObject("StudioSelectionManager", typeof(StudioSelectionManager));
         new GameObject("PartDepot", typeof(PartDepot));
+        new GameObject("EventsDispatcherManager", typeof(EventsDispatcherManager));
         new GameObject("AnimationManager", typeof(AnimationManager));
+        new GameObject("ControlSchemeManager", typeof(ControlSchemeManager));
         new GameObject("MovementManager", typeof(MovementManager));
         hardwareMenu = LoadHardwareMenu();
     }

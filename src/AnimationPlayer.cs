@@ -914,7 +914,7 @@ public class AnimationPlayer : IEventResponder
             if(postRecordAreaCurves!=null && playtime >= (float)RecordAreaEnd / playExcecutedClip.FPS)
             {
                 //add in the post record area curves
-                MovementManager.MovementSequence postCurveSequence = new MovementManager.MovementSequence(postRecordAreaCurves);
+                MovementManager.MovementSequence postCurveSequence = new MovementManager.MovementSequence(postRecordAreaCurves, null, null, 0L);
                 MovementManager.Instance.Move(postCurveSequence, MovementManager.MergeType.MergeNewCurvesIntoExistingSequence);
                 postRecordAreaCurves = null;
             }

@@ -306,7 +306,7 @@ public class AnimationRecorder
                         if (movementCurve.GetStartTimeInSeconds() < endTime && (movementCurve.GetStartTimeInSeconds() + movementCurve.GetDurrationInSeconds()) > endTime)
                         {
                             //this curve is part of what WILL be recorded, and it has one foot in starting before, and another leaking beyond. Only the portion before will be kept, so we need to trim it
-                            movementCurve.Trim(movementCurve.GetStartTimeInSeconds(), endTime);
+                            movementCurve.Trim(movementCurve.GetStartTimeInSeconds(), endTime, true);
                             movementCurvesToLoadKeyframesFor.Add(movementCurve);
                         }
                         else if ((movementCurve.GetStartTimeInSeconds() + movementCurve.GetDurrationInSeconds()) <= endTime)
@@ -350,7 +350,7 @@ public class AnimationRecorder
                 //get the segment that exists at the start of this time
                 if (movementCurve.FallsInRange(0, workAreaEndTimeInSeconds))
                 {
-                    movementCurve.Trim(0, workAreaEndTimeInSeconds);
+                    movementCurve.Trim(0, workAreaEndTimeInSeconds, true);
                     movementCurvesTrimmedForWorkArea.Add(movementCurve);
                 }
             }

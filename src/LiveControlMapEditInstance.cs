@@ -333,7 +333,7 @@ public class LiveControlMapEditInstance
             practiceRecorder = new AnimationRecorder(rebindingControlMap, ControlSchemeManager.Instance.activeControlScheme);
         }
         // The map is readied for recording before the jog moves parts toward its input.
-        rebindingControlMap.InitializeForRecordingWillBegin();
+        rebindingControlMap.InitializeForRecordingWillBegin(null);
         JogToInput();
 
         EventsManager.Instance.SendEvent(new UIEvent_ControlMapEditingBegan());

@@ -1,9 +1,12 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 /// <summary>
-/// Holds the project's media effectors and plays the short previews of scrubbing.
+/// Holds the project's media effectors, plays the short previews of scrubbing, lends microphone
+/// audio to live inputs and exports what a microphone recorded.
 /// </summary>
 public class MediaManager : MonoBehaviour
 {
@@ -70,5 +73,89 @@ public class MediaManager : MonoBehaviour
         yield return new WaitForSeconds(scrubPreviewDuration);
         effector.Pause();
         scrubPreviews.Remove(effector);
+    }
+
+    /// <summary>
+    /// How long a microphone records when the recording's length is not known, in seconds.
+    /// </summary>
+    const int defaultMicrophoneRecordingLength = 60;
+
+    /// <summary>
+    /// The playing source of each microphone checked out, and the clients holding it.
+    /// </summary>
+    private Dictionary<string, AudioSource> microphoneSources = new Dictionary<string, AudioSource>();
+    private Dictionary<IMicrophoneCheckOutClient, string> microphoneCheckouts = new Dictionary<IMicrophoneCheckOutClient, string>();
+
+    /// <summary>
+    /// The audio the last microphone checked out recorded.
+    /// </summary>
+    private AudioClip recordedAudioClip;
+
+    /// <summary>
+    /// Starts the microphone recording (for the expected time, and a second more) on its first
+    /// checkout; later clients share its source.
+    /// </summary>
+    public AudioSource GetAudioSourceForMicrophone(string deviceName, IMicrophoneCheckOutClient client, float? expectedRecordingTime)
+    {
+        if (!microphoneSources.TryGetValue(deviceName, out AudioSource source))
+        {
+            source = new GameObject("Microphone " + deviceName).AddComponent<AudioSource>();
+            int length = expectedRecordingTime.HasValue ? Mathf.CeilToInt(Mathf.Max(expectedRecordingTime.Value, 0f)) + 1 : defaultMicrophoneRecordingLength;
+            source.clip = Microphone.Start(deviceName, false, length, 44100);
+            source.Play();
+            microphoneSources[deviceName] = source;
+            recordedAudioClip = source.clip;
+        }
+        microphoneCheckouts[client] = deviceName;
+        return source;
+    }
+
+    /// <summary>
+    /// The microphone stops when its last client returns it; its recording is kept for export.
+    /// </summary>
+    public void ReturnMicrophoneCheckout(IMicrophoneCheckOutClient client)
+    {
+        if (!microphoneCheckouts.TryGetValue(client, out string deviceName))
+        {
+            return;
+        }
+        microphoneCheckouts.Remove(client);
+        if (!microphoneCheckouts.ContainsValue(deviceName))
+        {
+            Microphone.End(deviceName);
+            Destroy(microphoneSources[deviceName].gameObject);
+            microphoneSources.Remove(deviceName);
+        }
+    }
+
+    /// <summary>
+    /// Writes the first duration seconds of the microphone recording, which began at the clip's
+    /// playtime start, to a 16-bit WAV file in the recordings folder.
+    /// </summary>
+    public void ExportRecordedAudioClip(float start, float duration)
+    {
+        int frames = Mathf.Min(Mathf.RoundToInt(duration * recordedAudioClip.frequency), recordedAudioClip.samples);
+        float[] data = new float[frames * recordedAudioClip.channels];
+        recordedAudioClip.GetData(data, 0);
+        string folder = Path.Combine(Application.persistentDataPath, "Recordings");
+        Directory.CreateDirectory(folder);
+        using BinaryWriter writer = new BinaryWriter(File.Create(Path.Combine(folder, "Recording at " + start.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + "s.wav")));
+        int blockAlign = recordedAudioClip.channels * 2;
+        writer.Write("RIFF".ToCharArray());
+        writer.Write(36 + data.Length * 2);
+        writer.Write("WAVEfmt ".ToCharArray());
+        writer.Write(16);
+        writer.Write((short)1);
+        writer.Write((short)recordedAudioClip.channels);
+        writer.Write(recordedAudioClip.frequency);
+        writer.Write(recordedAudioClip.frequency * blockAlign);
+        writer.Write((short)blockAlign);
+        writer.Write((short)16);
+        writer.Write("data".ToCharArray());
+        writer.Write(data.Length * 2);
+        foreach (float sample in data)
+        {
+            writer.Write((short)Mathf.RoundToInt(Mathf.Clamp(sample, -1f, 1f) * short.MaxValue));
+        }
     }
 }

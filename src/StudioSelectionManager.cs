@@ -22,4 +22,5 @@ public class StudioSelectionManager : MonoBehaviour
 
     public SelectionSet KeyframeSelectionSet { get; } = new SelectionSet();
     public SelectionSet AnimationMakerSelectionSet { get; } = new SelectionSet();
+    public SelectionSet PartSelectionSet { get; } = new SelectionSet();
 }

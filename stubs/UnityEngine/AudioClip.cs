@@ -28,6 +28,20 @@ namespace UnityEngine
             return true;
         }
 
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            return new AudioClip { name = name, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
+        }
+
+        /// <summary>
+        /// Writes interleaved samples into the clip from the sample frame offsetSamples on.
+        /// </summary>
+        public bool SetData(float[] data, int offsetSamples)
+        {
+            Array.Copy(data, 0, this.data, offsetSamples * channels, Math.Min(data.Length, this.data.Length - offsetSamples * channels));
+            return true;
+        }
+
         public static AudioClip FromWavFile(string path)
         {
             using BinaryReader reader = new BinaryReader(File.OpenRead(path));

@@ -59,6 +59,26 @@ namespace UnityEngine
             playing = false;
         }
 
+        /// <summary>
+        /// Fills samples with the channel's last samples played, up to the play position.
+        /// </summary>
+        public void GetOutputData(float[] samples, int channel)
+        {
+            System.Array.Clear(samples, 0, samples.Length);
+            if (clip == null || !isPlaying)
+            {
+                return;
+            }
+            int end = Mathf.Min((int)(time * clip.frequency), clip.samples);
+            int start = Mathf.Max(0, end - samples.Length);
+            float[] frames = new float[(end - start) * clip.channels];
+            clip.GetData(frames, start);
+            for (int i = 0; i < end - start; i++)
+            {
+                samples[samples.Length - (end - start) + i] = frames[i * clip.channels + channel % clip.channels];
+            }
+        }
+
         private void ReachEnd()
         {
             if (playing && position + Time.time - positionSetAt >= clip.length)

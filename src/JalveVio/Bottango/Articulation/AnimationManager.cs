@@ -1,9 +1,12 @@
+using System.Collections.Generic;
+using JalveVio.Bottango.UI;
+using JalveVio.Core.Events;
 using UnityEngine;
 
 namespace JalveVio.Bottango.Articulation
 {
     /// <summary>
-    /// Holds the animation clip being edited and the frame selected on it.
+    /// Holds the animation clip being edited and the player that plays, scrubs and records it.
     /// </summary>
     public class AnimationManager : MonoBehaviour
     {
@@ -22,17 +25,47 @@ namespace JalveVio.Bottango.Articulation
         }
         #endregion
 
+        public List<BotAnimationClip> animationClips = new List<BotAnimationClip>();
         public BotAnimationClip selectedAnimationClip { get; private set; }
-        public int SelectedFrame { get; private set; }
+        public AnimationPlayer animationPlayer = new AnimationPlayer();
+
+        public int SelectedFrame
+        {
+            get
+            {
+                return animationPlayer.selectedFrame;
+            }
+        }
+
+        void Start()
+        {
+            animationPlayer.Init();
+        }
+
+        void LateUpdate()
+        {
+            animationPlayer.LateUpdate();
+        }
+
+        void OnDestroy()
+        {
+            animationPlayer.Clear();
+        }
 
         /// <summary>
-        /// Selects the clip at the given playtime, or at its start. Playing or recording it on
-        /// selection comes with the player.
+        /// Selects the clip (pausing what plays) and jogs to the given playtime, or to its start;
+        /// play or record starts once the jog is done when asked.
         /// </summary>
-        public void SelectAnimationClip(BotAnimationClip clip, float? playtime = null)
+        public void SelectAnimationClip(BotAnimationClip clip, float? playtime = null, bool play = false, bool record = false)
         {
             selectedAnimationClip = clip;
-            SelectedFrame = AnimationTimeUtils.PlaytimeToFrame(playtime.GetValueOrDefault());
+            EventsManager.Instance.SendEvent(new UIEvent_BotAnimationClipSelected());
+            UIEvent_AttemptSetPlaytime setPlaytime = new UIEvent_AttemptSetPlaytime(playtime.GetValueOrDefault(), false);
+            setPlaytime.playOnComplete = play;
+            setPlaytime.recordOnComplete = record;
+            // Only a set-playtime event of this kind starts play or record after its jog.
+            setPlaytime.isAPICalled = play || record;
+            EventsManager.Instance.SendEvent(setPlaytime);
         }
     }
 }

@@ -10,6 +10,7 @@ namespace JalveVio.Bottango.Articulation
     /// </summary>
     public class BotAnimationClip
     {
+        public string name;
         public int FPS { get; private set; }
         public int durationInFrames;
         public int workAreaStart;

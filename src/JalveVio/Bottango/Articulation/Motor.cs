@@ -56,11 +56,13 @@ namespace JalveVio.Bottango.Articulation
         }
 
         /// <summary>
-        /// The live-control maps come with the live-control issue.
+        /// A movement map drives the motor live.
         /// </summary>
         public ILiveControlMap CreateNewControlMap()
         {
-            return null;
+            ControlMap_Movement map = new ControlMap_Movement();
+            map.InitAsNew(this);
+            return map;
         }
 
         public override string GetSerialIdentifier()

@@ -28,11 +28,13 @@ namespace JalveVio.Bottango.Articulation
         }
 
         /// <summary>
-        /// The live-control maps come with the live-control issue.
+        /// An on/off map drives the event live.
         /// </summary>
         public ILiveControlMap CreateNewControlMap()
         {
-            return null;
+            ControlMap_OnOff map = new ControlMap_OnOff();
+            map.InitAsNew(this);
+            return map;
         }
 
         public override string GetSerialIdentifier()

@@ -30,11 +30,13 @@ namespace JalveVio.Bottango.Articulation
         }
 
         /// <summary>
-        /// The live-control maps come with the live-control issue.
+        /// A dimensional map: one movement sub map for each target pose.
         /// </summary>
         public ILiveControlMap CreateNewControlMap()
         {
-            return null;
+            ControlMap_DimensionalMovement map = new ControlMap_DimensionalMovement();
+            map.InitAsNew(this);
+            return map;
         }
 
         public int GetNumberOfTotalDimensions()

@@ -28,11 +28,13 @@ namespace JalveVio.Bottango.Articulation
         }
 
         /// <summary>
-        /// The live-control maps come with the live-control issue.
+        /// A trigger map fires the event live.
         /// </summary>
         public ILiveControlMap CreateNewControlMap()
         {
-            return null;
+            ControlMap_Trigger map = new ControlMap_Trigger();
+            map.InitAsNew(this);
+            return map;
         }
 
         public override string GetSerialIdentifier()

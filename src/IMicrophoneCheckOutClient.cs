@@ -1,0 +1,6 @@
+/// <summary>
+/// Something that checks a microphone's audio source out of MediaManager and returns it when done.
+/// </summary>
+public interface IMicrophoneCheckOutClient
+{
+}
