@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BotTangoSerial;
+using JalveVio.Bottango.Articulation;
+using JalveVio.Bottango.UI;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// A 30 fps clip of 60 frames with a motor, an on/off, a trigger and an audio track, played by the
+/// program's player on the view and a connected test board.
+/// </summary>
+[Collection("Engine")]
+public class PlayTests : IDisposable
+{
+    private readonly RunningStudio studio = new RunningStudio();
+    private readonly BotAnimationClip clip = new BotAnimationClip(30, 60) { name = "Wave" };
+    private readonly Motor motor = new Motor("Jaw", 9, 1000, 2000, 1000, 1500);
+    private readonly MotorView view = new GameObject("Jaw", typeof(MotorView)).GetComponent<MotorView>();
+    private readonly OnOffEvent lamp = new OnOffEvent("Lamp", "lamp");
+    private readonly TriggerEvent pop = new TriggerEvent("Pop", "pop");
+    private readonly BotAudioEffector voice;
+    private TestBoard board;
+
+    private AnimationPlayer Player => AnimationManager.Instance.animationPlayer;
+
+    public PlayTests()
+    {
+        SerialTime.Now = 0;
+        motor.partView = view;
+        PartDepot.Instance.parts.AddRange(new Part[] { motor, lamp, pop });
+        AudioSource source = new GameObject("voice").AddComponent<AudioSource>();
+        source.clip = AudioClip.Create("voice", 8000, 1, 8000, false);
+        voice = new BotAudioEffector(source, new MediaPath("voice.wav"));
+        MediaManager.Instance.mediaEffectors.Add(voice);
+
+        Track(motor, t => new List<BotKeyframe> { new MovementKeyframe(t, 0, 0f, true), new MovementKeyframe(t, 60, 1f, true) });
+        Track(lamp, t => new List<BotKeyframe> { new OnOffKeyframe(t, 0, false), new OnOffKeyframe(t, 40, true) });
+        Track(pop, t => new List<BotKeyframe> { new TriggerKeyframe(t, 45) });
+        Track(voice, t => new List<BotKeyframe> { new MediaKeyframe(t, 30, voice.length) });
+        AnimationManager.Instance.animationClips.Add(clip);
+        AnimationManager.Instance.SelectAnimationClip(clip);
+    }
+
+    private void Track(IAnimatable animatable, Func<BotAnimationTrack, List<BotKeyframe>> keyframes)
+    {
+        BotAnimationTrack track = animatable.CreateNewTrack(clip);
+        clip.AddTrack(track);
+        track.AddKeyframes(keyframes(track));
+    }
+
+    /// <summary>
+    /// Steps the clock by 20 ms frames until the condition holds.
+    /// </summary>
+    private void RunUntil(Func<bool> condition)
+    {
+        for (int i = 0; i < 500 && !condition(); i++)
+        {
+            SerialTime.Now += 20;
+            EngineLoop.Step(0.02f);
+        }
+        Assert.True(condition());
+    }
+
+    [Fact]
+    public void PlayJogsToWorkAreaStartThenPlaysToItsEndOnViewAndBoard()
+    {
+        SerialController controller = SerialCommsManager.Instance.GetDefaultController();
+        board = AnimationBoards.Synced(controller);
+        foreach (EffectorPart part in new EffectorPart[] { motor, lamp, pop })
+        {
+            part.RegisterWithSerialController(controller);
+            part.SetLive(true);
+        }
+        Player.WorkAreaStart = 15;
+
+        Player.StartPlay();
+        Assert.True(Player.PrePlayJogging);
+        Assert.Equal(15, Player.selectedFrame);
+        RunUntil(() => Player.Playing);
+        Assert.Equal(clip.GetTargetsForPlaytime(0.5f).OfType<MovementDriverTarget>().Single().targetMovement, view.movement, 2);
+
+        List<int> frames = new List<int>();
+        RunUntil(() =>
+        {
+            frames.Add(Player.selectedFrame);
+            return studio.Events.OfType<UIEvent_AnimationStoppedPlaying>().Any();
+        });
+        Assert.Equal(frames.OrderBy(f => f), frames);
+        Assert.Equal(1f, view.movement, 2);
+        Assert.True((lamp.GetAnimatableDriver().GetCurrentTarget() as OnOffDriverTarget).on);
+
+        // The curves go out in the order they start: the motor's, the lamp's at 40, the trigger at 45.
+        string motorCurve = board.WaitFor(raw => raw.StartsWith("sC,9,") && !raw.Contains(",0,0,0,0,0"));
+        board.WaitFor(raw => raw.StartsWith("sCO,lamp,"));
+        board.WaitFor(raw => raw.StartsWith("sCT,pop,"));
+        Assert.StartsWith("sC,9,", motorCurve);
+
+        // Looping restarts it; a pause stops it where it is.
+        clip.loop = true;
+        Player.StartPlay();
+        RunUntil(() => studio.Events.OfType<UIEvent_AnimationStoppedPlaying>().Count() == 2);
+        RunUntil(() => Player.Playing && Player.selectedFrame > 40);
+        Player.RequestPause();
+        int pausedAt = Player.selectedFrame;
+        Assert.False(Player.Playing);
+        SerialTime.Now += 500;
+        EngineLoop.Step(0.02f);
+        Assert.InRange(Player.selectedFrame, pausedAt - 1, pausedAt + 1);
+    }
+
+    public void Dispose()
+    {
+        SerialTime._time = new SystemTimeProvider();
+        studio.Dispose();
+        board?.Dispose();
+    }
+}
