@@ -28,6 +28,7 @@ public class PlayTests : IDisposable
     public PlayTests()
     {
         SerialTime.Now = 0;
+        EngineLoop.Step(0.02f);
         motor.partView = view;
         PartDepot.Instance.parts.AddRange(new Part[] { motor, lamp, pop });
         AudioSource source = new GameObject("voice").AddComponent<AudioSource>();
@@ -108,6 +109,43 @@ public class PlayTests : IDisposable
         SerialTime.Now += 500;
         EngineLoop.Step(0.02f);
         Assert.InRange(Player.selectedFrame, pausedAt - 1, pausedAt + 1);
+    }
+
+    [Fact]
+    public void SetPlaytimeJogsAtOnceWithoutDriverAndPreviewsAudio()
+    {
+        UIEvent_AttemptSetPlaytime seek = new UIEvent_AttemptSetPlaytime(1.2f, false) { playAudioPreview = true };
+        JalveVio.Core.Events.EventsManager.Instance.SendEvent(seek);
+
+        Assert.Equal(36, Player.selectedFrame);
+        Assert.Equal(clip.GetTargetsForPlaytime(1.2f).OfType<MovementDriverTarget>().Single().targetMovement, view.movement, 3);
+        Assert.True(voice.IsPlaying());
+        Assert.Equal(0.2f, voice.GetAudioSource().time, 2);
+    }
+
+    [Fact]
+    public void SetPlaytimeWithDriverLocksScrubUntilJoggedThenPlaysWhenAsked()
+    {
+        SerialController controller = SerialCommsManager.Instance.GetDefaultController();
+        board = AnimationBoards.Synced(controller);
+        motor.RegisterWithSerialController(controller);
+        motor.SetLive(true);
+
+        // A click on the timeline at 1.5 s.
+        int locksEnded = studio.Events.OfType<UIEvent_ScrubLockEnded>().Count();
+        JalveVio.Core.Events.EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(1.5f, true));
+        JalveVio.Core.Events.EventsManager.Instance.SendEvent(new UIEvent_ScrubDragEnded());
+        UIEvent_ScrubLock scrubLock = studio.Events.OfType<UIEvent_ScrubLock>().Single();
+        Assert.Equal((0, 45), (scrubLock.previousFrame, scrubLock.selectedFrame));
+        Assert.NotEqual(0.84f, view.movement, 2);
+        RunUntil(() => studio.Events.OfType<UIEvent_ScrubLockEnded>().Count() > locksEnded);
+        Assert.Equal(clip.GetTargetsForPlaytime(1.5f).OfType<MovementDriverTarget>().Single().targetMovement, view.movement, 2);
+
+        // Asked as the API asks: play once the jog to 0.5 s is done.
+        JalveVio.Core.Events.EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(0.5f, true) { isAPICalled = true, playOnComplete = true });
+        Assert.False(Player.Playing);
+        RunUntil(() => Player.Playing);
+        Assert.Equal(15, studio.Events.OfType<UIEvent_ScrubLock>().Last().selectedFrame);
     }
 
     public void Dispose()

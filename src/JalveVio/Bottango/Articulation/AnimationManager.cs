@@ -60,12 +60,14 @@ namespace JalveVio.Bottango.Articulation
         {
             selectedAnimationClip = clip;
             EventsManager.Instance.SendEvent(new UIEvent_BotAnimationClipSelected());
-            UIEvent_AttemptSetPlaytime setPlaytime = new UIEvent_AttemptSetPlaytime(playtime.GetValueOrDefault(), false);
+            // Set as a click on the timeline sets it (a drag that ends at once); only an
+            // API-called set starts play or record after its jog.
+            UIEvent_AttemptSetPlaytime setPlaytime = new UIEvent_AttemptSetPlaytime(playtime.GetValueOrDefault(), true);
             setPlaytime.playOnComplete = play;
             setPlaytime.recordOnComplete = record;
-            // Only a set-playtime event of this kind starts play or record after its jog.
             setPlaytime.isAPICalled = play || record;
             EventsManager.Instance.SendEvent(setPlaytime);
+            EventsManager.Instance.SendEvent(new UIEvent_ScrubDragEnded());
         }
     }
 }
