@@ -28,6 +28,7 @@ public class PlayTests : IDisposable
     public PlayTests()
     {
         SerialTime.Now = 0;
+        ProjectDefaults.Instance.defaults.apiPort = Studio.Tests.Serial.TestBoard.FreePort();
         EngineLoop.Step(0.02f);
         motor.partView = view;
         PartDepot.Instance.parts.AddRange(new Part[] { motor, lamp, pop });
@@ -146,6 +147,31 @@ public class PlayTests : IDisposable
         Assert.False(Player.Playing);
         RunUntil(() => Player.Playing);
         Assert.Equal(15, studio.Events.OfType<UIEvent_ScrubLock>().Last().selectedFrame);
+    }
+
+    [Fact]
+    public void ApiRequestsOverTcpSelectSeekPlayAndRecord()
+    {
+        BotAnimationClip other = new BotAnimationClip(30, 30) { name = "Other" };
+        AnimationManager.Instance.animationClips.Add(other);
+        ControlSchemeManager.Instance.SetActiveControlScheme(ControlSchemeManager.Instance.CreateNewControlScheme());
+        using System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient("127.0.0.1", ProjectDefaults.Instance.defaults.apiPort);
+        System.IO.StreamWriter api = new System.IO.StreamWriter(client.GetStream()) { AutoFlush = true };
+        Assert.True(APIManager.Instance.ServerLive);
+
+        api.WriteLine("{\"clip\": \"Nope\", \"play\": true}");
+        api.WriteLine("{\"clip\": \"Other\"}");
+        RunUntil(() => AnimationManager.Instance.selectedAnimationClip == other);
+        Assert.False(Player.Playing || Player.PrePlayJogging);
+
+        api.WriteLine("{\"clip\": \"Wave\", \"time\": 1000}");
+        RunUntil(() => AnimationManager.Instance.selectedAnimationClip == clip && Player.selectedFrame == 30);
+        api.WriteLine("{\"play\": true}");
+        RunUntil(() => Player.Playing);
+        api.WriteLine("{\"play\": false}");
+        RunUntil(() => !Player.Playing);
+        api.WriteLine("{\"time\": 500, \"record\": true}");
+        RunUntil(() => Player.Recording && Player.Playing);
     }
 
     public void Dispose()
