@@ -16,17 +16,24 @@ public class SchemeTests : IDisposable
 {
     private readonly RunningStudio studio = new RunningStudio();
     private readonly Motor motor = new Motor("Jaw", 9, 1000, 2000, 1000, 1500);
+    private readonly MotorView view = new GameObject("Jaw", typeof(MotorView)).GetComponent<MotorView>();
+    private readonly OnOffEvent lamp = new OnOffEvent("Lamp", "lamp");
+    private readonly TriggerEvent pop = new TriggerEvent("Pop", "pop");
     private readonly InputDevice pad = new InputDevice("Gamepad1");
     private readonly AxisControl stickX;
+    private readonly ButtonControl south, east;
 
     private ControlSchemeManager Manager => ControlSchemeManager.Instance;
 
     public SchemeTests()
     {
         stickX = new AxisControl("leftStickX", "Left Stick X", pad, -1f, 1f);
-        pad.allControls.Add(stickX);
+        south = new ButtonControl("buttonSouth", "A", pad);
+        east = new ButtonControl("buttonEast", "B", pad);
+        pad.allControls.AddRange(new InputControl[] { stickX, south, east });
         InputSystem.AddDevice(pad);
-        PartDepot.Instance.parts.Add(motor);
+        motor.partView = view;
+        PartDepot.Instance.parts.AddRange(new Part[] { motor, lamp, pop });
         EngineLoop.Step(0.02f);
     }
 
@@ -35,10 +42,15 @@ public class SchemeTests : IDisposable
     /// </summary>
     private ILiveControlMap StickMap()
     {
-        ILiveControlMap map = motor.CreateNewControlMap();
+        return Map(motor, stickX);
+    }
+
+    private static ILiveControlMap Map(IAnimatable animatable, InputControl control)
+    {
+        ILiveControlMap map = animatable.CreateNewControlMap();
         ControlMapInputProvider_InputSystem provider = new ControlMapInputProvider_InputSystem();
         provider.Initialize();
-        provider.RecieveControl(stickX);
+        provider.RecieveControl(control);
         map.RecieveInputProvider(provider, 0);
         return map;
     }
@@ -46,6 +58,8 @@ public class SchemeTests : IDisposable
     [Fact]
     public void SchemesAreCreatedDuplicatedActivatedDeletedAndRestoredFromJson()
     {
+        // Maps keep their part by value here: the parts' own serialization is not in the build.
+        motor.partView = null;
         ControlScheme a = Manager.CreateNewControlScheme();
         a.RegisterControlMap(StickMap());
         a.blendInOut = true;
@@ -69,6 +83,42 @@ public class SchemeTests : IDisposable
         Assert.True(map.DeviceConnected);
         Assert.Equal("Left Stick X [Gamepad1]", map.GetBindingDisplayName(0));
         Assert.Equal(json, JsonConvert.SerializeObject(restored, settings));
+    }
+
+    [Fact]
+    public void PracticeDrivesMotorOnOffAndTriggerFromGamepadOnViewAndBoard()
+    {
+        BotTangoSerial.SerialController controller = SerialCommsManager.Instance.GetDefaultController();
+        TestBoard board = AnimationBoards.Synced(controller);
+        foreach (EffectorPart part in new EffectorPart[] { motor, lamp, pop })
+        {
+            part.RegisterWithSerialController(controller);
+            part.SetLive(true);
+        }
+        ControlScheme scheme = Manager.CreateNewControlScheme();
+        scheme.RegisterControlMap(StickMap());
+        scheme.RegisterControlMap(Map(lamp, south));
+        scheme.RegisterControlMap(Map(pop, east));
+        Manager.SetActiveControlScheme(scheme);
+        BotAnimationClip clip = new BotAnimationClip(30, 60);
+        AnimationManager.Instance.SelectAnimationClip(clip);
+
+        Manager.Practice();
+        stickX.value = 1f;
+        south.value = 1f;
+        RunningStudio.Until(() => view.movement == 1f);
+        Assert.True((lamp.GetAnimatableDriver().GetCurrentTarget() as OnOffDriverTarget).on);
+        board.WaitFor(raw => raw == "sCI,9,1000");
+        board.WaitFor(raw => raw.StartsWith("sCO,lamp,") && raw.EndsWith(",1"));
+
+        // Within the dead zone the stick is centred; a press of B fires the trigger.
+        stickX.value = 0.05f;
+        south.value = 0f;
+        east.value = 1f;
+        RunningStudio.Until(() => view.movement == 0.5f);
+        Assert.False((lamp.GetAnimatableDriver().GetCurrentTarget() as OnOffDriverTarget).on);
+        board.WaitFor(raw => raw.StartsWith("sCT,pop,"));
+        board.Dispose();
     }
 
     public void Dispose()
