@@ -121,6 +121,33 @@ public class SchemeTests : IDisposable
         board.Dispose();
     }
 
+    [Fact]
+    public void RecordFitsStickInputIntoKeyframesOnANewTrackAsOneUndoStep()
+    {
+        ControlScheme scheme = Manager.CreateNewControlScheme();
+        scheme.RegisterControlMap(StickMap());
+        Manager.SetActiveControlScheme(scheme);
+        BotAnimationClip clip = new BotAnimationClip(30, 30);
+        AnimationManager.Instance.SelectAnimationClip(clip);
+        AnimationPlayer player = AnimationManager.Instance.animationPlayer;
+
+        stickX.value = 1f;
+        player.StartRecord();
+        RunningStudio.Until(() => player.Playing);
+        RunningStudio.Until(() => player.selectedFrame >= 15);
+        stickX.value = -1f;
+        RunningStudio.Until(() => !player.Recording);
+
+        MovementAnimationTrack track = clip.GetAnimationTrackForAnimatable(motor) as MovementAnimationTrack;
+        List<MovementKeyframe> keys = track.GetAllKeyframes().Cast<MovementKeyframe>().ToList();
+        Assert.Equal(1f, keys.First().Movement, 2);
+        Assert.Equal(0f, keys.Last().Movement, 2);
+        Assert.True(keys.Count >= 2);
+
+        StudioUndo.Instance.Undo();
+        Assert.Null(clip.GetAnimationTrackForAnimatable(motor));
+    }
+
     public void Dispose()
     {
         InputSystem.RemoveDevice(pad);
