@@ -391,8 +391,8 @@ public class LiveControlMapEditInstance
             practiceRecorder = null;
         }
         // A new control whose input was already chosen is registered even when the session ends
-        // this way. If no input was chosen, the map is null and nothing is added.
-        if (registerOnComplete && rebindingControlMap != null)
+        // this way. If no input was chosen (no map yet, or still listening), nothing is added.
+        if (registerOnComplete && rebindingControlMap != null && editState != EditState.AutoBinding)
         {
             rebindingParentScheme.RegisterControlMap(rebindingControlMap);
             rebindingIsNew = false;

@@ -148,6 +148,34 @@ public class SchemeTests : IDisposable
         Assert.Null(clip.GetAnimationTrackForAnimatable(motor));
     }
 
+    [Fact]
+    public void AddControlBindsTheNextInputAndRegistersOnDoneButNotWhenCancelled()
+    {
+        ControlScheme scheme = Manager.CreateNewControlScheme();
+        Manager.SetActiveControlScheme(scheme);
+        AnimationManager.Instance.SelectAnimationClip(new BotAnimationClip(30, 30));
+
+        Manager.BeginAddControl(scheme);
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(motor);
+        Manager.editInstance.RunAutoDetect(pad);
+        EngineLoop.Step(0.02f);
+        stickX.value = 0.8f;
+        EngineLoop.Step(0.02f);
+        studio.Events.OfType<JalveVio.Bottango.UI.UIEvent_ShowHint>().Last().onButton();
+        ILiveControlMap map = scheme.GetControlMaps(true).Single();
+        Assert.Equal("Left Stick X [Gamepad1]", map.GetBindingDisplayName(0));
+        Assert.Null(Manager.editInstance);
+
+        // The motor is mapped now, so only the other parts are offered; listening is cancelled.
+        Manager.BeginAddControl(scheme);
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(motor);
+        Assert.Equal(LiveControlMapEditInstance.EditState.SelectAnimatable, Manager.editInstance.editState);
+        StudioSelectionManager.Instance.PartSelectionSet.SetSelection(lamp);
+        Manager.editInstance.RunAutoDetect(null);
+        studio.Events.OfType<JalveVio.Bottango.UI.UIEvent_ShowHint>().Last().onButton();
+        Assert.Same(map, scheme.GetControlMaps(true).Single());
+    }
+
     public void Dispose()
     {
         InputSystem.RemoveDevice(pad);
