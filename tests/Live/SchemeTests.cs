@@ -176,6 +176,27 @@ public class SchemeTests : IDisposable
         Assert.Same(map, scheme.GetControlMaps(true).Single());
     }
 
+    [Fact]
+    public void UnpluggingThePadDisconnectsItsMapsAndPluggingItBackRestoresTheirSettings()
+    {
+        ControlScheme scheme = Manager.CreateNewControlScheme();
+        ILiveControlMap map = StickMap();
+        scheme.RegisterControlMap(map);
+        ((StickMovementControlAxis_SerializedConfiguration)map.liveControlAxis.GetSerializedConfiguration()).inverted = true;
+        stickX.value = 1f;
+        Assert.Equal(0f, (map.GetTarget() as MovementDriverTarget).targetMovement, 3);
+
+        InputSystem.RemoveDevice(pad);
+        Assert.False(map.DeviceConnected);
+        Assert.Null(map.liveControlAxis);
+        Assert.Equal(0.5f, (map.GetTarget() as MovementDriverTarget).targetMovement);
+        InputSystem.AddDevice(pad);
+        Assert.True(map.DeviceConnected);
+        Assert.Equal(0f, (map.GetTarget() as MovementDriverTarget).targetMovement, 3);
+        // Bound, unplugged, plugged back.
+        Assert.Equal(3, studio.Events.OfType<JalveVio.Bottango.UI.UIEvent_ControlMapDeviceConnectionStateChanged>().Count(e => e.map == map));
+    }
+
     public void Dispose()
     {
         InputSystem.RemoveDevice(pad);
