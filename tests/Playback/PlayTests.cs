@@ -174,6 +174,21 @@ public class PlayTests : IDisposable
         RunUntil(() => Player.Recording && Player.Playing);
     }
 
+    [Fact]
+    public void WorkAndRecordAreasClampToTheClipAndKeepARecordFrame()
+    {
+        Player.WorkAreaStart = 80;
+        Player.WorkAreaEnd = 90;
+        Assert.Equal((59, 60), (Player.WorkAreaStart, Player.WorkAreaEnd));
+        Player.WorkAreaStart = 10;
+        Player.WorkAreaEnd = 50;
+        Player.RecordAreaStart = 5;
+        Player.RecordAreaEnd = 70;
+        Assert.Equal((10, 50), (Player.RecordAreaStart, Player.RecordAreaEnd));
+        Player.RecordAreaStart = 50;
+        Assert.Equal((49, 50), (Player.RecordAreaStart, Player.RecordAreaEnd));
+    }
+
     public void Dispose()
     {
         SerialTime._time = new SystemTimeProvider();
