@@ -146,6 +146,11 @@ public class ControlMapInputProvider_Audio : IControlMapInputProvider, IMicropho
 
     public void RecieveMediaPath(MediaPath mediaPath)
     {
+        if (checkedOutMicAudioSource != null)
+        {
+            MediaManager.Instance.ReturnMicrophoneCheckout(this);
+            checkedOutMicAudioSource = null;
+        }
         mediaEffector = MediaManager.Instance.GetMediaEffectorForPath(mediaPath);
         this.mediaPath = mediaPath;
         useMicrophone = false;
