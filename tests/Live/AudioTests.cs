@@ -66,6 +66,41 @@ public class AudioTests : IDisposable
         Microphone.Unplug("Mic");
     }
 
+    [Fact]
+    public void RecordingWithAMicrophoneDrivesTheMotorAndExportsTheAudio()
+    {
+        EngineLoop.Step(0.02f);
+        JalveVio.Bottango.Articulation.Motor motor = new JalveVio.Bottango.Articulation.Motor("Jaw", 9, 1000, 2000, 1000, 1500);
+        JalveVio.Bottango.Articulation.PartDepot.Instance.parts.Add(motor);
+        Microphone.Plug("Mic", Tone(3f));
+        ILiveControlMap map = motor.CreateNewControlMap();
+        ControlMapInputProvider_Audio provider = new ControlMapInputProvider_Audio();
+        provider.Initialize();
+        provider.RecieveMicrophone("Mic");
+        map.RecieveInputProvider(provider, 0);
+        ControlScheme scheme = ControlSchemeManager.Instance.CreateNewControlScheme();
+        scheme.RegisterControlMap(map);
+        ControlSchemeManager.Instance.SetActiveControlScheme(scheme);
+        JalveVio.Bottango.Articulation.BotAnimationClip clip = new JalveVio.Bottango.Articulation.BotAnimationClip(30, 15);
+        JalveVio.Bottango.Articulation.AnimationManager.Instance.SelectAnimationClip(clip);
+        string folder = System.IO.Path.Combine(Application.persistentDataPath, "Recordings");
+        if (System.IO.Directory.Exists(folder))
+        {
+            System.IO.Directory.Delete(folder, true);
+        }
+
+        AnimationPlayer player = JalveVio.Bottango.Articulation.AnimationManager.Instance.animationPlayer;
+        player.StartRecord();
+        RunningStudio.Until(() => player.Recording && player.Playing);
+        RunningStudio.Until(() => !player.Recording);
+
+        Assert.NotEmpty(clip.GetAnimationTrackForAnimatable(motor).GetAllKeyframes());
+        AudioClip exported = AudioClip.FromWavFile(System.IO.Path.Combine(folder, "Recording at 0s.wav"));
+        Assert.InRange(exported.length, 0.4f, 0.7f);
+        Assert.False(Microphone.IsRecording("Mic"));
+        Microphone.Unplug("Mic");
+    }
+
     public void Dispose()
     {
         studio.Dispose();
