@@ -31,7 +31,9 @@ public static class Scene
         new GameObject("HardwareArduinoLoader", typeof(HardwareArduinoLoader));
         new GameObject("StudioSelectionManager", typeof(StudioSelectionManager));
         LoadPartViews(new GameObject("PartDepot").AddComponent<PartDepot>());
+        new GameObject("EventsDispatcherManager", typeof(EventsDispatcherManager));
         new GameObject("AnimationManager", typeof(AnimationManager));
+        new GameObject("ControlSchemeManager", typeof(ControlSchemeManager));
         new GameObject("MovementManager", typeof(MovementManager));
         hardwareMenu = LoadHardwareMenu();
         Timeline.Load();
