@@ -16,6 +16,7 @@ using UnityEngine.UI;
 public static class Scene
 {
     public static HardwareMenu hardwareMenu;
+    public static PoseMixerPanel poseMixerPanel;
 
     public static void Load()
     {
@@ -35,6 +36,30 @@ public static class Scene
         new GameObject("ControlSchemeManager", typeof(ControlSchemeManager));
         new GameObject("MovementManager", typeof(MovementManager));
         hardwareMenu = LoadHardwareMenu();
+        poseMixerPanel = LoadPoseMixerPanel();
+    }
+
+    /// <summary>
+    /// The pose mixer's panel and its inactive row template: a slider, the pose's name in its
+    /// colour, the value, and a selection highlight with its Show and Hide states.
+    /// </summary>
+    private static PoseMixerPanel LoadPoseMixerPanel()
+    {
+        var panel = new GameObject("PoseMixerPanel").AddComponent<PoseMixerPanel>();
+        var row = Template<PoseMixerViewSubcell>(panel.gameObject, "PoseMixerViewSubcell");
+        Set(row, "slider", Child<Slider>(row.gameObject, "Slider"));
+        var name = Child<TextMeshProUGUI>(row.gameObject, "Name");
+        Set(row, "nameText", name);
+        Set(row, "valueText", Child<TextMeshProUGUI>(row.gameObject, "Value"));
+        var selection = Child<TweenedTransitionableObject>(row.gameObject, "Selection");
+        Child(selection.gameObject, "Show");
+        Child(selection.gameObject, "Hide");
+        Set(row, "selectionTween", selection);
+        var colorModifier = name.gameObject.AddComponent<ColorModifier>();
+        Set(colorModifier, "graphic", name);
+        Set(row, "colorModifiers", new List<ColorModifier> { colorModifier });
+        Set(panel, "subcellTemplate", row);
+        return panel;
     }
 
     /// <summary>

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 public class SelectionSet
 {
     private List<ISelectable> currentSelection = new List<ISelectable>();
+    private Dictionary<ISelectable, List<ISelectableView>> views = new Dictionary<ISelectable, List<ISelectableView>>();
 
     /// <summary>
     /// While set, the user is asked to pick one of indicated; the pick goes to onIndicatedSelect
@@ -44,12 +45,82 @@ public class SelectionSet
             }
             return;
         }
-        currentSelection = new List<ISelectable> { selectable };
+        Select(new List<ISelectable> { selectable });
+    }
+
+    public void AddToSelection(ISelectable selectable)
+    {
+        if (!currentSelection.Contains(selectable))
+        {
+            Select(new List<ISelectable>(currentSelection) { selectable });
+        }
+    }
+
+    public void RemoveFromSelection(ISelectable selectable)
+    {
+        RemoveFromSelection(new List<ISelectable> { selectable });
     }
 
     public void RemoveFromSelection(List<ISelectable> selectables)
     {
-        currentSelection.RemoveAll(selectables.Contains);
+        Select(currentSelection.FindAll(s => !selectables.Contains(s)));
+    }
+
+    public bool itemIsSelected(ISelectable selectable)
+    {
+        return currentSelection.Contains(selectable);
+    }
+
+    /// <summary>
+    /// The selected item when it is the only one, else null.
+    /// </summary>
+    public ISelectable GetSingleSelectedItemIfOnlySelected()
+    {
+        return currentSelection.Count == 1 ? currentSelection[0] : null;
+    }
+
+    public void RegisterSelectableView(ISelectable selectable, ISelectableView view)
+    {
+        if (!views.ContainsKey(selectable))
+        {
+            views[selectable] = new List<ISelectableView>();
+        }
+        views[selectable].Add(view);
+    }
+
+    public void DeregisterSelectableView(ISelectable selectable, ISelectableView view)
+    {
+        if (views.ContainsKey(selectable))
+        {
+            views[selectable].Remove(view);
+        }
+    }
+
+    /// <summary>
+    /// Makes the selection and tells the views of the items that joined or left it.
+    /// </summary>
+    private void Select(List<ISelectable> selection)
+    {
+        List<ISelectable> previous = currentSelection;
+        currentSelection = selection;
+        foreach (KeyValuePair<ISelectable, List<ISelectableView>> pair in views)
+        {
+            bool selected = selection.Contains(pair.Key);
+            if (selected != previous.Contains(pair.Key))
+            {
+                pair.Value.ForEach(v =>
+                {
+                    if (selected)
+                    {
+                        v.SetViewSelected();
+                    }
+                    else
+                    {
+                        v.SetViewUnselected();
+                    }
+                });
+            }
+        }
     }
 
     public void DeregisterSelectables(List<ISelectable> selectables)

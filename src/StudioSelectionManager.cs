@@ -23,4 +23,5 @@ public class StudioSelectionManager : MonoBehaviour
     public SelectionSet KeyframeSelectionSet { get; } = new SelectionSet();
     public SelectionSet AnimationMakerSelectionSet { get; } = new SelectionSet();
     public SelectionSet PartSelectionSet { get; } = new SelectionSet();
+    public SelectionSet BlendTargetSelectionSet { get; } = new SelectionSet();
 }

@@ -28,6 +28,28 @@ public class StudioUndo : MonoBehaviour
     private List<ICommandState> redoStack = new List<ICommandState>();
 
     /// <summary>
+    /// While a collapse is open, registered states gather here and become one step when it ends.
+    /// </summary>
+    private List<ICommandState> collapsing;
+    private string collapseName;
+
+    public void BeginCommandCollapse(string name)
+    {
+        collapsing = new List<ICommandState>();
+        collapseName = name;
+    }
+
+    public void EndCommandCollapse()
+    {
+        List<ICommandState> states = collapsing;
+        collapsing = null;
+        if (states.Count > 0)
+        {
+            RegisterCommandState(new MultipleCommandWrapper(states, collapseName));
+        }
+    }
+
+    /// <summary>
     /// A state whose before and after are the same changed nothing, so it is not kept. A new change
     /// drops what could be redone.
     /// </summary>
@@ -35,6 +57,11 @@ public class StudioUndo : MonoBehaviour
     {
         if (commandState.IsEquivilent())
         {
+            return;
+        }
+        if (collapsing != null)
+        {
+            collapsing.Add(commandState);
             return;
         }
         undoStack.Add(commandState);

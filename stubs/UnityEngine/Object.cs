@@ -149,6 +149,16 @@ namespace UnityEngine
                     {
                         value = mapped;
                     }
+                    else if (value is System.Collections.IList list && value.GetType().IsGenericType)
+                    {
+                        // A serialized list is copied, its references to the copied hierarchy mapped.
+                        var listCopy = (System.Collections.IList)Activator.CreateInstance(value.GetType());
+                        foreach (object item in list)
+                        {
+                            listCopy.Add(item != null && map.TryGetValue(item, out object mappedItem) ? mappedItem : item);
+                        }
+                        value = listCopy;
+                    }
                     field.SetValue(copy, value);
                 }
             }

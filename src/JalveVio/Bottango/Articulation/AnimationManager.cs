@@ -8,7 +8,7 @@ namespace JalveVio.Bottango.Articulation
     /// <summary>
     /// Holds the animation clip being edited and the player that plays, scrubs and records it.
     /// </summary>
-    public class AnimationManager : MonoBehaviour
+    public class AnimationManager : MonoBehaviour, IEventResponder
     {
         #region SingeltonPatter
         private static AnimationManager _instance;
@@ -40,6 +40,7 @@ namespace JalveVio.Bottango.Articulation
         void Start()
         {
             animationPlayer.Init();
+            EventsManager.Instance.RegisterResponder(this, true);
         }
 
         void LateUpdate()
@@ -50,6 +51,33 @@ namespace JalveVio.Bottango.Articulation
         void OnDestroy()
         {
             animationPlayer.Clear();
+            if (EventsManager.Instance != null)
+            {
+                EventsManager.Instance.RegisterResponder(this, false);
+            }
+        }
+
+        /// <summary>
+        /// A jog in the animate view sets the keyframe at the selected frame of the jogged
+        /// dimensional sub-track, where there is one, to the jogged value.
+        /// </summary>
+        public void HandleEvent(BaseEvent baseEvent)
+        {
+            if (!(baseEvent is UIEvent_KeyframeEligableJogBegan jogEvent) || selectedAnimationClip == null)
+            {
+                return;
+            }
+            foreach (IAnimatableDriverTarget target in jogEvent.targets)
+            {
+                DimensionalMovementDriverTarget dimensionalTarget = target as DimensionalMovementDriverTarget;
+                DimensionalAnimationTrack track = selectedAnimationClip.GetAnimationTrackForAnimatable(dimensionalTarget.GetAnimatableDriver().GetAnimatable()) as DimensionalAnimationTrack;
+                MovementKeyframe keyframe = track?.internalTracks[jogEvent.index].GetKeyframeFromFrame(SelectedFrame) as MovementKeyframe;
+                if (keyframe != null)
+                {
+                    keyframe.Movement = dimensionalTarget.targetMovements[jogEvent.index].targetMovement;
+                    EventsManager.Instance.SendEvent(new UIEvent_AnimationKeyframesChanged(keyframe.animationTrack, new List<BotKeyframe> { keyframe }, false));
+                }
+            }
         }
 
         /// <summary>

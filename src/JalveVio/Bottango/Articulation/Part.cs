@@ -1,4 +1,5 @@
 using JalveVio.Bottango.ArticulationView;
+using UnityEngine;
 
 namespace JalveVio.Bottango.Articulation
 {
@@ -8,6 +9,7 @@ namespace JalveVio.Bottango.Articulation
     public class Part : ISelectable
     {
         public string Name { get; set; }
+        public Color Color { get; set; } = Color.white;
         public PartView partView;
 
         public Part(string name)
