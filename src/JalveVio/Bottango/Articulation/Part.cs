@@ -9,6 +9,7 @@ namespace JalveVio.Bottango.Articulation
     public class Part : ISelectable
     {
         public string Name { get; set; }
+        public Color Color { get; set; } = Color.white;
         public PartView partView;
         private Vector3 size;
 
