@@ -60,7 +60,7 @@ public class AnalogButtonMovementControlAxis : AbstractControlAxis
                 }
                 else
                 {
-                    float buttonNMinoneValue = inputProviders[1].ReadCurrent();
+                    float buttonNMinoneValue = inputProviders[1].ReadCurrent(configPassThrough);
                     if (buttonNMinoneValue > buttonNValue)
                     {
                         //they both go from neutral to different ends, need the diff
@@ -89,7 +89,7 @@ public class AnalogButtonMovementControlAxis : AbstractControlAxis
                 }
                 else
                 {
-                    float buttonNMinoneValue = inputProviders[1].ReadCurrent();
+                    float buttonNMinoneValue = inputProviders[1].ReadCurrent(configPassThrough);
 
                     float deltaTime = Time.deltaTime;
 

@@ -197,6 +197,30 @@ public class SchemeTests : IDisposable
         Assert.Equal(3, studio.Events.OfType<JalveVio.Bottango.UI.UIEvent_ControlMapDeviceConnectionStateChanged>().Count(e => e.map == map));
     }
 
+    [Fact]
+    public void TwoTriggersSmoothBothButtons()
+    {
+        AxisControl left = new AxisControl("leftTrigger", "LT", pad, 0f, 1f), right = new AxisControl("rightTrigger", "RT", pad, 0f, 1f);
+        pad.allControls.AddRange(new[] { left, right });
+        ILiveControlMap map = Map(motor, left);
+        ControlMapInputProvider_InputSystem second = new ControlMapInputProvider_InputSystem();
+        second.Initialize();
+        second.RecieveControl(right);
+        map.RecieveInputProvider(second, 1);
+        AnalogButtonMovementControlAxis_SerializedConfiguration config = (AnalogButtonMovementControlAxis_SerializedConfiguration)map.liveControlAxis.GetSerializedConfiguration();
+        config.controlType = AnalogButtonMovementControlAxis_SerializedConfiguration.ControlType.TwoAnalogButton;
+        config.smoothingMaster = 0.9f;
+
+        // A full press of either trigger eases from neutral rather than jumping to its end.
+        right.value = 1f;
+        EngineLoop.Step(0.02f);
+        Assert.InRange((map.GetTarget() as MovementDriverTarget).targetMovement, 0.5f, 0.6f);
+        left.value = 1f;
+        right.value = 0f;
+        EngineLoop.Step(0.02f);
+        Assert.InRange((map.GetTarget() as MovementDriverTarget).targetMovement, 0.4f, 0.6f);
+    }
+
     public void Dispose()
     {
         InputSystem.RemoveDevice(pad);
