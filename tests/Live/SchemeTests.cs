@@ -221,6 +221,29 @@ public class SchemeTests : IDisposable
         Assert.InRange((map.GetTarget() as MovementDriverTarget).targetMovement, 0.4f, 0.6f);
     }
 
+    [Fact]
+    public void MapSettingsJogThePartFromItsInputUntilDoneThenBackToThePlaytime()
+    {
+        ControlScheme scheme = Manager.CreateNewControlScheme();
+        ILiveControlMap map = StickMap();
+        scheme.RegisterControlMap(map);
+        Manager.SetActiveControlScheme(scheme);
+        BotAnimationClip clip = new BotAnimationClip(30, 30);
+        BotAnimationTrack track = motor.CreateNewTrack(clip);
+        clip.AddTrack(track);
+        track.AddKeyframes(new List<BotKeyframe> { new MovementKeyframe(track, 0, 0.2f, true) });
+        AnimationManager.Instance.SelectAnimationClip(clip);
+
+        stickX.value = 1f;
+        Manager.SettingsMap(map);
+        RunningStudio.Until(() => view.movement == 1f);
+        Assert.Same(map, studio.Events.OfType<JalveVio.Bottango.UI.UIEvent_ShowControlMapConfiguration>().Last().map);
+
+        studio.Events.OfType<JalveVio.Bottango.UI.UIEvent_ShowHint>().Last().onButton();
+        Assert.Null(Manager.editInstance);
+        RunningStudio.Until(() => Mathf.Approximately(view.movement, 0.2f));
+    }
+
     public void Dispose()
     {
         InputSystem.RemoveDevice(pad);
