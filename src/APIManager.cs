@@ -81,7 +81,7 @@ public class APIManager : MonoBehaviour
                 new Thread(() => ReadRequests(client)) { IsBackground = true }.Start();
             }
         }
-        catch (SocketException)
+        catch (System.Exception exception) when (exception is SocketException || exception is System.ObjectDisposedException)
         {
             // The listener was stopped.
         }
@@ -100,7 +100,7 @@ public class APIManager : MonoBehaviour
                     requests.Enqueue(JObject.Parse(line));
                 }
             }
-            catch (System.Exception exception) when (exception is IOException || exception is Newtonsoft.Json.JsonReaderException)
+            catch (System.Exception exception) when (exception is IOException || exception is System.ObjectDisposedException || exception is Newtonsoft.Json.JsonReaderException)
             {
                 // The client went away or sent something that is not a request: drop it.
             }

@@ -231,7 +231,7 @@ public class SchemeTests : IDisposable
         BotAnimationClip clip = new BotAnimationClip(30, 30);
         BotAnimationTrack track = motor.CreateNewTrack(clip);
         clip.AddTrack(track);
-        track.AddKeyframes(new List<BotKeyframe> { new MovementKeyframe(track, 0, 0.2f, true) });
+        track.AddKeyframes(new List<BotKeyframe> { new MovementKeyframe(track, 0, 0.8f, true) });
         AnimationManager.Instance.SelectAnimationClip(clip);
 
         stickX.value = 1f;
@@ -241,7 +241,7 @@ public class SchemeTests : IDisposable
 
         studio.Events.OfType<JalveVio.Bottango.UI.UIEvent_ShowHint>().Last().onButton();
         Assert.Null(Manager.editInstance);
-        RunningStudio.Until(() => Mathf.Approximately(view.movement, 0.2f));
+        RunningStudio.Until(() => Mathf.Approximately(view.movement, 0.8f));
     }
 
     public void Dispose()
