@@ -397,7 +397,7 @@ public class AnimationPlayer : IEventResponder
     /// <summary>
     /// excecutes a move to the currently selected frame
     /// </summary>
-    public void JogToCurrentPlaytime(bool instant, bool curved, Action<bool> onComplete = null)
+    public void JogToCurrentPlaytime(bool instant = false, bool curved = true, Action<bool> onComplete = null)
     {
         float targetPlaytime = selectedFrame / (float)GetFPS();
 
