@@ -42,6 +42,18 @@ public class KeyframesRemovedCommandState : ICommandState
         }
     }
 
+    public bool ContainsKeyframe(BotKeyframe keyframe)
+    {
+        foreach (List<BotKeyframe> keyframes in tracksToKeyframes.Values)
+        {
+            if (keyframes.Contains(keyframe))
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
     public bool IsEquivilent()
     {
         foreach (List<BotKeyframe> keyframes in tracksToKeyframes.Values)

@@ -89,6 +89,30 @@ public class MovementKeyframe : BotKeyframe
         ReballanceAutoBezier(true);
     }
 
+    /// <summary>
+    /// After a handle is dragged the keyframe becomes a plain bezier, and the other handle is put
+    /// on the same slope, keeping its length in time. A changed handle with no time length gives
+    /// no slope, so nothing else changes.
+    /// </summary>
+    public void UpdateTangents(bool inChanged)
+    {
+        HandleType = MovementHandleType.Bezier;
+        Point changed = inChanged ? InTangent : OutTangent;
+        if (changed.X == 0f)
+        {
+            return;
+        }
+        float slope = changed.Y / changed.X;
+        if (inChanged)
+        {
+            OutTangent = new Point(OutTangent.X, OutTangent.X * slope);
+        }
+        else
+        {
+            InTangent = new Point(InTangent.X, InTangent.X * slope);
+        }
+    }
+
     private void SetHandles(float inX, float outX, float slope)
     {
         InTangent = new Point(inX, inX * slope);

@@ -12,6 +12,14 @@ namespace JalveVio.Bottango.UI
         [SerializeField] private ConsolidatedGraphTrackKeyframesView graphRowTemplate;
         [SerializeField] private float graphPadding;
 
+        /// <summary>
+        /// The movement (0..1) at a y position in a graph row, the reverse of how keys are placed.
+        /// </summary>
+        public float GetMovementFromYPositionInRect(float y)
+        {
+            return (y - graphPadding) / (rowHeight - 2f * graphPadding);
+        }
+
         protected override ConsolidatedTrackKeyframesView TemplateForTrack(BotAnimationTrack track)
         {
             return track is MovementAnimationTrack && track.IsGraphable() ? graphRowTemplate : null;

@@ -1,3 +1,5 @@
+using UnityEngine.EventSystems;
+
 namespace JalveVio.Bottango.UI
 {
     /// <summary>
@@ -5,5 +7,6 @@ namespace JalveVio.Bottango.UI
     /// </summary>
     public interface IPassDownInteractionHandler
     {
+        void HandleInteraction(EventTriggerType triggerType, PointerEventData eventData);
     }
 }

@@ -25,5 +25,18 @@ namespace JalveVio.Bottango.UI
             float x = Width * playtime / AnimationManager.Instance.selectedAnimationClip.DurationInSeconds;
             return allowOutsideClip ? x : Mathf.Clamp(x, 0f, Width);
         }
+
+        /// <summary>
+        /// The nearest frame to an x position in the rect.
+        /// </summary>
+        public int GetFrameFromRectTransformPosition(float x)
+        {
+            return Mathf.RoundToInt(x / Width * AnimationManager.Instance.selectedAnimationClip.durationInFrames);
+        }
+
+        public float GetPlaytimeFromRectTransformPosition(float x)
+        {
+            return x / Width * AnimationManager.Instance.selectedAnimationClip.DurationInSeconds;
+        }
     }
 }

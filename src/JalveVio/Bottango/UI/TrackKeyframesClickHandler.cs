@@ -13,6 +13,7 @@ namespace JalveVio.Bottango.UI
 
         private ConsolidatedTrackKeyframesView view;
         private bool interactionLocked;
+        private IFrameContainer pressedFrame;
 
         public void Configure(ConsolidatedTrackKeyframesView view)
         {
@@ -25,28 +26,50 @@ namespace JalveVio.Bottango.UI
         }
 
         /// <summary>
-        /// A press on a keyframe selects it.
+        /// A press on a keyframe selects it, and a drag from it moves the selection (KeyframeDragHandler).
         /// </summary>
         public void HandlePointerDownOnFrame(IFrameContainer frame, PointerEventData eventData)
         {
             if (!interactionLocked)
             {
+                pressedFrame = frame;
                 view.dataProvider.HandleTrackClickPointerDown(frame);
             }
         }
 
-        // Dragging keyframes goes to KeyframeDragHandler, which comes into the build with the
-        // player (issue 8's drag job).
         public void OnBeginDrag(PointerEventData eventData)
         {
+            if (pressedFrame != null)
+            {
+                KeyframeDragHandler.Instance.HandleDragStart(PositionInRow(eventData), false, pressedFrame.Frame, (pressedFrame as MovementKeyframe)?.Movement ?? 0f);
+            }
         }
 
         public void OnDrag(PointerEventData eventData)
         {
+            if (pressedFrame != null)
+            {
+                KeyframeDragHandler.Instance.HandleDrag(PositionInRow(eventData));
+            }
         }
 
         public void OnEndDrag(PointerEventData eventData)
         {
+            if (pressedFrame != null)
+            {
+                KeyframeDragHandler.Instance.HandleDragEnd();
+                pressedFrame = null;
+            }
+        }
+
+        /// <summary>
+        /// The pointer in the row, from its bottom-left corner (the clip's start).
+        /// </summary>
+        private Vector2 PositionInRow(PointerEventData eventData)
+        {
+            RectTransform rect = view.transform as RectTransform;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, eventData.position, null, out Vector2 local);
+            return local - new Vector2(rect.rect.x, rect.rect.y);
         }
 
         public void Dispose()

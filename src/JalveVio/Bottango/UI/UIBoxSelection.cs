@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace JalveVio.Bottango.UI
 {
@@ -8,5 +9,9 @@ namespace JalveVio.Bottango.UI
     /// </summary>
     public class UIBoxSelection : MonoBehaviour, IPassDownInteractionHandler
     {
+        // Drawing and applying the box is not built yet; the interactions passed down end here.
+        public void HandleInteraction(EventTriggerType triggerType, PointerEventData eventData)
+        {
+        }
     }
 }

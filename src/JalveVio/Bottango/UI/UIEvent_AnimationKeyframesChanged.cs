@@ -20,5 +20,10 @@ namespace JalveVio.Bottango.UI
             this.keyframes = keyframes;
             this.timeChanged = timeChanged;
         }
+
+        public UIEvent_AnimationKeyframesChanged(BotKeyframe keyframe, bool timeChanged)
+            : this(keyframe.animationTrack, new List<BotKeyframe> { keyframe }, timeChanged)
+        {
+        }
     }
 }
