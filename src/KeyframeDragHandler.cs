@@ -517,14 +517,14 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
 
             foreach (MovementKeyframe keyframe in movementKeyframesToReballance)
             {
-                keyframe.ReballanceAutoBezier(false);
-                // Rebalanced neighbours that were not dragged get a before-state here, the first
-                // time they change, so undo can also restore their handles.
+                // Rebalanced neighbours that were not dragged get a before-state here, before they
+                // first change, so undo can also restore their handles.
                 if (!movementKeyframesWithCommandStates.Contains(keyframe))
                 {
                     finalEditedMovementKeyframeCommands.Add(new MovementKeyframeEditedCommandState(keyframe));
                     movementKeyframesWithCommandStates.Add(keyframe);
                 }
+                keyframe.ReballanceAutoBezier(false);
             }
 
             foreach (var trackFramesKVP in tracksToDraggedFrames)
