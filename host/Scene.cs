@@ -156,6 +156,33 @@ public static class Scene
         var structureMaterial = new Material();
         depot.viewTemplates[typeof(Structure)] = PartViewTemplate<StrctureEmptyPointView>(depot, structureMaterial);
         depot.viewTemplates[typeof(StructureSphere)] = PartViewTemplate<StructureSphereView>(depot, structureMaterial);
+        var referenceMediaView = Template<ReferenceMediaView>(depot.gameObject, "ReferenceMediaView");
+        referenceMediaView.modelParent = Child(referenceMediaView.gameObject, "Model");
+        depot.viewTemplates[typeof(ReferenceMedia)] = referenceMediaView;
+        GameObject prefabs = Child(depot.gameObject, "Prefabs");
+        prefabs.SetActive(false);
+        depot.referenceMediaModelPrefab = LoadReferenceMediaModel(prefabs);
+    }
+
+    /// <summary>
+    /// The reference media model, kept under an inactive holder as a prefab: a billboard with a
+    /// canvas, the image that shows the video, and a selection highlight with its Show and Hide states.
+    /// </summary>
+    private static GameObject LoadReferenceMediaModel(GameObject holder)
+    {
+        var model = Child<ReferenceMediaViewPrefab>(holder, "ReferenceMediaModel");
+        Set(model, "billboard", model.gameObject.AddComponent<StudioBillboard>());
+        var canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
+        canvas.transform.SetParent(model.transform, false);
+        Set(model, "canvas", canvas);
+        var image = new GameObject("Image", typeof(RectTransform)).AddComponent<RawImage>();
+        image.transform.SetParent(canvas.transform, false);
+        Set(model, "image", image);
+        var selection = Template<TransitionableObject>(model.gameObject, "Selection");
+        Child(selection.gameObject, "Show");
+        Child(selection.gameObject, "Hide");
+        Set(model, "selection", selection);
+        return model.gameObject;
     }
 
     private static T PartViewTemplate<T>(PartDepot depot, Material material) where T : StructureView

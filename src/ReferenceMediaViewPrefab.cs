@@ -80,11 +80,12 @@ public class ReferenceMediaViewPrefab : MonoBehaviour
 
         // The new video is bound only after the fade-out finishes, so the old frame is not swapped
         // mid-fade.
+        BotVideoEffector oldVideoEffector = targetVideoEffector;
         image.DOFade(0f, 0.25f).OnComplete(() => 
         {
-            if (targetVideoEffector != null)
+            if (oldVideoEffector != null)
             {
-                targetVideoEffector.ClearRenderTexture();
+                oldVideoEffector.ClearRenderTexture();
             }
                 
             if (newVideoToSetOnClearComplete != null)

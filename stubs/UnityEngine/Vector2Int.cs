@@ -12,6 +12,8 @@ namespace UnityEngine
             this.y = y;
         }
 
+        public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
+
         public override string ToString() => $"({x}, {y})";
     }
 }

@@ -31,6 +31,10 @@ namespace JalveVio.Bottango.Articulation
         /// The view template of each kind of part that has a view in the scene.
         /// </summary>
         public Dictionary<Type, PartView> viewTemplates = new Dictionary<Type, PartView>();
+        /// <summary>
+        /// The model of a reference media part: its canvas and the image that shows the video.
+        /// </summary>
+        public GameObject referenceMediaModelPrefab;
 
         /// <summary>
         /// Brings a part into the project, and a copy of its kind's view into the scene; a new part

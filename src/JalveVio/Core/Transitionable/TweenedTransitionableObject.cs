@@ -1,32 +1,9 @@
 namespace JalveVio.Core.Transitionable
 {
     /// <summary>
-    /// A transitionable object that is shown and hidden: its "Show" and "Hide" states. Hiding also
-    /// deactivates it, unless IgnoreNextSetInactive asked to keep it active once.
+    /// A transitionable object that tweens between its "Show" and "Hide" states.
     /// </summary>
     public class TweenedTransitionableObject : TransitionableObject
     {
-        private bool ignoreNextSetInactive;
-
-        public void Show(bool animate = true)
-        {
-            gameObject.SetActive(true);
-            TransitionTo("Show", animate);
-        }
-
-        public void Hide(bool animate = true)
-        {
-            TransitionTo("Hide", animate);
-            if (!ignoreNextSetInactive)
-            {
-                gameObject.SetActive(false);
-            }
-            ignoreNextSetInactive = false;
-        }
-
-        public void IgnoreNextSetInactive()
-        {
-            ignoreNextSetInactive = true;
-        }
     }
 }
