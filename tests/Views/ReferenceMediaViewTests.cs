@@ -36,7 +36,7 @@ public class ReferenceMediaViewTests : IDisposable
     }
 
     [Fact]
-    public void ShowsTargetVideoAtItsSizeFadesToNewVideoClearingOldAndFollowsDisplayType()
+    public void ShowsFirstOrTargetVideoAtItsSizeFadesToNewFreezesOnUserPauseAndShowsPlaceholderInConfigure()
     {
         BotAnimationClip clip = new BotAnimationClip(30, 300);
         BotVideoEffector first = Video(clip, 640, 360);
@@ -47,6 +47,8 @@ public class ReferenceMediaViewTests : IDisposable
         PartDepot.Instance.AddPart(media, true);
         RawImage image = media.partView.GetComponentInChildren<RawImage>();
         EngineLoop.Step(0.3f);
+        // With no chosen media track it shows the first video track.
+        Assert.Null(media.targetMediaEffector);
         Assert.Same(first.GetExistingTexture(), image.texture);
         Assert.Equal(new Vector2(640f, 360f), (image.transform.parent as RectTransform).sizeDelta);
         Assert.Equal(1f, image.color.a);
@@ -63,5 +65,21 @@ public class ReferenceMediaViewTests : IDisposable
         media.displayType = ReferenceMedia.DisplayType.FixedInScene;
         EventsManager.Instance.SendEvent(new UIEvent_ReferenceMediaDisplayTypeChanged(media));
         Assert.False(media.partView.GetComponentInChildren<StudioBillboard>().enabled);
+
+        // A user pause freezes the frame; a later pause of the video fades it out.
+        AnimationManager.Instance.animationPlayer.RequestPause();
+        EventsManager.Instance.SendEvent(new UIEvent_VideoEffectorPauseDisplay(second));
+        EngineLoop.Step(0.3f);
+        Assert.Equal(1f, image.color.a);
+        EventsManager.Instance.SendEvent(new UIEvent_VideoEffectorPauseDisplay(second));
+        EngineLoop.Step(0.3f);
+        Assert.Equal(0f, image.color.a);
+
+        // Back in the configure view it clears the video and shows its placeholder size.
+        EventsManager.Instance.SendEvent(new UIEvent_SetModeConfigure());
+        EngineLoop.Step(0.3f);
+        Assert.Null(second.GetExistingTexture());
+        Assert.Equal(new Vector2(1080f, 720f), (image.transform.parent as RectTransform).sizeDelta);
+        Assert.Equal(new Vector3(1080f, 720f, 10f), media.partView.GetComponentInChildren<BoxCollider>().size);
     }
 }
