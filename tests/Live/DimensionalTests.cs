@@ -46,6 +46,13 @@ public class DimensionalTests : IDisposable
             new TargetPose("Frown", new List<IAnimatableDriverTarget> { new MovementDriverTarget(brow.GetAnimatableDriver(), 1f) })
         });
         PartDepot.Instance.parts.AddRange(new Part[] { eye, jaw, brow, face });
+        BotTangoSerial.SerialController controller = SerialCommsManager.Instance.GetDefaultController();
+        TestBoard board = AnimationBoards.Synced(controller);
+        foreach (EffectorPart part in new EffectorPart[] { eye, jaw, brow })
+        {
+            part.RegisterWithSerialController(controller);
+            part.SetLive(true);
+        }
         ILiveControlMap light = eye.CreateNewControlMap(), mixer = face.CreateNewControlMap();
         // Two binding indexes a dimension: red at 0, green at 2, blue at 4.
         Bind(light, stickX, 0);
@@ -66,6 +73,9 @@ public class DimensionalTests : IDisposable
         Assert.Equal(0.5f, (face.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget).targetMovements[0].targetMovement);
         List<float> rgb = (eye.GetAnimatableDriver().GetCurrentTarget() as DimensionalMovementDriverTarget).targetMovements.Select(t => t.targetMovement).ToList();
         Assert.Equal(new List<float> { 1f, 0.5f, 0f }, rgb);
+        board.WaitFor(raw => raw == "sCCI,eye,255,128,0");
+        board.WaitFor(raw => raw == "sCI,10,1000");
+        board.Dispose();
     }
 
     [Fact]
