@@ -41,7 +41,10 @@ namespace JalveVio.Bottango.UI
         {
             if (pressedFrame != null)
             {
-                KeyframeDragHandler.Instance.HandleDragStart(PositionInRow(eventData), false, pressedFrame.Frame, (pressedFrame as MovementKeyframe)?.Movement ?? 0f);
+                // Timed from the frame under the pointer, so a key dragged by a bar away from it
+                // moves as far as the pointer does.
+                Vector2 position = PositionInRow(eventData);
+                KeyframeDragHandler.Instance.HandleDragStart(position, true, Mathf.RoundToInt(position.x / view.xSpacing), (pressedFrame as MovementKeyframe)?.Movement ?? 0f);
             }
         }
 
