@@ -142,7 +142,7 @@ public class KeyframeDragTests : IDisposable
     }
 
     [Fact]
-    public void AnInHandleStopsAtItsKey()
+    public void AnInHandleStopsAtItsKeyAndAMissGoesOnToBoxSelection()
     {
         ConsolidatedGraphTrackKeyframesView row = null;
         RunningStudio.Until(() => (row = UnityEngine.Object.FindObjectsOfType<ConsolidatedGraphTrackKeyframesView>().FirstOrDefault(r => r.gameObject.activeInHierarchy && r.xSpacing > 0)) != null);
@@ -158,6 +158,13 @@ public class KeyframeDragTests : IDisposable
         handles.OnEndDrag(At(area, 150f, 15f));
         Assert.Equal(0f, b.InTangent.X);
         Assert.Equal(-1f / 6f, b.InTangent.Y, 3);
+
+        // A box over the row from frame 5 to 25, all heights, misses the handles and takes in B and C, not A.
+        handles.OnPointerDown(At(row.transform, -400f, -18f));
+        handles.OnBeginDrag(At(row.transform, -400f, -18f));
+        handles.OnDrag(At(row.transform, -200f, 18f));
+        handles.OnEndDrag(At(row.transform, -200f, 18f));
+        Assert.Equal(new ISelectable[] { b, c }, StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection);
     }
 
     [Fact]
