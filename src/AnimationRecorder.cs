@@ -77,13 +77,12 @@ public class AnimationRecorder
                     controlMap.BeginSignalOnInput(OnMapInputOccured);
                 }
             }
-            else if (controlScheme.blendInOut)
+            if (controlScheme.blendInOut)
             {
                 var blendTimeNullable = controlScheme.GetBlendTime();
                 if (blendTimeNullable.HasValue)
                 {
-                    // Always true in this else branch. The blend-in for OnFirstInput is set later,
-                    // in OnMapInputOccured.
+                    // The blend-in for OnFirstInput is set later, in OnMapInputOccured.
                     if(controlScheme.captureBehavior != ControlScheme.CaptureBehavior.OnFirstInput)
                     {
                         // Times are in seconds, from frame divided by FPS. For example, start
