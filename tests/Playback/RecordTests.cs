@@ -99,6 +99,7 @@ public class RecordTests : IDisposable
 
     public void Dispose()
     {
+        InputSystem.RemoveDevice(pad);
         studio.Dispose();
     }
 }
