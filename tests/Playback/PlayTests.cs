@@ -150,6 +150,32 @@ public class PlayTests : IDisposable
     }
 
     [Fact]
+    public void ATriggerFiresOnceWhenASeekReachesItsFrameAndAgainOnlyWhenReachedAgain()
+    {
+        board = AnimationBoards.Synced(SerialCommsManager.Instance.GetDefaultController());
+        pop.RegisterWithSerialController(SerialCommsManager.Instance.GetDefaultController());
+        pop.SetLive(true);
+        int Fired(float playtime)
+        {
+            JalveVio.Core.Events.EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(playtime, false));
+            for (int i = 0; i < 25; i++)
+            {
+                SerialTime.Now += 20;
+                EngineLoop.Step(0.02f);
+            }
+            int fired = 0;
+            while (board.Received.TryTake(out string raw, 300))
+            {
+                fired += raw.StartsWith("sCT,pop,") ? 1 : 0;
+                EngineLoop.Step(0.02f);
+            }
+            return fired;
+        }
+
+        Assert.Equal((1, 0, 0, 1), (Fired(1.5f), Fired(1.51f), Fired(1f), Fired(1.5f)));
+    }
+
+    [Fact]
     public void ApiRequestsOverTcpSelectSeekPlayAndRecord()
     {
         BotAnimationClip other = new BotAnimationClip(30, 30) { name = "Other" };
