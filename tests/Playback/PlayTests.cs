@@ -150,7 +150,7 @@ public class PlayTests : IDisposable
     }
 
     [Fact]
-    public void ATriggerFiresOnceWhenASeekReachesItsFrameAndAgainOnlyWhenReachedAgain()
+    public void ATriggerFiresOnceWhenASeekLandsOnItsFrameNotOffItAndAgainWhenLandedOnAgain()
     {
         board = AnimationBoards.Synced(SerialCommsManager.Instance.GetDefaultController());
         pop.RegisterWithSerialController(SerialCommsManager.Instance.GetDefaultController());
