@@ -100,7 +100,7 @@ public class HardwareArduinoLoaderTests : IDisposable
         Upload(port ?? appPort, model);
         RunningStudio.Until(Ended);
         Assert.Equal(State.UploadFailed, states.Last());
-        Assert.Contains(LogManager.Instance.logMessages, m => m.messageType == LogMessage.MessageType.Error && m.message.StartsWith("ERR: "));
+        RunningStudio.Until(() => LogManager.Instance.logMessages.Any(m => m.messageType == LogMessage.MessageType.Error && m.message.StartsWith("ERR: ")));
     }
 
     [Fact]
