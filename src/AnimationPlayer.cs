@@ -488,7 +488,11 @@ public class AnimationPlayer : IEventResponder
                     JogToPlayTime(attemptSetFrameEvent.playtime, isInstant, true, false, previousFrame, onComplete);
                     float jogDuration = isInstant ? 0 : MovementManager.Instance.inProgressSequence == null ? 0 : MovementManager.Instance.inProgressSequence.GetDurration();
 
-                    if (jogDuration > 0)
+                    if (Playing || PrePlayJogging)
+                    {
+                        // The jog ended at once and its callback has already started play or recording.
+                    }
+                    else if (jogDuration > 0)
                     {
                         // Jogs up to 0.1 s lock the scrub state without showing a UI lock; note
                         // that the later branch uses >= here.

@@ -147,6 +147,14 @@ public class PlayTests : IDisposable
         Assert.False(Player.Playing);
         RunUntil(() => Player.Playing);
         Assert.Equal(15, studio.Events.OfType<UIEvent_ScrubLock>().Last().selectedFrame);
+
+        // And record once the jog back to 1.5 s is done.
+        Player.RequestPause();
+        ControlSchemeManager.Instance.SetActiveControlScheme(ControlSchemeManager.Instance.CreateNewControlScheme());
+        JalveVio.Core.Events.EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(1.5f, true) { isAPICalled = true, recordOnComplete = true });
+        Assert.False(Player.Recording || Player.Playing);
+        RunUntil(() => Player.Recording && Player.Playing);
+        Assert.Equal(45, studio.Events.OfType<UIEvent_ScrubLock>().Last().selectedFrame);
     }
 
     [Fact]

@@ -113,6 +113,18 @@ public class RulesTests : IDisposable
         Assert.Equal(state == "recording", Player.Recording);
     }
 
+    [Fact]
+    public void ASeekThatEndsAtOnceStillStartsThePlayItAsksFor()
+    {
+        BotAnimationClip empty = new BotAnimationClip(30, 60) { name = "Empty" };
+        AnimationManager.Instance.animationClips.Add(empty);
+        AnimationManager.Instance.SelectAnimationClip(empty);
+
+        new AnimationStateChangeRequest { targetTimeInMS = 500, shouldPlay = true }.Excecute();
+        Assert.True(Player.Playing);
+        RunningStudio.Until(() => Player.selectedFrame > 20, 3000);
+    }
+
     public void Dispose()
     {
         studio.Dispose();
