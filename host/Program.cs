@@ -21,7 +21,15 @@ public static class Program
         const float frameTime = 1f / 60f;
         while (running)
         {
-            EngineLoop.Step(frameTime);
+            try
+            {
+                EngineLoop.Step(frameTime);
+            }
+            catch (Exception exception)
+            {
+                // The engine logs what a script throws and goes on running frames.
+                Console.WriteLine(exception.InnerException ?? exception);
+            }
             Thread.Sleep(TimeSpan.FromSeconds(frameTime));
         }
         EngineLoop.Reset();
