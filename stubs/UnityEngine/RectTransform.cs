@@ -1,6 +1,8 @@
 // Stand-in for the game engine's RectTransform: the Transform of a UI object, a rectangle of
-// sizeDelta around its pivot (anchored at a point, so the size is sizeDelta). A change of size or
-// pivot is told to the object's UIBehaviours, as the engine does.
+// sizeDelta around its pivot, anchored at a point of its parent's rect (anchorMin; the stand-in
+// does not stretch between two anchors, so the size is sizeDelta). anchoredPosition is the pivot's
+// position from that point. A change of size or pivot is told to the object's UIBehaviours, as the
+// engine does.
 using System.Linq;
 using UnityEngine.EventSystems;
 
@@ -11,7 +13,27 @@ namespace UnityEngine
         private Vector2 _sizeDelta;
         private Vector2 _pivot = new Vector2(0.5f, 0.5f);
 
-        public Vector2 anchoredPosition { get; set; }
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchoredPosition
+        {
+            get
+            {
+                return (Vector2)localPosition - AnchorFromParentPivot();
+            }
+            set
+            {
+                Vector2 local = value + AnchorFromParentPivot();
+                localPosition = new Vector3(local.x, local.y, localPosition.z);
+            }
+        }
+
+        private Vector2 AnchorFromParentPivot()
+        {
+            RectTransform parentRect = parent as RectTransform;
+            return parentRect == null ? Vector2.zero : new Vector2((anchorMin.x - parentRect.pivot.x) * parentRect.sizeDelta.x, (anchorMin.y - parentRect.pivot.y) * parentRect.sizeDelta.y);
+        }
 
         public Vector2 sizeDelta
         {
@@ -58,7 +80,8 @@ namespace UnityEngine
             base.CopyFrom(other);
             if (other is RectTransform rectTransform)
             {
-                anchoredPosition = rectTransform.anchoredPosition;
+                anchorMin = rectTransform.anchorMin;
+                anchorMax = rectTransform.anchorMax;
                 _sizeDelta = rectTransform._sizeDelta;
                 _pivot = rectTransform._pivot;
             }

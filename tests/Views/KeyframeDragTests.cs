@@ -10,19 +10,23 @@ using UnityEngine.EventSystems;
 using Xunit;
 
 /// <summary>
-/// Dragging keys on a track row and a tangent handle in the graph view, on a 30 fps clip of 90
-/// frames with auto-bezier keys A (0, 0), B (10, 0.5) and C (20, 1).
+/// Dragging keys on a track row and a tangent handle in the graph view with the pointer, on a 30 fps
+/// clip of 90 frames with auto-bezier keys A (0, 0), B (10, 0.5) and C (20, 1). Rows are 900 wide
+/// around their position, 10 a frame; in a graph row a key is 15 below its middle at 0 and 15 above
+/// at 1.
 /// </summary>
 [Collection("Engine")]
 public class KeyframeDragTests : IDisposable
 {
     private readonly RunningStudio studio = new RunningStudio();
+    private readonly Motor motor = new Motor("Jaw", 9, 1000, 2000, 1000, 1500);
     private readonly MovementKeyframe a, b, c;
 
     public KeyframeDragTests()
     {
         BotAnimationClip clip = new BotAnimationClip(30, 90);
-        MovementAnimationTrack track = (MovementAnimationTrack)new Motor("Jaw", 9, 1000, 2000, 1000, 1500).CreateNewTrack(clip);
+        PartDepot.Instance.parts.Add(motor);
+        MovementAnimationTrack track = (MovementAnimationTrack)motor.CreateNewTrack(clip);
         clip.AddTrack(track);
         a = new MovementKeyframe(track, 0, 0f, true);
         b = new MovementKeyframe(track, 10, 0.5f, true);
@@ -36,9 +40,32 @@ public class KeyframeDragTests : IDisposable
         studio.Dispose();
     }
 
-    private static PointerEventData At(Transform origin, float x, float y)
+    /// <summary>
+    /// The point of a frame in a row, y above its middle.
+    /// </summary>
+    private static Vector2 On(Component row, float frame, float y = 0f)
     {
-        return new PointerEventData { position = new Vector2(origin.position.x + x, origin.position.y + y) };
+        return new Vector2(row.transform.position.x - 450f + 10f * frame, row.transform.position.y + y);
+    }
+
+    /// <summary>
+    /// Presses the pointer at the first point, moves it through the others and releases it at the last.
+    /// </summary>
+    private static void Drag(params Vector2[] points)
+    {
+        EventSystem.Press(points[0]);
+        foreach (Vector2 point in points.Skip(1))
+        {
+            EventSystem.MoveTo(point);
+        }
+        EventSystem.Release(points[^1]);
+    }
+
+    private static T Row<T>() where T : ConsolidatedTrackKeyframesView
+    {
+        T row = null;
+        RunningStudio.Until(() => (row = UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(r => r.GetType() == typeof(T) && r.gameObject.activeInHierarchy && r.xSpacing > 0)) != null);
+        return row;
     }
 
     private static (float, float, float, float) Tangents(MovementKeyframe key)
@@ -47,41 +74,46 @@ public class KeyframeDragTests : IDisposable
     }
 
     [Fact]
-    public void DraggingAKeyOnARowMovesItInOneUndoStepThatAlsoRestoresItsNeighbour()
+    public void PressingAKeySelectsItDraggingMovesItAndJogsInOneUndoStepAndAPressBesideKeysDrawsABox()
     {
-        ConsolidatedTrackKeyframesView row = null;
-        RunningStudio.Until(() => (row = UnityEngine.Object.FindObjectsOfType<ConsolidatedTrackKeyframesView>().FirstOrDefault(r => !(r is ConsolidatedGraphTrackKeyframesView) && r.gameObject.activeInHierarchy && r.xSpacing > 0)) != null);
+        ConsolidatedTrackKeyframesView row = Row<ConsolidatedTrackKeyframesView>();
+        EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(0.5f, false));
         var before = Tangents(b);
-        // Rows are centred on their position, 10 wide a frame: C (frame 20) is at x -250.
-        row.clickHandler.HandlePointerDownOnFrame(c, At(row.transform, -250f, 0f));
-        row.clickHandler.OnBeginDrag(At(row.transform, -250f, 0f));
-        row.clickHandler.OnDrag(At(row.transform, -300f, 0f));
-        row.clickHandler.OnEndDrag(At(row.transform, -300f, 0f));
+        // C (frame 20), pressed 4 right of its middle, is dragged 5 frames left.
+        Drag(On(row, 20.4f), On(row, 18f), On(row, 15.4f));
+        Assert.Equal(new ISelectable[] { c }, StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection);
         // C is now at frame 15, and B's handles lie on the steeper slope from A to C (2 a second).
         Assert.Equal(15, c.Frame);
         Assert.Equal(-0.2222f, b.InTangent.Y, 3);
+        // The jaw jogs to where the clip now is at the playtime, 0.5 s: C.
+        RunningStudio.Until(() => Math.Abs(((MovementDriverTarget)motor.GetAnimatableDriver().GetCurrentTarget()).targetMovement - 1f) < 0.001f);
 
         StudioUndo.Instance.Undo();
         Assert.Equal(20, c.Frame);
         Assert.Equal(before, Tangents(b));
+
+        // A press between keys draws a box: from frame 5 to 25 it takes in B and C.
+        EngineLoop.Step(0.02f);
+        Drag(On(row, 5f, -5f), On(row, 25f, 5f));
+        Assert.Equal(new ISelectable[] { b, c }, StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection);
     }
 
     [Fact]
-    public void DraggingAnOutHandleSetsBothTangentsAndUndoRestoresThem()
+    public void ASelectedKeyShowsItsHandlesWhereTheyAreHitAndDraggingOneSetsBothTangentsInOneUndoStep()
     {
-        ConsolidatedGraphTrackKeyframesView row = null;
-        RunningStudio.Until(() => (row = UnityEngine.Object.FindObjectsOfType<ConsolidatedGraphTrackKeyframesView>().FirstOrDefault(r => r.gameObject.activeInHierarchy && r.xSpacing > 0)) != null);
-        GraphTrackHandlesView handles = row.GetComponent<GraphTrackHandlesView>();
-        handles.Configure(row);
-        handles.UpdateYMinMax(new Vector2(5f, 35f));
-        handles.SetHandles(new HashSet<BotKeyframe> { a, b, c });
+        ConsolidatedGraphTrackKeyframesView row = Row<ConsolidatedGraphTrackKeyframesView>();
         var before = Tangents(b);
-        Transform area = row.transform.Cast<Transform>().First(t => t.name == "Handles");
-        // B sits at (100, 20); its out handle a ninth of a second (33.3) later and 1/6 (5) higher.
-        handles.OnPointerDown(At(area, 133f, 25f));
-        handles.OnBeginDrag(At(area, 133f, 25f));
-        handles.OnDrag(At(area, 133.333f, 35f));
-        handles.OnEndDrag(At(area, 133.333f, 35f));
+        // B (frame 10, 0.5) is at the row's middle; pressed, it shows its in and out handles.
+        Drag(On(row, 10f));
+        ConsolidatedTrackHandleCellsView cells = null;
+        RunningStudio.Until(() => (cells = UnityEngine.Object.FindObjectsOfType<ConsolidatedTrackHandleCellsView>().FirstOrDefault(v => v.mesh.currentVertCount == 8)) != null);
+        // Its out handle, a ninth of a second (3.33 frames) later and 1/6 (5) higher, is drawn there.
+        List<UIVertex> quads = new List<UIVertex>();
+        cells.mesh.GetUIVertexStream(quads);
+        Vector2 drawn = (Vector2)cells.transform.position + (Vector2)(quads[6].position + quads[8].position) / 2f;
+        Assert.Equal(On(row, 10f + 10f / 3f, 5f), drawn);
+
+        Drag(On(row, 13.3f, 5f), On(row, 13.3333f, 15f));
         // The out handle now rises 0.5; the in handle keeps its length on the same slope.
         Assert.Equal(MovementKeyframe.MovementHandleType.Bezier, b.HandleType);
         Assert.Equal(0.5f, b.OutTangent.Y, 3);
@@ -99,19 +131,19 @@ public class KeyframeDragTests : IDisposable
         AnimationManager.Instance.selectedAnimationClip.AddTrack(neck);
         MovementKeyframe d = new MovementKeyframe(neck, 20, 1f, true);
         neck.AddKeyframes(new List<BotKeyframe> { d });
-        ConsolidatedTrackKeyframesView row = null;
-        RunningStudio.Until(() => (row = UnityEngine.Object.FindObjectsOfType<ConsolidatedTrackKeyframesView>().FirstOrDefault(r => !(r is ConsolidatedGraphTrackKeyframesView) && r.gameObject.activeInHierarchy && r.xSpacing > 0)) != null);
-        row.clickHandler.HandlePointerDownOnFrame(c, At(row.transform, -250f, 0f));
+        ConsolidatedTrackKeyframesView row = Row<ConsolidatedTrackKeyframesView>();
+        Drag(On(row, 20f));
         StudioSelectionManager.Instance.KeyframeSelectionSet.AddToSelection(d);
-        row.clickHandler.OnBeginDrag(At(row.transform, -250f, 0f));
+        // A press on C, now one of two selected keys, drags both.
+        EventSystem.Press(On(row, 20f));
         // 10 frames left C covers B, which goes; past the clip's start the drag stops at frame 0.
-        row.clickHandler.OnDrag(At(row.transform, -353f, 0f));
+        EventSystem.MoveTo(On(row, 9.7f));
         Assert.DoesNotContain(b, c.animationTrack.GetAllKeyframes());
-        row.clickHandler.OnDrag(At(row.transform, -900f, 0f));
+        EventSystem.MoveTo(On(row, -45f));
         Assert.Equal((0, 0), (c.Frame, d.Frame));
-        row.clickHandler.OnDrag(At(row.transform, -302f, 0f));
+        EventSystem.MoveTo(On(row, 14.8f));
         Assert.Contains(b, c.animationTrack.GetAllKeyframes());
-        row.clickHandler.OnEndDrag(At(row.transform, -302f, 0f));
+        EventSystem.Release(On(row, 14.8f));
         Assert.Equal((15, 15), (c.Frame, d.Frame));
 
         StudioUndo.Instance.Undo();
@@ -121,22 +153,15 @@ public class KeyframeDragTests : IDisposable
     [Fact]
     public void InTheGraphADragChangesValueAndEachLockHoldsOneAxis()
     {
-        ConsolidatedGraphTrackKeyframesView row = null;
-        RunningStudio.Until(() => (row = UnityEngine.Object.FindObjectsOfType<ConsolidatedGraphTrackKeyframesView>().FirstOrDefault(r => r.gameObject.activeInHierarchy && r.xSpacing > 0)) != null);
+        ConsolidatedGraphTrackKeyframesView row = Row<ConsolidatedGraphTrackKeyframesView>();
         EventsManager.Instance.SendEvent(new UIEvent_AnimationViewEnteredGraph());
-        // B (frame 10, 0.5) is at x -350 and the row's middle; 6 higher is 0.2 more.
+        // 6 higher is 0.2 more.
         KeyframeDragHandler.Instance.LockY = true;
-        row.clickHandler.HandlePointerDownOnFrame(b, At(row.transform, -350f, 0f));
-        row.clickHandler.OnBeginDrag(At(row.transform, -350f, 0f));
-        row.clickHandler.OnDrag(At(row.transform, -300f, 6f));
-        row.clickHandler.OnEndDrag(At(row.transform, -300f, 6f));
+        Drag(On(row, 10f), On(row, 15f, 6f));
         Assert.Equal((10, 0.7f), (b.Frame, (float)Math.Round(b.Movement, 3)));
 
         KeyframeDragHandler.Instance.LockX = true;
-        row.clickHandler.HandlePointerDownOnFrame(b, At(row.transform, -350f, 6f));
-        row.clickHandler.OnBeginDrag(At(row.transform, -350f, 6f));
-        row.clickHandler.OnDrag(At(row.transform, -300f, -6f));
-        row.clickHandler.OnEndDrag(At(row.transform, -300f, -6f));
+        Drag(On(row, 10f, 6f), On(row, 15f, -6f));
         KeyframeDragHandler.Instance.LockX = false;
         Assert.Equal((15, 0.7f), (b.Frame, (float)Math.Round(b.Movement, 3)));
     }
@@ -144,26 +169,16 @@ public class KeyframeDragTests : IDisposable
     [Fact]
     public void AnInHandleStopsAtItsKeyAndAMissGoesOnToBoxSelection()
     {
-        ConsolidatedGraphTrackKeyframesView row = null;
-        RunningStudio.Until(() => (row = UnityEngine.Object.FindObjectsOfType<ConsolidatedGraphTrackKeyframesView>().FirstOrDefault(r => r.gameObject.activeInHierarchy && r.xSpacing > 0)) != null);
-        GraphTrackHandlesView handles = row.GetComponent<GraphTrackHandlesView>();
-        handles.Configure(row);
-        handles.UpdateYMinMax(new Vector2(5f, 35f));
-        handles.SetHandles(new HashSet<BotKeyframe> { b });
-        Transform area = row.transform.Cast<Transform>().First(t => t.name == "Handles");
-        // B's in handle is at (66.7, 15); dragged to the right of B it stays at B's time.
-        handles.OnPointerDown(At(area, 67f, 15f));
-        handles.OnBeginDrag(At(area, 67f, 15f));
-        handles.OnDrag(At(area, 150f, 15f));
-        handles.OnEndDrag(At(area, 150f, 15f));
+        ConsolidatedGraphTrackKeyframesView row = Row<ConsolidatedGraphTrackKeyframesView>();
+        Drag(On(row, 10f));
+        RunningStudio.Until(() => UnityEngine.Object.FindObjectsOfType<ConsolidatedTrackHandleCellsView>().Any(v => v.mesh.currentVertCount == 8));
+        // B's in handle is 3.33 frames before it and 5 lower; dragged to the right of B it stays at B's time.
+        Drag(On(row, 6.7f, -5f), On(row, 15f, -5f));
         Assert.Equal(0f, b.InTangent.X);
         Assert.Equal(-1f / 6f, b.InTangent.Y, 3);
 
         // A box over the row from frame 5 to 25, all heights, misses the handles and takes in B and C, not A.
-        handles.OnPointerDown(At(row.transform, -400f, -18f));
-        handles.OnBeginDrag(At(row.transform, -400f, -18f));
-        handles.OnDrag(At(row.transform, -200f, 18f));
-        handles.OnEndDrag(At(row.transform, -200f, 18f));
+        Drag(On(row, 5f, -18f), On(row, 25f, 18f));
         Assert.Equal(new ISelectable[] { b, c }, StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection);
     }
 
@@ -186,11 +201,8 @@ public class KeyframeDragTests : IDisposable
         MediaKeyframeAccessoryObject bar = null;
         RunningStudio.Until(() => (bar = UnityEngine.Object.FindObjectOfType<MediaKeyframeAccessoryObject>()) != null);
         Transform row = bar.transform.parent.parent;
-        // The key is at frame 30 (x -150); its bar, pressed and dragged 100 right, moves it 10 frames.
-        bar.OnPointerDown(At(row, -120f, 0f));
-        bar.OnBeginDrag(At(row, -120f, 0f));
-        bar.OnDrag(At(row, -20f, 0f));
-        bar.OnEndDrag(At(row, -20f, 0f));
+        // The key is at frame 30; its bar, pressed 3 frames on and dragged 10 frames right, moves it 10 frames.
+        Drag(On(row, 33f), On(row, 43f));
         Assert.Equal(40, key.Frame);
     }
 }

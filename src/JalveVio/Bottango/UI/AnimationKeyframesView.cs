@@ -48,11 +48,15 @@ namespace JalveVio.Bottango.UI
 
         public void HandleEvent(BaseEvent baseEvent)
         {
-            if (baseEvent is UIEvent_AnimationKeyframesAddedToTrack || baseEvent is UIEvent_AnimationKeyframesRemovedFromTrack || baseEvent is UIEvent_AnimationKeyframesChanged)
+            // Only the row of the track whose keys changed is redrawn.
+            BotAnimationTrack changed = (baseEvent as UIEvent_AnimationKeyframesAddedToTrack)?.animationTrack
+                ?? (baseEvent as UIEvent_AnimationKeyframesRemovedFromTrack)?.animationTrack
+                ?? (baseEvent as UIEvent_AnimationKeyframesChanged)?.animationTrack;
+            foreach (KeyValuePair<ConsolidatedTrackKeyframesView, BotAnimationTrack> row in rows)
             {
-                foreach (ConsolidatedTrackKeyframesView row in rows.Keys)
+                if (row.Value == changed)
                 {
-                    row.SetDirty();
+                    row.Key.SetDirty();
                 }
             }
         }
@@ -78,8 +82,8 @@ namespace JalveVio.Bottango.UI
                 row.gameObject.SetActive(true);
                 row.SetYPos(-rows.Count * rowHeight);
                 rows[row] = track;
-                RowCreated(row, track);
                 row.SetDataProvider(this);
+                RowCreated(row, track);
             }
         }
 
@@ -119,7 +123,7 @@ namespace JalveVio.Bottango.UI
             return frames;
         }
 
-        public bool[] GetSelectedFramesAtFrameIndexes(ConsolidatedTrackKeyframesView consolidatedView)
+        public virtual bool[] GetSelectedFramesAtFrameIndexes(ConsolidatedTrackKeyframesView consolidatedView)
         {
             bool[] selected = new bool[shownClip.durationInFrames + 1];
             IReadOnlyList<ISelectable> selection = StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection;
@@ -131,10 +135,15 @@ namespace JalveVio.Bottango.UI
         }
 
         /// <summary>
-        /// A press on a keyframe makes it the selection.
+        /// A press on a keyframe makes it the selection; on a selected one it keeps the selection,
+        /// so that a drag from it moves all the selected keys.
         /// </summary>
         public void HandleTrackClickPointerDown(IFrameContainer selected)
         {
+            if (StudioSelectionManager.Instance.KeyframeSelectionSet.itemIsSelected(selected as ISelectable))
+            {
+                return;
+            }
             StudioSelectionManager.Instance.KeyframeSelectionSet.SetSelection(new List<ISelectable> { selected as ISelectable });
             foreach (ConsolidatedTrackKeyframesView row in rows.Keys)
             {

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using JalveVio.Bottango.Articulation;
 using UnityEngine;
 
@@ -30,6 +32,37 @@ namespace JalveVio.Bottango.UI
             ConsolidatedGraphTrackKeyframesView graphRow = row as ConsolidatedGraphTrackKeyframesView;
             graphRow.track = track;
             graphRow.UpdateYMinMax(new Vector2(graphPadding, rowHeight - graphPadding));
+            // A press that misses the row's keys goes to its tangent handles, and from them to box selection.
+            GraphTrackHandlesView handles = row.GetComponent<GraphTrackHandlesView>();
+            handles.Configure(graphRow);
+            handles.UpdateYMinMax(new Vector2(graphPadding, rowHeight - graphPadding));
+            row.clickHandler.nextPassDownInteractionHandler = handles;
+        }
+
+        /// <summary>
+        /// A row reads its selection whenever its keys or selection change; its handles follow at the
+        /// next frame's end, once the row has its spacing.
+        /// </summary>
+        public override bool[] GetSelectedFramesAtFrameIndexes(ConsolidatedTrackKeyframesView consolidatedView)
+        {
+            rowsWithHandlesToUpdate.Add(consolidatedView);
+            return base.GetSelectedFramesAtFrameIndexes(consolidatedView);
+        }
+
+        private HashSet<ConsolidatedTrackKeyframesView> rowsWithHandlesToUpdate = new HashSet<ConsolidatedTrackKeyframesView>();
+
+        /// <summary>
+        /// The selected keys of each changed row show their tangent handles.
+        /// </summary>
+        private void LateUpdate()
+        {
+            foreach (ConsolidatedTrackKeyframesView row in rowsWithHandlesToUpdate.Where(rows.ContainsKey))
+            {
+                GraphTrackHandlesView handles = row.GetComponent<GraphTrackHandlesView>();
+                handles.SetHandles(new HashSet<BotKeyframe>(rows[row].GetAllKeyframes().Where(StudioSelectionManager.Instance.KeyframeSelectionSet.itemIsSelected)));
+                handles.UpdateAllHandles();
+            }
+            rowsWithHandlesToUpdate.Clear();
         }
     }
 }
