@@ -5,6 +5,7 @@ using System.Linq;
 using JalveVio.Bottango.Articulation;
 using JalveVio.Bottango.UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -51,6 +52,74 @@ public class TimelineTests : IDisposable
         List<UIVertex> triangles = new List<UIVertex>();
         graphic.mesh.GetUIVertexStream(triangles);
         return triangles;
+    }
+
+    /// <summary>
+    /// The row (not a graph row) that shows the key.
+    /// </summary>
+    private static ConsolidatedTrackKeyframesView RowOf(BotKeyframe key)
+    {
+        ConsolidatedTrackKeyframesView row = null;
+        RunningStudio.Until(() => (row = UnityEngine.Object.FindObjectsOfType<ConsolidatedTrackKeyframesView>().FirstOrDefault(r => r.GetType() == typeof(ConsolidatedTrackKeyframesView) && r.keyframes != null && r.keyframes.Contains(key) && r.imageBuilder.mesh.currentVertCount > 0)) != null);
+        return row;
+    }
+
+    /// <summary>
+    /// Each quad's left edge, bottom, colour and left UV.
+    /// </summary>
+    private static List<(float, float, Color32, float)> Keys(Graphic graphic)
+    {
+        return Quads(graphic).Where((v, i) => i % 6 == 0).Select(v => (v.position.x, v.position.y, v.color, v.uv0.x)).ToList();
+    }
+
+    [Fact]
+    public void EachTrackHasARowOfOneMeshRedrawnOnlyWhenItsKeysSelectionOrSizeChange()
+    {
+        Motor jaw = new Motor("Jaw", 9, 1000, 2000, 1000, 1500);
+        MovementAnimationTrack moves = Track<MovementAnimationTrack>(jaw);
+        MovementKeyframe closed = new MovementKeyframe(moves, 0, 0f, true), open = new MovementKeyframe(moves, 30, 1f, true);
+        moves.AddKeyframes(new List<BotKeyframe> { closed, open });
+        OnOffAnimationTrack lamp = Track<OnOffAnimationTrack>(new OnOffEvent("Lamp", "lamp"));
+        OnOffKeyframe lit = new OnOffKeyframe(lamp, 10, true);
+        lamp.AddKeyframes(new List<BotKeyframe> { lit });
+        BotAnimationTrack pop = Track<BotAnimationTrack>(new TriggerEvent("Pop", "pop"));
+        TriggerKeyframe popped = new TriggerKeyframe(pop, 45);
+        pop.AddKeyframes(new List<BotKeyframe> { popped });
+        DimensionalAnimationTrack eye = Track<DimensionalAnimationTrack>(new ColorLight("Eye", "eye", Color.black));
+        MovementKeyframe red = new MovementKeyframe(eye.GetInternalTrackFromIndex(0), 60, 1f, true);
+        eye.GetInternalTrackFromIndex(0).AddKeyframes(new List<BotKeyframe> { red });
+        AudioSource source = new GameObject("voice").AddComponent<AudioSource>();
+        source.clip = AudioClip.Create("voice", 8000, 1, 8000, false);
+        BotAudioEffector voice = new BotAudioEffector(source, new MediaPath("voice.wav"));
+        MediaAnimationTrack media = Track<MediaAnimationTrack>(voice);
+        MediaKeyframe spoken = new MediaKeyframe(media, 75, voice.length);
+        media.AddKeyframes(new List<BotKeyframe> { spoken });
+        AnimationManager.Instance.SelectAnimationClip(clip);
+
+        // A row for each track, each one mesh: an 18 wide quad centred on each key's frame, white.
+        ConsolidatedTrackKeyframesView jawRow = RowOf(open), lampRow = RowOf(lit), popRow = RowOf(popped), eyeRow = RowOf(red), voiceRow = RowOf(spoken);
+        Assert.Equal(5, new[] { jawRow, lampRow, popRow, eyeRow, voiceRow }.Distinct().Count());
+        Color32 white = new Color32(255, 255, 255, 255), yellow = new Color32(255, 230, 51, 255);
+        Assert.Equal(new[] { (-459f, -20f, white, 0f), (-159f, -20f, white, 0f) }, Keys(jawRow.imageBuilder));
+        Assert.Equal((-9f, -20f, white, 0f), Keys(popRow.imageBuilder).Single());
+        // In the graph a key stands at its value's height, between 5 and 35 of the row's 40.
+        Assert.Equal(new[] { -24f, 6f }, Mesh<ConsolidatedTrackKeyframesImageBuilder>(g => g.GetComponent<ConsolidatedGraphTrackKeyframesView>() != null).Select(v => v.position.y).Where((y, i) => i % 6 == 0).ToList());
+
+        // Pressed, a key takes the selected look: yellow, from the atlas's second square.
+        EventSystem.Press(new Vector2(jawRow.transform.position.x - 150f, jawRow.transform.position.y));
+        EventSystem.Release(new Vector2(jawRow.transform.position.x - 150f, jawRow.transform.position.y));
+        RunningStudio.Until(() => Keys(jawRow.imageBuilder)[1].Equals((-159f, -20f, yellow, 0.25f)));
+
+        // A key added to the trigger track redraws its row and no other.
+        lampRow.imageBuilder.mesh.Clear();
+        pop.AddKeyframes(new List<BotKeyframe> { new TriggerKeyframe(pop, 50) });
+        RunningStudio.Until(() => popRow.imageBuilder.mesh.currentVertCount == 8);
+        Assert.Equal(0, lampRow.imageBuilder.mesh.currentVertCount);
+
+        // Twice as wide, the jaw's row spaces its keys twice as far.
+        (jawRow.transform as RectTransform).sizeDelta = new Vector2(1800f, 40f);
+        RunningStudio.Until(() => Keys(jawRow.imageBuilder)[1].Item1 == -309f);
+        Assert.Equal(0, lampRow.imageBuilder.mesh.currentVertCount);
     }
 
     [Fact]
