@@ -613,7 +613,9 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
         // Set just before registering, so the removal command matches keyframes by reference and
         // not by equal values.
         finalObscuredKeyframesCommand.strictReferenceEquality = true;
-        keyframeCommands.Add(finalObscuredKeyframesCommand);
+        // First in the step, so that undo brings the covered keyframes back once the dragged ones
+        // have left their frames.
+        keyframeCommands.Insert(0, finalObscuredKeyframesCommand);
 
         StudioUndo.Instance.RegisterCommandState(new MultipleCommandWrapper(keyframeCommands, "Keyframe Edited"));
 

@@ -148,6 +148,13 @@ public class KeyframeDragTests : IDisposable
 
         StudioUndo.Instance.Undo();
         Assert.Equal((20, 20), (c.Frame, d.Frame));
+
+        // Dropped on B, C takes its frame; undo brings B back.
+        EngineLoop.Step(0.02f);
+        Drag(On(row, 20f), On(row, 10f));
+        Assert.DoesNotContain(b, c.animationTrack.GetAllKeyframes());
+        StudioUndo.Instance.Undo();
+        Assert.Equal((10, 0.5f, 20), (c.animationTrack.GetAllKeyframes().Single(k => k == b).Frame, b.Movement, c.Frame));
     }
 
     [Fact]
