@@ -67,6 +67,11 @@ public class RecordTests : IDisposable
     {
         Record(ControlScheme.CaptureBehavior.Immediate, 0);
         Assert.Equal((0f, 1f, 0f), (MotorAt(0f), MotorAt(1f), MotorAt(2f)), new RoundedTuple());
+
+        // One undo step takes the whole take back.
+        StudioUndo.Instance.Undo();
+        Assert.Equal(2, clip.GetAnimationTrackForAnimatable(motor).GetAllKeyframes().Count);
+        Assert.Equal(0f, MotorAt(1f));
     }
 
     [Fact]
