@@ -105,13 +105,15 @@ public class TimelineTests : IDisposable
         // In the graph a key stands at its value's height, between 5 and 35 of the row's 40.
         Assert.Equal(new[] { -24f, 6f }, Mesh<ConsolidatedTrackKeyframesImageBuilder>(g => g.GetComponent<ConsolidatedGraphTrackKeyframesView>() != null).Select(v => v.position.y).Where((y, i) => i % 6 == 0).ToList());
 
-        // Pressed, a key takes the selected look: yellow, from the atlas's second square.
+        // Pressed, a key takes the selected look (yellow, from the atlas's second square); rows
+        // with no key joining or leaving the selection are not redrawn.
+        lampRow.imageBuilder.mesh.Clear();
         EventSystem.Press(new Vector2(jawRow.transform.position.x - 150f, jawRow.transform.position.y));
         EventSystem.Release(new Vector2(jawRow.transform.position.x - 150f, jawRow.transform.position.y));
         RunningStudio.Until(() => Keys(jawRow.imageBuilder)[1].Equals((-159f, -20f, yellow, 0.25f)));
+        Assert.Equal(0, lampRow.imageBuilder.mesh.currentVertCount);
 
         // A key added to the trigger track redraws its row and no other.
-        lampRow.imageBuilder.mesh.Clear();
         pop.AddKeyframes(new List<BotKeyframe> { new TriggerKeyframe(pop, 50) });
         RunningStudio.Until(() => popRow.imageBuilder.mesh.currentVertCount == 8);
         Assert.Equal(0, lampRow.imageBuilder.mesh.currentVertCount);

@@ -144,10 +144,26 @@ namespace JalveVio.Bottango.UI
             {
                 return;
             }
+            IReadOnlyList<ISelectable> previous = StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection;
             StudioSelectionManager.Instance.KeyframeSelectionSet.SetSelection(new List<ISelectable> { selected as ISelectable });
-            foreach (ConsolidatedTrackKeyframesView row in rows.Keys)
+            RedrawSelectionChange(previous);
+        }
+
+        /// <summary>
+        /// Redraws the rows, in every keyframes view, whose keys joined or left the selection.
+        /// </summary>
+        public static void RedrawSelectionChange(IReadOnlyList<ISelectable> previous)
+        {
+            IReadOnlyList<ISelectable> current = StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection;
+            foreach (AnimationKeyframesView view in FindObjectsOfType<AnimationKeyframesView>())
             {
-                row.SetSelectionOnlyDirty();
+                foreach (KeyValuePair<ConsolidatedTrackKeyframesView, BotAnimationTrack> row in view.rows)
+                {
+                    if (row.Value.GetAllKeyframes().Any(k => previous.Contains(k) != current.Contains(k)))
+                    {
+                        row.Key.SetSelectionOnlyDirty();
+                    }
+                }
             }
         }
 

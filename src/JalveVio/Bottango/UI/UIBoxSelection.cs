@@ -56,11 +56,9 @@ namespace JalveVio.Bottango.UI
                     }
                 }
             }
+            IReadOnlyList<ISelectable> previous = StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection;
             StudioSelectionManager.Instance.KeyframeSelectionSet.SetSelection(inside);
-            foreach (ConsolidatedTrackKeyframesView row in rows)
-            {
-                row.SetSelectionOnlyDirty();
-            }
+            AnimationKeyframesView.RedrawSelectionChange(previous);
         }
 
         /// <summary>
