@@ -14,6 +14,8 @@ namespace JalveVio.Bottango.UI
         [SerializeField] private ConsolidatedGraphTrackKeyframesView graphRowTemplate;
         [SerializeField] private float graphPadding;
 
+        private HashSet<ConsolidatedTrackKeyframesView> rowsWithHandlesToUpdate = new HashSet<ConsolidatedTrackKeyframesView>();
+
         /// <summary>
         /// The movement (0..1) at a y position in a graph row, the reverse of how keys are placed.
         /// </summary>
@@ -48,8 +50,6 @@ namespace JalveVio.Bottango.UI
             rowsWithHandlesToUpdate.Add(consolidatedView);
             return base.GetSelectedFramesAtFrameIndexes(consolidatedView);
         }
-
-        private HashSet<ConsolidatedTrackKeyframesView> rowsWithHandlesToUpdate = new HashSet<ConsolidatedTrackKeyframesView>();
 
         /// <summary>
         /// The selected keys of each changed row show their tangent handles.

@@ -5,7 +5,7 @@ namespace JalveVio.Bottango.UI
 {
     /// <summary>
     /// Takes the pointer on a track's combined keyframe view; what it does not use goes on to
-    /// nextPassDownInteractionHandler. A locked handler takes nothing.
+    /// nextPassDownInteractionHandler. A locked handler takes no keyframe.
     /// </summary>
     public class TrackKeyframesClickHandler : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
