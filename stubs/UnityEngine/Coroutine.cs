@@ -9,7 +9,6 @@ namespace UnityEngine
         private readonly IEnumerator routine;
         private object waitingOn;
         private bool done;
-        private bool waitedFrame;
 
         internal Coroutine(IEnumerator routine)
         {

@@ -14,7 +14,6 @@ namespace UnityEngine
         private Vector2 _pivot = new Vector2(0.5f, 0.5f);
 
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 
         public Vector2 anchoredPosition
         {
@@ -81,7 +80,6 @@ namespace UnityEngine
             if (other is RectTransform rectTransform)
             {
                 anchorMin = rectTransform.anchorMin;
-                anchorMax = rectTransform.anchorMax;
                 _sizeDelta = rectTransform._sizeDelta;
                 _pivot = rectTransform._pivot;
             }
