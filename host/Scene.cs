@@ -12,6 +12,7 @@ using JalveVio.Core.UI;
 using JalveVio.Core.Utility;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Scene
@@ -42,14 +43,24 @@ public static class Scene
     }
 
     /// <summary>
-    /// The pose mixer's panel and its inactive row template: a slider, the pose's name in its
-    /// colour, the value, and a selection highlight with its Show and Hide states.
+    /// The pose mixer's panel and its inactive row template, 300 by 30: the row's details, which
+    /// take a press, and on their right a 200 wide slider, whose presses and releases begin and
+    /// complete a slide; the pose's name in its colour, the value, and a selection highlight with
+    /// its Show and Hide states.
     /// </summary>
     private static PoseMixerPanel LoadPoseMixerPanel()
     {
-        var panel = new GameObject("PoseMixerPanel").AddComponent<PoseMixerPanel>();
-        var row = Template<PoseMixerViewSubcell>(panel.gameObject, "PoseMixerViewSubcell");
-        Set(row, "slider", Child<Slider>(row.gameObject, "Slider"));
+        var panel = Timeline.UI("PoseMixerPanel", null, 300f, 30f).AddComponent<PoseMixerPanel>();
+        GameObject details = Timeline.UI("PoseMixerViewSubcell", panel.transform, 300f, 30f);
+        details.SetActive(false);
+        details.AddComponent<Image>();
+        details.AddComponent<EventTrigger>();
+        var row = details.AddComponent<PoseMixerViewSubcell>();
+        GameObject slider = Timeline.UI("Slider", row.transform, 200f, 20f);
+        (slider.transform as RectTransform).anchoredPosition = new Vector2(50f, 0f);
+        slider.AddComponent<Image>();
+        slider.AddComponent<EventTrigger>();
+        Set(row, "slider", slider.AddComponent<Slider>());
         var name = Child<TextMeshProUGUI>(row.gameObject, "Name");
         Set(row, "nameText", name);
         Set(row, "valueText", Child<TextMeshProUGUI>(row.gameObject, "Value"));
@@ -156,6 +167,7 @@ public static class Scene
         var structureMaterial = new Material();
         depot.viewTemplates[typeof(Structure)] = PartViewTemplate<StrctureEmptyPointView>(depot, structureMaterial);
         depot.viewTemplates[typeof(StructureSphere)] = PartViewTemplate<StructureSphereView>(depot, structureMaterial);
+        depot.viewTemplates[typeof(Motor)] = Template<MotorView>(depot.gameObject, "MotorView");
         var referenceMediaView = Template<ReferenceMediaView>(depot.gameObject, "ReferenceMediaView");
         referenceMediaView.modelParent = Child(referenceMediaView.gameObject, "Model");
         depot.viewTemplates[typeof(ReferenceMedia)] = referenceMediaView;

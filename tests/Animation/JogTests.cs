@@ -13,13 +13,14 @@ public class JogTests : IDisposable
     private readonly RunningStudio studio = new RunningStudio();
     // 1000..2000 at 1000 a second: the whole range in 1 s; home 1500 is movement 0.5.
     private readonly Motor motor = new Motor("Jaw", 9, 1000, 2000, 1000, 1500);
-    private readonly MotorView view = new GameObject("Jaw", typeof(MotorView)).GetComponent<MotorView>();
+    private readonly MotorView view;
     private TestBoard board;
 
     public JogTests()
     {
-        motor.partView = view;
-        PartDepot.Instance.parts.Add(motor);
+        // The scene shows a motor added to the project in its view, where the motor stands.
+        PartDepot.Instance.AddPart(motor, true);
+        view = (MotorView)motor.partView;
     }
 
     private Jogger.JogParams JogTo(float movement)
@@ -30,6 +31,7 @@ public class JogTests : IDisposable
     [Fact]
     public void MotorJogMovesViewOverTheTimeItsSpeedAllowsOrAtOnce()
     {
+        Assert.Equal(0.5f, view.movement);
         SerialTime.Now = 0;
         bool? completed = null;
         Jogger.JogParams jog = JogTo(1f);

@@ -4,6 +4,7 @@ using System.Linq;
 using JalveVio.Bottango.Articulation;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -40,11 +41,11 @@ public class PoseMixerViewTests : IDisposable
         PoseMixerViewSubcell[] rows = Scene.poseMixerPanel.GetComponentsInChildren<PoseMixerViewSubcell>().Where(r => r.gameObject.activeSelf).ToArray();
         Assert.Equal(new[] { "Open", "Shut" }, rows.Select(r => r.GetComponentsInChildren<TextMeshProUGUI>()[0].text));
 
-        // Open slides 0.4 then 0.7 in one drag: the keyframe at frame 0 follows, as one undo step.
-        rows[0].OnSlideStart();
-        rows[0].GetComponentInChildren<Slider>().value = 0.4f;
-        rows[0].GetComponentInChildren<Slider>().value = 0.7f;
-        rows[0].OnSlideComplete();
+        // Open's slider (x -50..150 on the first row, y 0) is pressed at 0.4 and dragged to 0.7:
+        // the keyframe at frame 0 follows, as one undo step.
+        EventSystem.Press(new Vector2(30f, 0f));
+        EventSystem.MoveTo(new Vector2(90f, 0f));
+        EventSystem.Release(new Vector2(90f, 0f));
         Assert.Equal("0.70", rows[0].GetComponentsInChildren<TextMeshProUGUI>()[1].text);
         Assert.Equal(0.7f, keyframe.Movement);
         Assert.Equal(0.85f, view.movement, 3);
@@ -55,26 +56,32 @@ public class PoseMixerViewTests : IDisposable
         StudioUndo.Instance.Redo();
         Assert.Equal(0.7f, keyframe.Movement);
 
-        // Shut has no keyframe at frame 0: sliding it edits nothing.
-        rows[1].OnSlideStart();
-        rows[1].GetComponentInChildren<Slider>().value = 0.5f;
-        rows[1].OnSlideComplete();
+        // Shut (the row under, y -30) has no keyframe at frame 0: sliding it edits nothing.
+        Click(new Vector2(50f, -30f));
+        Assert.Equal(0.5f, rows[1].GetComponentInChildren<Slider>().value);
         Assert.Equal(0, track.GetInternalTrackFromIndex(1).GetKeyframeCount());
         StudioUndo.Instance.Undo();
         Assert.Equal(0.2f, keyframe.Movement);
 
+        // A press on a row's details (left of its slider) selects its pose.
         SelectionSet poses = StudioSelectionManager.Instance.BlendTargetSelectionSet;
-        rows[1].OnClickDetails();
+        Click(new Vector2(-140f, -30f));
         Assert.True(poses.itemIsSelected(shut) && !poses.itemIsSelected(open));
         Input.SetKey(KeyCode.LeftShift, true);
-        rows[0].OnClickDetails();
+        Click(new Vector2(-140f, 0f));
         Input.SetKey(KeyCode.LeftShift, false);
         Assert.True(poses.itemIsSelected(open) && poses.itemIsSelected(shut));
         Assert.True(rows[0].GetComponentInChildren<JalveVio.Core.Transitionable.TweenedTransitionableObject>().gameObject.activeSelf);
         Input.SetKey(KeyCode.LeftControl, true);
-        rows[1].OnClickDetails();
+        Click(new Vector2(-140f, -30f));
         Input.SetKey(KeyCode.LeftControl, false);
         Assert.True(poses.itemIsSelected(open) && !poses.itemIsSelected(shut));
+    }
+
+    private static void Click(Vector2 position)
+    {
+        EventSystem.Press(position);
+        EventSystem.Release(position);
     }
 
     public void Dispose()

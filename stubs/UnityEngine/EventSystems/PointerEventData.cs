@@ -2,7 +2,7 @@
 // pointer is on the screen.
 namespace UnityEngine.EventSystems
 {
-    public class PointerEventData
+    public class PointerEventData : BaseEventData
     {
         public Vector2 position { get; set; }
     }

@@ -1,11 +1,12 @@
-// Stand-in for the game engine's UI.Slider: a value between its limits, set by dragging (value,
-// which tells onValueChanged) or by code (SetValueWithoutNotify).
+// Stand-in for the game engine's UI.Slider: a value between its limits, set by the pointer pressed or
+// dragged along its rect from left (minValue) to right (maxValue), by value (both tell
+// onValueChanged) or by code (SetValueWithoutNotify).
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Slider : UIBehaviour
+    public class Slider : UIBehaviour, IPointerDownHandler, IDragHandler
     {
         public class SliderEvent : UnityEvent<float>
         {
@@ -27,6 +28,17 @@ namespace UnityEngine.UI
         public virtual void SetValueWithoutNotify(float input)
         {
             Set(input, false);
+        }
+
+        public void OnPointerDown(PointerEventData eventData)
+        {
+            OnDrag(eventData);
+        }
+
+        public void OnDrag(PointerEventData eventData)
+        {
+            Rect rect = (transform as RectTransform).rect;
+            value = Mathf.Lerp(minValue, maxValue, (eventData.position.x - transform.position.x - rect.x) / rect.width);
         }
 
         private void Set(float input, bool sendCallback)
