@@ -6,8 +6,6 @@ using Newtonsoft.Json;
 
 public class BotVideoAnimatableDriver : BotMediaAnimatableDriver
 {
-    private bool keyframeReset = false;
-
     public BotVideoAnimatableDriver(BotMediaEffector mediaEffector) :
         base(mediaEffector)
     {
@@ -48,17 +46,15 @@ public class BotVideoAnimatableDriver : BotMediaAnimatableDriver
 
         MediaDriverTarget driverTargetCast = driverTarget as MediaDriverTarget;
         // Acts only when the keyframe changes, so the same target repeated each frame does not
-        // restart or seek playback.
+        // restart or seek playback; a new keyframe starts the video at the target's time.
         if (driverTargetCast.parentKeyframe != playingKeyframe)
         {
-            // Moving straight from one keyframe to another sets a pending rewind so the new clip
-            // starts from 0 rather than continuing.
-            if (driverTargetCast.parentKeyframe != null && playingKeyframe != null)
-            {
-                keyframeReset = true;
-            }
             playingKeyframe = driverTargetCast.parentKeyframe;
             lastExpressedTarget = driverTarget;
+            if (playingKeyframe != null)
+            {
+                botMediaEffector.SetPlaybackOffsetFromStart(driverTargetCast.timeFromStart);
+            }
             UpdatePlayStatus();
         }
     }
@@ -69,7 +65,7 @@ public class BotVideoAnimatableDriver : BotMediaAnimatableDriver
     }
 
     /// <summary>
-    /// Clears the keyframe and any pending rewind so UpdatePlayStatus pauses the video.
+    /// Clears the keyframe so UpdatePlayStatus pauses the video.
     /// </summary>
     public override void HandleStop()
     {
@@ -78,7 +74,6 @@ public class BotVideoAnimatableDriver : BotMediaAnimatableDriver
             return;
         }
         playingKeyframe = null;
-        keyframeReset = false;
         UpdatePlayStatus();
     }
 
@@ -100,11 +95,6 @@ public class BotVideoAnimatableDriver : BotMediaAnimatableDriver
                     EventsManager.Instance.SendEvent(new UIEvent_VideoEffectorPauseDisplay(botMediaEffector as BotVideoEffector));
                 }
                 botMediaEffector.Pause();
-            }
-            else if (keyframeReset)
-            {
-                botMediaEffector.SetPlaybackOffsetFromStart(0);
-                keyframeReset = false;
             }
             else if (playingKeyframe != null && !botMediaEffector.IsPlaying())
             {

@@ -27,7 +27,7 @@ public class VideoTests : IDisposable
     }
 
     [Fact]
-    public void VideoTrackPlaysRewindsAtNextKeyframePausesAndMutes()
+    public void VideoTrackStartsEachKeyframeAtItsTargetTimePausesAndMutes()
     {
         VideoPlaybackMonobehaviour playback = Player(640, 360, 90);
         BotVideoEffector effector = new BotVideoEffector(playback, new MediaPath("clip.mp4"));
@@ -36,21 +36,22 @@ public class VideoTests : IDisposable
         MediaAnimationTrack track = (MediaAnimationTrack)effector.CreateNewTrack(clip);
         track.AddKeyframes(new List<BotKeyframe> { new MediaKeyframe(track, 30, 3f), new MediaKeyframe(track, 60, 3f) });
 
-        // The view shows the frame at 1.5 s, then the clip plays from there.
-        (effector.GetAnimatableDriver() as BotVideoAnimatableDriver).ExpressScrub(track.GetDriverTarget(1.5f));
+        // The view shows the frame at 1.2 s, then the clip plays from 1.5 s: 0.5 s into the first key.
+        (effector.GetAnimatableDriver() as BotVideoAnimatableDriver).ExpressScrub(track.GetDriverTarget(1.2f));
         List<IMovementCurve> curves = track.GetAllCurves().Where(c => c.FallsInRange(1.5f, 10f)).ToList();
         curves.ForEach(c => c.Trim(1.5f, 10f, true));
         void PlayAt(float seconds) => curves.ForEach(c => c.EvaluateForView((long)(seconds * 1000)));
 
         PlayAt(0f);
         Assert.True(effector.IsPlaying());
+        Assert.Equal(0.5f, effector.GetPlaybackTimeFromStart(), 3);
         Assert.Equal(2, studio.Events.OfType<UIEvent_VideoEffectorResumeDisplay>().Count(e => e.videoEffector == effector));
         EngineLoop.Step(0.4f);
         PlayAt(0.4f);
         Assert.Equal(0.9f, effector.GetPlaybackTimeFromStart(), 3);
         EngineLoop.Step(0.2f);
         PlayAt(0.6f);
-        Assert.Equal(0f, effector.GetPlaybackTimeFromStart(), 3);
+        Assert.Equal(0.1f, effector.GetPlaybackTimeFromStart(), 3);
 
         track.SetMute(true);
         Assert.True(playback.audioSource.mute);
@@ -58,7 +59,7 @@ public class VideoTests : IDisposable
         track.HandlePlayStopped();
         EngineLoop.Step(0.5f);
         Assert.False(effector.IsPlaying());
-        Assert.Equal(0.3f, effector.GetPlaybackTimeFromStart(), 3);
+        Assert.Equal(0.4f, effector.GetPlaybackTimeFromStart(), 3);
     }
 
     [Fact]
