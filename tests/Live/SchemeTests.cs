@@ -58,8 +58,6 @@ public class SchemeTests : IDisposable
     [Fact]
     public void SchemesAreCreatedDuplicatedActivatedDeletedAndRestoredFromJson()
     {
-        // Maps keep their part by value here: the parts' own serialization is not in the build.
-        motor.partView = null;
         ControlScheme a = Manager.CreateNewControlScheme();
         a.RegisterControlMap(StickMap());
         a.blendInOut = true;

@@ -1,4 +1,5 @@
 using JalveVio.Bottango.ArticulationView;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace JalveVio.Bottango.Articulation
@@ -10,7 +11,7 @@ namespace JalveVio.Bottango.Articulation
     {
         public string Name { get; set; }
         public Color Color { get; set; } = Color.white;
-        public PartView partView;
+        [JsonIgnore] public PartView partView;
         private Vector3 size;
 
         /// <summary>
