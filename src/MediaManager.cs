@@ -42,9 +42,12 @@ public class MediaManager : MonoBehaviour
         return mediaEffectors;
     }
 
+    /// <summary>
+    /// The effector of a media file; none for no path, as a microphone input has.
+    /// </summary>
     public BotMediaEffector GetMediaEffectorForPath(MediaPath path)
     {
-        return mediaEffectors.Find(effector => effector.mediaPath.path == path.path);
+        return mediaEffectors.Find(effector => path != null && effector.mediaPath.path == path.path);
     }
 
     /// <summary>

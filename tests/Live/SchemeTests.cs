@@ -58,8 +58,18 @@ public class SchemeTests : IDisposable
     [Fact]
     public void SchemesAreCreatedDuplicatedActivatedDeletedAndRestoredFromJson()
     {
+        // A microphone map, with a media file in the project that its null path must not match.
+        Microphone.Plug("Mic", AudioClip.Create("silence", 8000, 1, 8000, false));
+        AudioSource source = new GameObject("voice").AddComponent<AudioSource>();
+        source.clip = AudioClip.Create("voice", 8000, 1, 8000, false);
+        MediaManager.Instance.mediaEffectors.Add(new BotAudioEffector(source, new MediaPath("voice.wav")));
+        ILiveControlMap mic = lamp.CreateNewControlMap();
+        ControlMapInputProvider_Audio provider = new ControlMapInputProvider_Audio();
+        provider.RecieveMicrophone("Mic");
+        mic.RecieveInputProvider(provider, 0);
         ControlScheme a = Manager.CreateNewControlScheme();
         a.RegisterControlMap(StickMap());
+        a.RegisterControlMap(mic);
         a.blendInOut = true;
         ControlScheme b = Manager.DuplicateControlScheme(a);
         ControlScheme c = Manager.CreateNewControlScheme();
@@ -77,10 +87,12 @@ public class SchemeTests : IDisposable
         Manager.RestoreControlSchemes(restored);
         Assert.Same(restored[0], Manager.activeControlScheme);
         Assert.True(restored[0].blendInOut);
-        ILiveControlMap map = restored[0].GetControlMaps(true).Single();
+        ILiveControlMap map = restored[0].GetControlMaps(true)[0];
         Assert.True(map.DeviceConnected);
         Assert.Equal("Left Stick X [Gamepad1]", map.GetBindingDisplayName(0));
+        Assert.Equal(new[] { true, true }, new[] { b, restored[0] }.Select(s => s.GetControlMaps(true)[1].DeviceConnected));
         Assert.Equal(json, JsonConvert.SerializeObject(restored, settings));
+        Microphone.Unplug("Mic");
     }
 
     [Fact]
