@@ -32,14 +32,18 @@ public static class LiveInputUtilities
     private static Coroutine activeRebind;
 
     /// <summary>
-    /// A button or key is Digital, an axis that can go below 0 is SignedAnalog, any other axis is
-    /// Analog.
+    /// A button or key is Digital, a d-pad's x or y axis SignedDigital, an axis that can go below 0
+    /// is SignedAnalog, any other axis is Analog.
     /// </summary>
     public static ControlValueType GetControlValueTypeForControl(InputControl control)
     {
         if (control is ButtonControl)
         {
             return ControlValueType.Digital;
+        }
+        if (control is DpadAxisControl)
+        {
+            return ControlValueType.SignedDigital;
         }
         if (control is AxisControl axis)
         {

@@ -63,6 +63,21 @@ public class AxisTests : IDisposable
         Assert.Equal(expected, got, (x, y) => Math.Abs(x - y) < 0.001f);
     }
 
+    [Fact]
+    public void DpadAxisMovesAtTheFullRangeRateEachWayAndReturnsToNeutral()
+    {
+        DpadAxisControl dpadX = new DpadAxisControl("dpadX", "D-Pad X", pad);
+        pad.allControls.Add(dpadX);
+        ILiveControlMap map = Map(new Motor("Jaw", 9, 1000, 2000, 1000, 1500), dpadX);
+        float[] got = new[] { 1f, 1f, 0f, -1f }.Select(v =>
+        {
+            dpadX.value = v;
+            EngineLoop.Step(0.25f);
+            return (map.GetTarget() as MovementDriverTarget).targetMovement;
+        }).ToArray();
+        Assert.Equal(new[] { 0.75f, 1f, 0.75f, 0.5f }, got, (x, y) => Math.Abs(x - y) < 0.001f);
+    }
+
     [Theory]
     [InlineData(false, false, "1,1,0,1", "1101")]
     [InlineData(false, true, "1,1,0,1", "0010")]
