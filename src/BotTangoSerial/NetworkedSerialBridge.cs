@@ -14,17 +14,17 @@ namespace BotTangoSerial
         private const int WAIT_IN_MICROSECONDS = 10_000;
 
         private readonly TcpListener listener;
-        private readonly string controllerName;
+        private readonly SerialController controller;
         private readonly int networkPort;
         private readonly byte[] buffer = new byte[1024];
         private TcpClient client;
         private string incoming = string.Empty;
         private bool open;
 
-        public NetworkedSerialBridge(int networkPort, string controllerName)
+        public NetworkedSerialBridge(int networkPort, SerialController controller)
         {
             this.networkPort = networkPort;
-            this.controllerName = controllerName;
+            this.controller = controller;
             listener = new TcpListener(IPAddress.Any, networkPort);
             listener.Start();
             open = true;
@@ -86,7 +86,7 @@ namespace BotTangoSerial
         /// </summary>
         public void SendCommand(Command command, bool safe)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes((safe ? "\n" : string.Empty) + Utils.WireLine(command, controllerName) + "\n");
+            byte[] bytes = Encoding.UTF8.GetBytes((safe ? "\n" : string.Empty) + Utils.WireLine(command, controller.Name) + "\n");
             client.GetStream().Write(bytes, 0, bytes.Length);
         }
 

@@ -12,11 +12,11 @@ namespace BotTangoSerial
     public class RealSerialBridge : ISerialBridge
     {
         private readonly SerialPort port;
-        private readonly string controllerName;
+        private readonly SerialController controller;
 
-        public RealSerialBridge(string portName, int baudRate, string controllerName)
+        public RealSerialBridge(string portName, int baudRate, SerialController controller)
         {
-            this.controllerName = controllerName;
+            this.controller = controller;
             port = new SerialPort(portName, baudRate);
             port.NewLine = "\n";
             port.Encoding = Encoding.UTF8;
@@ -54,7 +54,7 @@ namespace BotTangoSerial
         /// </summary>
         public void SendCommand(Command command, bool safe)
         {
-            port.Write((safe ? "\n" : string.Empty) + Utils.WireLine(command, controllerName) + "\n");
+            port.Write((safe ? "\n" : string.Empty) + Utils.WireLine(command, controller.Name) + "\n");
         }
 
         /// <summary>

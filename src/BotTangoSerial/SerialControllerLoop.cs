@@ -174,11 +174,11 @@ namespace BotTangoSerial
             {
                 if (bridgeStartArguments is BridgeStartArguments_Serial)
                 {
-                    _bridge = new RealSerialBridge((bridgeStartArguments as BridgeStartArguments_Serial).portName, (bridgeStartArguments as BridgeStartArguments_Serial).baudRate, _controller.Name);
+                    _bridge = new RealSerialBridge((bridgeStartArguments as BridgeStartArguments_Serial).portName, (bridgeStartArguments as BridgeStartArguments_Serial).baudRate, _controller);
                 }
                 else if (bridgeStartArguments is BridgeStartArguments_Network)
                 {
-                    _bridge = new NetworkedSerialBridge((bridgeStartArguments as BridgeStartArguments_Network).networkPort, _controller.Name);
+                    _bridge = new NetworkedSerialBridge((bridgeStartArguments as BridgeStartArguments_Network).networkPort, _controller);
                 }
             }
             else //SerialMode.JUST_LOG

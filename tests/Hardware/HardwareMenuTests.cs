@@ -145,6 +145,8 @@ public class HardwareMenuTests : IDisposable
         details.SetName("Arm Driver");
         Assert.Equal("Arm Driver", cell.controllerName.text);
         Assert.Equal("Arm Driver", controller.Name);
+        controller.ClearAllEffectorCurves();
+        RunningStudio.Until(() => LogManager.Instance.logMessages.Any(m => m.message.EndsWith("Arm Driver \"xC,h187\"")));
         StudioUndo.Instance.Undo();
         Assert.Equal("Default Driver", cell.controllerName.text);
         Assert.Equal("Default Driver", metaData.Name);
