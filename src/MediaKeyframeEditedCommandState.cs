@@ -3,46 +3,48 @@ using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 
 /// <summary>
-/// An edit of a media keyframe's length: the length when made, and after Recapture the length
-/// edited to.
+/// An edit of a media keyframe's frame and length: their values when made, and after Recapture
+/// the values edited to.
 /// </summary>
 public class MediaKeyframeEditedCommandState : ICommandState
 {
     public MediaKeyframe keyframe;
-    private float lengthBefore;
-    private float lengthAfter;
+    private (int frame, float length) before;
+    private (int frame, float length) after;
 
     public MediaKeyframeEditedCommandState(MediaKeyframe keyframe)
     {
         this.keyframe = keyframe;
-        lengthBefore = keyframe.length;
-        lengthAfter = keyframe.length;
+        before = (keyframe.Frame, keyframe.length);
+        after = before;
     }
 
     public void Recapture()
     {
-        lengthAfter = keyframe.length;
+        after = (keyframe.Frame, keyframe.length);
     }
 
     public void Apply()
     {
-        SetLength(lengthAfter);
+        Set(after);
     }
 
     public void Revert()
     {
-        SetLength(lengthBefore);
+        Set(before);
     }
 
-    private void SetLength(float length)
+    private void Set((int frame, float length) state)
     {
-        keyframe.length = length;
-        EventsManager.Instance.SendEvent(new UIEvent_AnimationKeyframesChanged(keyframe.animationTrack, new List<JalveVio.Bottango.Articulation.BotKeyframe> { keyframe }, false));
+        bool timeChanged = keyframe.Frame != state.frame;
+        keyframe.animationTrack.MoveKeyframe(keyframe, state.frame);
+        keyframe.length = state.length;
+        EventsManager.Instance.SendEvent(new UIEvent_AnimationKeyframesChanged(keyframe.animationTrack, new List<JalveVio.Bottango.Articulation.BotKeyframe> { keyframe }, timeChanged));
     }
 
     public bool IsEquivilent()
     {
-        return lengthBefore == lengthAfter;
+        return before == after;
     }
 
     public CommandStateDomain GetDomain()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
+using JalveVio.Bottango.UI;
 using JalveVio.Core.Events;
 using UnityEngine;
 
@@ -38,6 +39,14 @@ public class RunningStudio : IEventResponder, IDisposable
             EngineLoop.Step(0.02f);
             Thread.Sleep(5);
         }
+    }
+
+    /// <summary>
+    /// Shows the graph view, which hides the track area.
+    /// </summary>
+    public static void ShowGraph()
+    {
+        UnityEngine.Object.FindObjectOfType<TimeStampView>().GetComponentInChildren<AnimationKeyframesView_Graph>().gameObject.SetActive(true);
     }
 
     public void Dispose()

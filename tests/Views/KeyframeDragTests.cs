@@ -92,15 +92,17 @@ public class KeyframeDragTests : IDisposable
         Assert.Equal(20, c.Frame);
         Assert.Equal(before, Tangents(b));
 
-        // A press between keys draws a box: from frame 5 to 25 it takes in B and C.
+        // A press between keys draws a box: over their squares (drawn from the row's bottom, 20
+        // below its middle) from frame 5 to 25 it takes in B and C.
         EngineLoop.Step(0.02f);
-        Drag(On(row, 5f, -5f), On(row, 25f, 5f));
+        Drag(On(row, 5f, -18f), On(row, 25f, -3f));
         Assert.Equal(new ISelectable[] { b, c }, StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection);
     }
 
     [Fact]
     public void ASelectedKeyShowsItsHandlesWhereTheyAreHitAndDraggingOneSetsBothTangentsInOneUndoStep()
     {
+        RunningStudio.ShowGraph();
         ConsolidatedGraphTrackKeyframesView row = Row<ConsolidatedGraphTrackKeyframesView>();
         var before = Tangents(b);
         // B (frame 10, 0.5) is at the row's middle; pressed, it shows its in and out handles.
@@ -160,22 +162,30 @@ public class KeyframeDragTests : IDisposable
     [Fact]
     public void InTheGraphADragChangesValueAndEachLockHoldsOneAxis()
     {
+        RunningStudio.ShowGraph();
         ConsolidatedGraphTrackKeyframesView row = Row<ConsolidatedGraphTrackKeyframesView>();
-        EventsManager.Instance.SendEvent(new UIEvent_AnimationViewEnteredGraph());
-        // 6 higher is 0.2 more.
+        // Pressed 4 above B, 6 higher is 0.2 more.
         KeyframeDragHandler.Instance.LockY = true;
-        Drag(On(row, 10f), On(row, 15f, 6f));
+        Drag(On(row, 10f, 4f), On(row, 15f, 10f));
         Assert.Equal((10, 0.7f), (b.Frame, (float)Math.Round(b.Movement, 3)));
 
         KeyframeDragHandler.Instance.LockX = true;
         Drag(On(row, 10f, 6f), On(row, 15f, -6f));
         KeyframeDragHandler.Instance.LockX = false;
         Assert.Equal((15, 0.7f), (b.Frame, (float)Math.Round(b.Movement, 3)));
+
+        // Shown again, the track area hides the graph view, and a drag there leaves values alone.
+        UnityEngine.Object.FindObjectOfType<TimeStampView>().GetComponentInChildren<AnimationKeyframesView>().gameObject.SetActive(true);
+        Assert.False(row.gameObject.activeInHierarchy);
+        EngineLoop.Step(0.02f);
+        Drag(On(Row<ConsolidatedTrackKeyframesView>(), 15f), On(Row<ConsolidatedTrackKeyframesView>(), 20f, 6f));
+        Assert.Equal((20, 0.7f), (b.Frame, (float)Math.Round(b.Movement, 3)));
     }
 
     [Fact]
     public void AnInHandleStopsAtItsKeyAndAMissGoesOnToBoxSelection()
     {
+        RunningStudio.ShowGraph();
         ConsolidatedGraphTrackKeyframesView row = Row<ConsolidatedGraphTrackKeyframesView>();
         Drag(On(row, 10f));
         RunningStudio.Until(() => UnityEngine.Object.FindObjectsOfType<ConsolidatedTrackHandleCellsView>().Any(v => v.mesh.currentVertCount == 8));
@@ -211,5 +221,7 @@ public class KeyframeDragTests : IDisposable
         // The key is at frame 30; its bar, pressed 3 frames on and dragged 10 frames right, moves it 10 frames.
         Drag(On(row, 33f), On(row, 43f));
         Assert.Equal(40, key.Frame);
+        StudioUndo.Instance.Undo();
+        Assert.Equal(30, key.Frame);
     }
 }

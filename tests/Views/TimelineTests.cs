@@ -102,8 +102,6 @@ public class TimelineTests : IDisposable
         Color32 white = new Color32(255, 255, 255, 255), yellow = new Color32(255, 230, 51, 255);
         Assert.Equal(new[] { (-459f, -20f, white, 0f), (-159f, -20f, white, 0f) }, Keys(jawRow.imageBuilder));
         Assert.Equal((-9f, -20f, white, 0f), Keys(popRow.imageBuilder).Single());
-        // In the graph a key stands at its value's height, between 5 and 35 of the row's 40.
-        Assert.Equal(new[] { -24f, 6f }, Mesh<ConsolidatedTrackKeyframesImageBuilder>(g => g.GetComponent<ConsolidatedGraphTrackKeyframesView>() != null).Select(v => v.position.y).Where((y, i) => i % 6 == 0).ToList());
 
         // Pressed, a key takes the selected look (yellow, from the atlas's second square); rows
         // with no key joining or leaving the selection are not redrawn.
@@ -122,6 +120,10 @@ public class TimelineTests : IDisposable
         (jawRow.transform as RectTransform).sizeDelta = new Vector2(1800f, 40f);
         RunningStudio.Until(() => Keys(jawRow.imageBuilder)[1].Item1 == -309f);
         Assert.Equal(0, lampRow.imageBuilder.mesh.currentVertCount);
+
+        // In the graph a key stands at its value's height, between 5 and 35 of the row's 40.
+        RunningStudio.ShowGraph();
+        Assert.Equal(new[] { -24f, 6f }, Mesh<ConsolidatedTrackKeyframesImageBuilder>(g => g.GetComponent<ConsolidatedGraphTrackKeyframesView>() != null).Select(v => v.position.y).Where((y, i) => i % 6 == 0).ToList());
     }
 
     [Fact]
@@ -130,6 +132,7 @@ public class TimelineTests : IDisposable
         MovementAnimationTrack track = Track<MovementAnimationTrack>(new Motor("Jaw", 9, 1000, 2000, 1000, 1500));
         track.AddKeyframes(new List<BotKeyframe> { new MovementKeyframe(track, 0, 0f, true), new MovementKeyframe(track, 30, 1f, true) });
         AnimationManager.Instance.SelectAnimationClip(clip);
+        RunningStudio.ShowGraph();
         List<UIVertex> triangles = Mesh<TrackLineImageBuilder>();
         // One curve from frame 0 (x -450) to 30 (x -150), movement 0 to 1 between y -15 and 15, in
         // 98 segments of two triangles 2 thick; its steep middle is faster than the motor moves.
@@ -180,6 +183,8 @@ public class TimelineTests : IDisposable
         DimensionalAnimationTrack eye = Track<DimensionalAnimationTrack>(new ColorLight("Eye", "eye", Color.black));
         MovementAnimationTrack red = eye.GetInternalTrackFromIndex(0);
         red.AddKeyframes(new List<BotKeyframe> { new MovementKeyframe(red, 0, 0f, true), new MovementKeyframe(red, 30, 1f, true) });
+        MovementAnimationTrack green = eye.GetInternalTrackFromIndex(1);
+        green.AddKeyframes(new List<BotKeyframe> { new MovementKeyframe(green, 30, 0f, true) });
         AnimationManager.Instance.SelectAnimationClip(clip);
         List<UIVertex> gradient = Mesh<Image>();
         // The colour bar runs from frame 0 to the next key (30), black to red.
@@ -194,5 +199,19 @@ public class TimelineTests : IDisposable
         Assert.Equal(150 * 6, wave.Count);
         Assert.Equal((2f, 2f), (wave[2].position.x, wave[2].position.y));
         Assert.Equal(-0f, wave[^4].position.y);
+
+        // A press on the colour key at 30 takes its red and green keys, so a drag moves them
+        // together; the row is redrawn, and the bar, its colours as they were, to the new frame.
+        Image bar = UnityEngine.Object.FindObjectOfType<ColorKeyframeAccessoryObject>().GetComponent<Image>();
+        ConsolidatedTrackKeyframesView row = RowOf(red.GetKeyframeFromFrame(30));
+        Vector2 key = new Vector2(row.transform.position.x - 150f, row.transform.position.y - 11f);
+        EventSystem.Press(key);
+        // Two frames: the row draws the selection, then places its bars.
+        EngineLoop.Step(0.02f);
+        EngineLoop.Step(0.02f);
+        EventSystem.MoveTo(key + new Vector2(150f, 0f));
+        EventSystem.Release(key + new Vector2(150f, 0f));
+        Assert.Equal((45, 45), (red.GetAllKeyframes()[1].Frame, green.GetAllKeyframes()[0].Frame));
+        RunningStudio.Until(() => Quads(bar)[2].position.x == 450f);
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the game engine's UI.Graphic: a UI object drawn from a mesh. Setting its vertices
-// dirty has the mesh rebuilt through OnPopulateMesh at the end of the frame, as the engine's canvas
-// update does, then has the object's mesh effects change it; the stand-in keeps the last built
-// mesh in `mesh` (it draws nothing).
+// dirty, or resizing its rect, has the mesh rebuilt through OnPopulateMesh at the end of the
+// frame, as the engine's canvas update does, then has the object's mesh effects change it; the
+// stand-in keeps the last built mesh in `mesh` (it draws nothing).
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -31,6 +31,11 @@ namespace UnityEngine.UI
                 rebuildRegistered = true;
                 EngineLoop.EndOfFrame += Rebuild;
             }
+        }
+
+        protected override void OnRectTransformDimensionsChange()
+        {
+            SetVerticesDirty();
         }
 
         public virtual void SetMaterialDirty()

@@ -19,6 +19,11 @@ namespace JalveVio.Bottango.UI
         [SerializeField] protected ConsolidatedTrackKeyframesView colorRowTemplate;
         [SerializeField] protected Transform rowParent;
         [SerializeField] protected float rowHeight;
+        /// <summary>
+        /// The other view of the same tracks (the track area or the graph view), hidden when this
+        /// one is shown.
+        /// </summary>
+        [SerializeField] protected AnimationKeyframesView otherView;
 
         protected Dictionary<ConsolidatedTrackKeyframesView, BotAnimationTrack> rows = new Dictionary<ConsolidatedTrackKeyframesView, BotAnimationTrack>();
         private BotAnimationClip shownClip;
@@ -27,6 +32,14 @@ namespace JalveVio.Bottango.UI
         private void Awake()
         {
             EventsManager.Instance.RegisterResponder(this, true);
+        }
+
+        protected virtual void OnEnable()
+        {
+            if (otherView != null)
+            {
+                otherView.gameObject.SetActive(false);
+            }
         }
 
         private void OnDestroy()
@@ -48,13 +61,14 @@ namespace JalveVio.Bottango.UI
 
         public void HandleEvent(BaseEvent baseEvent)
         {
-            // Only the row of the track whose keys changed is redrawn.
+            // Only the row that shows the track whose keys changed is redrawn; a dimensional
+            // track's row (a colour light's) shows its channels' tracks.
             BotAnimationTrack changed = (baseEvent as UIEvent_AnimationKeyframesAddedToTrack)?.animationTrack
                 ?? (baseEvent as UIEvent_AnimationKeyframesRemovedFromTrack)?.animationTrack
                 ?? (baseEvent as UIEvent_AnimationKeyframesChanged)?.animationTrack;
             foreach (KeyValuePair<ConsolidatedTrackKeyframesView, BotAnimationTrack> row in rows)
             {
-                if (row.Value == changed)
+                if (row.Value == changed || row.Value == (changed as MovementAnimationTrack)?.parentDimensionalTrack)
                 {
                     row.Key.SetDirty();
                 }
@@ -135,8 +149,9 @@ namespace JalveVio.Bottango.UI
         }
 
         /// <summary>
-        /// A press on a keyframe makes it the selection; on a selected one it keeps the selection,
-        /// so that a drag from it moves all the selected keys.
+        /// A press on a keyframe makes the keys at its frame in its row (all of a colour key's
+        /// channels) the selection; on a selected one it keeps the selection, so that a drag from
+        /// it moves all the selected keys.
         /// </summary>
         public void HandleTrackClickPointerDown(IFrameContainer selected)
         {
@@ -145,7 +160,8 @@ namespace JalveVio.Bottango.UI
                 return;
             }
             IReadOnlyList<ISelectable> previous = StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection;
-            StudioSelectionManager.Instance.KeyframeSelectionSet.SetSelection(new List<ISelectable> { selected as ISelectable });
+            ConsolidatedTrackKeyframesView pressedRow = rows.Keys.First(r => rows[r].GetAllKeyframes().Contains(selected as BotKeyframe));
+            StudioSelectionManager.Instance.KeyframeSelectionSet.SetSelection(GetSelectablesForFrame(pressedRow, selected.Frame));
             RedrawSelectionChange(previous);
         }
 

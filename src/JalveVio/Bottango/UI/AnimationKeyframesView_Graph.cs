@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using JalveVio.Bottango.Articulation;
+using JalveVio.Core.Events;
 using UnityEngine;
 
 namespace JalveVio.Bottango.UI
@@ -15,6 +16,23 @@ namespace JalveVio.Bottango.UI
         [SerializeField] private float graphPadding;
 
         private HashSet<ConsolidatedTrackKeyframesView> rowsWithHandlesToUpdate = new HashSet<ConsolidatedTrackKeyframesView>();
+
+        /// <summary>
+        /// Drags change values while the graph view is shown, and not once it is hidden.
+        /// </summary>
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            EventsManager.Instance.SendEvent(new UIEvent_AnimationViewEnteredGraph());
+        }
+
+        private void OnDisable()
+        {
+            if (EventsManager.Instance != null)
+            {
+                EventsManager.Instance.SendEvent(new UIEvent_AnimationViewEnteredDope());
+            }
+        }
 
         /// <summary>
         /// The movement (0..1) at a y position in a graph row, the reverse of how keys are placed.

@@ -87,10 +87,10 @@ namespace JalveVio.Bottango.UI
         {
             if (pressedFrame != null)
             {
-                // Timed from the frame under the press, so a key dragged by a bar away from it
-                // moves as far as the pointer does.
+                // Timed and valued from the frame and height under the press, so a key dragged by
+                // a bar away from it, or pressed above it, moves as far as the pointer does.
                 Vector2 position = PositionInRow(press);
-                KeyframeDragHandler.Instance.HandleDragStart(position, true, Mathf.RoundToInt(position.x / view.xSpacing), (pressedFrame as MovementKeyframe)?.Movement ?? 0f);
+                KeyframeDragHandler.Instance.HandleDragStart(position, true, Mathf.RoundToInt(position.x / view.xSpacing), (view.parentKeyframesView as AnimationKeyframesView_Graph)?.GetMovementFromYPositionInRect(position.y) ?? 0f);
             }
             else
             {

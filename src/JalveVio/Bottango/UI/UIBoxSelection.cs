@@ -45,11 +45,12 @@ namespace JalveVio.Bottango.UI
                     {
                         continue;
                     }
-                    // In the graph a key sits at its value's height; elsewhere at the row's middle.
+                    // In the graph a key sits at its value's height; elsewhere its square is drawn
+                    // from the row's bottom.
                     MovementKeyframe movement = row.keyframes[frame] as MovementKeyframe;
                     bool yInside = graph != null && movement != null
                         ? movement.Movement >= graph.GetMovementFromYPositionInRect(min.y) && movement.Movement <= graph.GetMovementFromYPositionInRect(max.y)
-                        : min.y <= (row.transform as RectTransform).rect.height / 2f && max.y >= (row.transform as RectTransform).rect.height / 2f;
+                        : min.y <= (row.keyframeWidth + row.visualSizeOffset) / 2f && max.y >= (row.keyframeWidth + row.visualSizeOffset) / 2f;
                     if (yInside)
                     {
                         inside.AddRange(row.dataProvider.GetSelectablesForFrame(row, frame));
