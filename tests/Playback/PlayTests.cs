@@ -141,6 +141,8 @@ public class PlayTests : IDisposable
         Assert.NotEqual(0.84f, view.movement, 2);
         RunUntil(() => studio.Events.OfType<UIEvent_ScrubLockEnded>().Count() > locksEnded);
         Assert.Equal(clip.GetTargetsForPlaytime(1.5f).OfType<MovementDriverTarget>().Single().targetMovement, view.movement, 2);
+        // The jaw is jogged once, to its target, not also home.
+        Assert.Single(board.Received, raw => raw.StartsWith("sC,9,"));
 
         // Asked as the API asks: play once the jog to 0.5 s is done.
         JalveVio.Core.Events.EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(0.5f, true) { isAPICalled = true, playOnComplete = true });

@@ -67,11 +67,12 @@ namespace JalveVio.Bottango.Articulation
         }
 
         /// <summary>
-        /// A jog of the animatables to their home targets.
+        /// A jog of the animatables with no targets yet: the caller adds each one's target, so each
+        /// is jogged once, to it.
         /// </summary>
         public Jogger.JogParams GetJogToHomeParams(List<IAnimatable> animatables)
         {
-            return new Jogger.JogParams(animatables.Select(a => a.GetAnimatableDriver().GetHomeTarget()).ToList());
+            return new Jogger.JogParams(new List<IAnimatableDriverTarget>());
         }
     }
 }
