@@ -585,6 +585,10 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
             }
             else
             {
+                // Auto handles were held at their lengths through the drag; they now reach a third
+                // of the way to the keyframe's neighbours again.
+                movementCommand.keyframe.CacheDesiredXForAutoBezier();
+                EventsManager.Instance.SendEvent(new UIEvent_AnimationKeyframesChanged(movementCommand.keyframe, false));
                 movementCommand.Recapture();
             }
         }

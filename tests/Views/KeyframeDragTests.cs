@@ -82,9 +82,10 @@ public class KeyframeDragTests : IDisposable
         // C (frame 20), pressed 4 right of its middle, is dragged 5 frames left.
         Drag(On(row, 20.4f), On(row, 18f), On(row, 15.4f));
         Assert.Equal(new ISelectable[] { c }, StudioSelectionManager.Instance.KeyframeSelectionSet.CurrentSelection);
-        // C is now at frame 15, and B's handles lie on the steeper slope from A to C (2 a second).
+        // C is now at frame 15, and B's handles lie on the steeper slope from A to C (2 a second),
+        // its out handle a third of the way to C.
         Assert.Equal(15, c.Frame);
-        Assert.Equal(-0.2222f, b.InTangent.Y, 3);
+        Assert.Equal((-0.2222f, 0.0556f), ((float)Math.Round(b.InTangent.Y, 4), (float)Math.Round(b.OutTangent.X, 4)));
         // The jaw jogs to where the clip now is at the playtime, 0.5 s: C.
         RunningStudio.Until(() => Math.Abs(((MovementDriverTarget)motor.GetAnimatableDriver().GetCurrentTarget()).targetMovement - 1f) < 0.001f);
 
