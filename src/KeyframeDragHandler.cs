@@ -277,6 +277,15 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
                         {
                             if (keyframe is MovementKeyframe)
                             {
+                                // ModifyMovement rebalances the neighbours too: each gets a
+                                // before-state first, so undo restores their handles.
+                                foreach (BotKeyframe neighbour in new[] { keyframe.animationTrack.GetKeyframeBeforeKeyframe(keyframe), keyframe.animationTrack.GetKeyframeAfterKeyframe(keyframe) })
+                                {
+                                    if (neighbour is MovementKeyframe && movementKeyframesWithCommandStates.Add(neighbour))
+                                    {
+                                        finalEditedMovementKeyframeCommands.Add(new MovementKeyframeEditedCommandState(neighbour as MovementKeyframe));
+                                    }
+                                }
                                 (keyframe as MovementKeyframe).ModifyMovement(movementDelta);
                             }
                         }

@@ -172,6 +172,12 @@ public class KeyframeDragTests : IDisposable
         Drag(On(row, 10f, 6f), On(row, 15f, -6f));
         KeyframeDragHandler.Instance.LockX = false;
         Assert.Equal((15, 0.7f), (b.Frame, (float)Math.Round(b.Movement, 3)));
+
+        // C lowered to 0.8 rebalances B; one undo brings both back.
+        var before = Tangents(b);
+        Drag(On(row, 20f, 15f), On(row, 20f, 9f));
+        StudioUndo.Instance.Undo();
+        Assert.Equal((1f, before), (c.Movement, Tangents(b)));
     }
 
     [Fact]
