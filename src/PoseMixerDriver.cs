@@ -85,14 +85,17 @@ public class PoseMixerDriver : IAnimatableDriver
 
     /// <summary>
     /// The mixer's own curve, which moves no hardware, and, unless left out, the curves of the
-    /// animatables in its poses sampled along it.
+    /// animatables in its poses sampled along it. The sampler makes none of an on/off or trigger
+    /// part for an instant curve (it gives null): the parts then jog at once to the blend it ends
+    /// at.
     /// </summary>
     public List<IMovementCurve> GetAllMovementCurvesForReferenceMovementCurve(IMovementCurve movementCurve, bool includeSiblingsAndSubanimatables = true)
     {
         List<IMovementCurve> result = new List<IMovementCurve> { movementCurve };
         if (includeSiblingsAndSubanimatables)
         {
-            result.AddRange(new SubAnimatableCurveSampler(this, movementCurve).GetSampledCurvesForMovementCurve());
+            result.AddRange(new SubAnimatableCurveSampler(this, movementCurve).GetSampledCurvesForMovementCurve()
+                ?? Jogger.GetJogCurves(new Jogger.JogParams(GetAllSubAnimatableDriverTargetsForThisAnimatableDriverTarget(movementCurve.GetDriverTargetForPlaybackTimeInMS(movementCurve.GetStartTimeInMS()), false)) { instant = true }));
         }
         return result;
     }

@@ -20,7 +20,8 @@ public class PoseMixerViewTests : IDisposable
     {
         motor.partView = view;
         PartDepot.Instance.parts.Add(motor);
-        TargetPose open = new TargetPose("Open", new List<IAnimatableDriverTarget> { new MovementDriverTarget(motor.GetAnimatableDriver(), 1f) });
+        // Open also holds an on/off event, which an instant jog of the mixer does not stop.
+        TargetPose open = new TargetPose("Open", new List<IAnimatableDriverTarget> { new MovementDriverTarget(motor.GetAnimatableDriver(), 1f), new OnOffDriverTarget(new OnOffEvent("Lamp", "lamp").GetAnimatableDriver(), true) });
         TargetPose shut = new TargetPose("Shut", new List<IAnimatableDriverTarget> { new MovementDriverTarget(motor.GetAnimatableDriver(), 0f) });
         PoseMixer mixer = new PoseMixer("Face", new List<TargetPose> { open, shut });
         BotAnimationClip clip = new BotAnimationClip(30, 60);
