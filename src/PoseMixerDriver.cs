@@ -131,6 +131,7 @@ public class PoseMixerDriver : IAnimatableDriver
             IAnimatableDriver driver = animatable.GetAnimatableDriver();
             Dictionary<IAnimatableDriverTarget, float> blend = new Dictionary<IAnimatableDriverTarget, float>();
             float totalWeight = 0;
+            bool heldByEveryWeighingPose = true;
             for (int i = 0; i < poseMixer.targetPoses.Count; i++)
             {
                 IAnimatableDriverTarget poseTarget = poseMixer.targetPoses[i].targets.FirstOrDefault(t => t.GetAnimatableDriver() == driver);
@@ -139,6 +140,7 @@ public class PoseMixerDriver : IAnimatableDriver
                     blend.Add(poseTarget, weights[i].targetMovement);
                     totalWeight += weights[i].targetMovement;
                 }
+                heldByEveryWeighingPose &= poseTarget != null || weights[i].targetMovement <= 0;
             }
             IAnimatableDriverTarget home = driver.GetHomeTarget();
             if (totalWeight < 1 && home != null)
@@ -146,7 +148,8 @@ public class PoseMixerDriver : IAnimatableDriver
                 blend.Add(home, 1 - totalWeight);
             }
             IAnimatableDriverTarget blended = DriverTargetBlender.Blend(blend);
-            if (blended != null)
+            // As in DriverTargetBlender, a trigger fires only when every entry weighing on it holds it.
+            if (blended != null && (heldByEveryWeighingPose || !(blended is TriggerDriverTarget)))
             {
                 result.Add(blended);
             }

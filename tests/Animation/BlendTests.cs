@@ -7,38 +7,41 @@ using Xunit;
 
 /// <summary>
 /// A pose mixer of two poses over a motor (home 0.5), an on/off event and a colour light (home
-/// black): the blend of its poses and the curves of its parts sampled along its own curve.
+/// black), with a trigger in the first pose only: the blend of its poses and the curves of its
+/// parts sampled along its own curve.
 /// </summary>
 public class BlendTests
 {
     private readonly Motor motor = new Motor("Jaw", 9, 1000, 2000, 1000, 1500);
     private readonly OnOffEvent lamp = new OnOffEvent("Lamp", "lamp");
     private readonly ColorLight eye = new ColorLight("Eye", "eye", Color.black);
+    private readonly TriggerEvent spark = new TriggerEvent("Spark", "spark");
     private readonly PoseMixer mixer;
 
     public BlendTests()
     {
         mixer = new PoseMixer("Face", new List<TargetPose>
         {
-            new TargetPose("Open", new List<IAnimatableDriverTarget> { new MovementDriverTarget(motor.GetAnimatableDriver(), 1f), new OnOffDriverTarget(lamp.GetAnimatableDriver(), true), ColorDriverTargetUtil.ColorToDimensionalTarget(eye.GetAnimatableDriver(), new Color(1f, 0f, 0f)) }),
+            new TargetPose("Open", new List<IAnimatableDriverTarget> { new MovementDriverTarget(motor.GetAnimatableDriver(), 1f), new OnOffDriverTarget(lamp.GetAnimatableDriver(), true), ColorDriverTargetUtil.ColorToDimensionalTarget(eye.GetAnimatableDriver(), new Color(1f, 0f, 0f)), new TriggerDriverTarget(spark.GetAnimatableDriver()) }),
             new TargetPose("Shut", new List<IAnimatableDriverTarget> { new MovementDriverTarget(motor.GetAnimatableDriver(), 0f), new OnOffDriverTarget(lamp.GetAnimatableDriver(), true), ColorDriverTargetUtil.ColorToDimensionalTarget(eye.GetAnimatableDriver(), new Color(0f, 1f, 0f)) })
         });
     }
 
-    private (float motor, bool lamp, Color eye) Blend(float open, float shut)
+    private (float motor, bool lamp, Color eye, bool spark) Blend(float open, float shut)
     {
         IAnimatableDriver driver = mixer.GetAnimatableDriver();
         List<IAnimatableDriverTarget> targets = driver.GetAllSubAnimatableDriverTargetsForThisAnimatableDriverTarget(new DimensionalMovementDriverTarget(driver, new List<MovementDriverTarget> { new MovementDriverTarget(driver, open), new MovementDriverTarget(driver, shut) }), true);
         return (targets.OfType<MovementDriverTarget>().Single().targetMovement, targets.OfType<OnOffDriverTarget>().Single().on,
-            ColorDriverTargetUtil.DimensionalTargetToColor(targets.OfType<DimensionalMovementDriverTarget>().Single()));
+            ColorDriverTargetUtil.DimensionalTargetToColor(targets.OfType<DimensionalMovementDriverTarget>().Single()), targets.OfType<TriggerDriverTarget>().Any());
     }
 
     [Fact]
     public void PosesBlendByWeightWithHomeTakingTheWeightLeftBelowOne()
     {
-        Assert.Equal((0.75f, false, new Color(0.5f, 0f, 0f)), Blend(0.5f, 0f));
-        Assert.Equal((0.5f, true, new Color(0.5f, 0.5f, 0f)), Blend(1f, 1f));
-        Assert.Equal((0.5f, false, Color.black), Blend(0f, 0f));
+        // The trigger fires only when every pose weighing on it holds it.
+        Assert.Equal((0.75f, false, new Color(0.5f, 0f, 0f), true), Blend(0.5f, 0f));
+        Assert.Equal((0.5f, true, new Color(0.5f, 0.5f, 0f), false), Blend(1f, 1f));
+        Assert.Equal((0.5f, false, Color.black, false), Blend(0f, 0f));
     }
 
     [Fact]
