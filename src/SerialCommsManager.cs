@@ -455,6 +455,7 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
                 // LastSuccessfulPort.
                 metaData.LastOpenedPort = foundPort;
                 controller.SignalPrecision = metaData.driverSignalPrecision;
+                ResynchronizeMotors(controller);
                 controller.Start(foundPort, metaData.BaudRate, DRIVER_VERSION, this);
                 // A retry after a handshake timeout keeps showing HandshakeTimedOut instead of
                 // flipping back to WaitingForHandshake on every attempt.
@@ -492,6 +493,7 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
             metaData.LastOpenedPort = metaData.networkPort.ToString();
             UpdateStatus(controller, SerialControllerStatus.WaitingForNetworkConnection);
             controller.SignalPrecision = metaData.driverSignalPrecision;
+            ResynchronizeMotors(controller);
             controller.Start(metaData.networkPort, NETWORK_DRIVER_VERSION, this);
         }
     }
@@ -843,6 +845,22 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
         else
         {
             Utils.Log("Controller already stopped: " + controllerMetaData[controller].Name);
+        }
+    }
+
+    /// <summary>
+    /// A live motor that its driver's stop unsynchronized gets a new effector as its driver starts
+    /// again, so it registers where it stands and is synchronized.
+    /// </summary>
+    private void ResynchronizeMotors(SerialController controller)
+    {
+        foreach (Motor motor in controllerMetaData[controller].Effectors.OfType<Motor>())
+        {
+            if (motor.live && !motor.synchronized)
+            {
+                motor.SetLive(false);
+                motor.SetLive(true);
+            }
         }
     }
 

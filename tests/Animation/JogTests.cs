@@ -65,6 +65,16 @@ public class JogTests : IDisposable
         // Fields: start, duration 1000 ms, 0.5 with its handle 500 ms on, 1 with its handle 500 ms back.
         Assert.Matches("^sC,9,[0-9]+,1000,500,500,0,1000,-500,0$", board.WaitFor(raw => raw.StartsWith("sC,")));
         RunningStudio.Until(() => view.movement == 1f);
+
+        // The driver switched off and on registers the servo where it stands, and moves it again.
+        SerialCommsManager.Instance.SetControllerLive(controller, false);
+        RunningStudio.Until(() => !controller.IsStarted);
+        SerialCommsManager.Instance.SetControllerLive(controller, true);
+        RunningStudio.Until(() => controller.IsStarted);
+        using TestBoard again = TestBoard.ConnectTcp(SerialCommsManager.Instance.controllerMetaData[controller].networkPort);
+        Assert.Equal("rSVPin,9,1000,2000,1000,2000", again.WaitFor(raw => raw.StartsWith("r")));
+        Jogger.SendJog(JogTo(0.5f));
+        Assert.StartsWith("sC,9,", again.WaitFor(raw => raw.StartsWith("sC")));
     }
 
     /// <summary>
