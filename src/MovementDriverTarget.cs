@@ -27,8 +27,8 @@ public class MovementDriverTarget : IAnimatableDriverTarget
     }
 
     /// <summary>
-    /// Equivalence requires the same driver instance, with positions compared using
-    /// Mathf.Approximately.
+    /// Equivalence requires the same driver instance, with positions equal to the 4 decimals that
+    /// movement curves keep of their ends, so a part that a curve took to a target is at it.
     /// </summary>
     public bool IsEquivilent(IAnimatableDriverTarget other)
     {
@@ -38,7 +38,7 @@ public class MovementDriverTarget : IAnimatableDriverTarget
         if ((other as MovementDriverTarget).animatableDriver != animatableDriver)
             return false;
 
-        if (!UnityEngine.Mathf.Approximately((other as MovementDriverTarget).targetMovement, targetMovement))
+        if (System.Math.Round((other as MovementDriverTarget).targetMovement, 4) != System.Math.Round(targetMovement, 4))
             return false;
 
         return true;

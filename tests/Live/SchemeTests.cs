@@ -111,6 +111,14 @@ public class SchemeTests : IDisposable
         board.WaitFor(raw => raw == "sCI,9,1000");
         board.WaitFor(raw => raw.StartsWith("sCO,lamp,") && raw.EndsWith(",1"));
 
+        // Held still between the 4 decimals that curves keep, the stick sends its line once.
+        stickX.value = 0.3333f;
+        RunningStudio.Until(() => Math.Abs(view.movement - 0.6667f) < 0.001f);
+        board.WaitFor(raw => raw == "sCI,9,667");
+        int frames = 0;
+        RunningStudio.Until(() => ++frames > 20);
+        Assert.DoesNotContain(board.Received, raw => raw.StartsWith("sCI,9,"));
+
         // Within the dead zone the stick is centred; a press of B fires the trigger.
         stickX.value = 0.05f;
         south.value = 0f;
