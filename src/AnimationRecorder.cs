@@ -447,6 +447,12 @@ public class AnimationRecorder
     public void UpdateWhileAnimating(float playtimeInSeconds)
     {
         //You should call InitializeRecordingNow() right before UpdateWhileAnimating if its the first time
+        // A second update at the same playtime (a recording that starts at once and the frame's
+        // update) adds nothing: two samples at one time leave the curve fit nothing to part them.
+        if (this.playtimeInSeconds == playtimeInSeconds)
+        {
+            return;
+        }
         this.playtimeInSeconds = playtimeInSeconds;
 
         //If we are sleeping, that means that this update is a result of a jog we sent out, so don't trigger another jog
