@@ -85,14 +85,17 @@ public class PoseMixerDriver : IAnimatableDriver
 
     /// <summary>
     /// The mixer's own curve, which moves no hardware, and, unless left out, the curves of the
-    /// animatables in its poses sampled along it.
+    /// animatables in its poses sampled along it. The sampler makes none of an on/off or trigger
+    /// part for an instant curve (it gives null): the parts then jog at once to the blend it ends
+    /// at.
     /// </summary>
     public List<IMovementCurve> GetAllMovementCurvesForReferenceMovementCurve(IMovementCurve movementCurve, bool includeSiblingsAndSubanimatables = true)
     {
         List<IMovementCurve> result = new List<IMovementCurve> { movementCurve };
         if (includeSiblingsAndSubanimatables)
         {
-            result.AddRange(new SubAnimatableCurveSampler(this, movementCurve).GetSampledCurvesForMovementCurve());
+            result.AddRange(new SubAnimatableCurveSampler(this, movementCurve).GetSampledCurvesForMovementCurve()
+                ?? Jogger.GetJogCurves(new Jogger.JogParams(GetAllSubAnimatableDriverTargetsForThisAnimatableDriverTarget(movementCurve.GetDriverTargetForPlaybackTimeInMS(movementCurve.GetStartTimeInMS()), false)) { instant = true }));
         }
         return result;
     }
@@ -128,6 +131,7 @@ public class PoseMixerDriver : IAnimatableDriver
             IAnimatableDriver driver = animatable.GetAnimatableDriver();
             Dictionary<IAnimatableDriverTarget, float> blend = new Dictionary<IAnimatableDriverTarget, float>();
             float totalWeight = 0;
+            bool heldByEveryWeighingPose = true;
             for (int i = 0; i < poseMixer.targetPoses.Count; i++)
             {
                 IAnimatableDriverTarget poseTarget = poseMixer.targetPoses[i].targets.FirstOrDefault(t => t.GetAnimatableDriver() == driver);
@@ -136,6 +140,7 @@ public class PoseMixerDriver : IAnimatableDriver
                     blend.Add(poseTarget, weights[i].targetMovement);
                     totalWeight += weights[i].targetMovement;
                 }
+                heldByEveryWeighingPose &= poseTarget != null || weights[i].targetMovement <= 0;
             }
             IAnimatableDriverTarget home = driver.GetHomeTarget();
             if (totalWeight < 1 && home != null)
@@ -143,7 +148,8 @@ public class PoseMixerDriver : IAnimatableDriver
                 blend.Add(home, 1 - totalWeight);
             }
             IAnimatableDriverTarget blended = DriverTargetBlender.Blend(blend);
-            if (blended != null)
+            // As in DriverTargetBlender, a trigger fires only when every entry weighing on it holds it.
+            if (blended != null && (heldByEveryWeighingPose || !(blended is TriggerDriverTarget)))
             {
                 result.Add(blended);
             }
