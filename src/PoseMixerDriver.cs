@@ -143,7 +143,8 @@ public class PoseMixerDriver : IAnimatableDriver
                 heldByEveryWeighingPose &= poseTarget != null || weights[i].targetMovement <= 0;
             }
             IAnimatableDriverTarget home = driver.GetHomeTarget();
-            if (totalWeight < 1 && home != null)
+            // At the 4 decimals that curves keep, so weights shared out along a curve still sum to 1.
+            if (System.Math.Round(totalWeight, 4) < 1 && home != null)
             {
                 blend.Add(home, 1 - totalWeight);
             }

@@ -81,6 +81,14 @@ public class BlendTests
         }
         Assert.Equal(new[] { (0f, false), (1f / 60 * 38, true) }, curves.OfType<OnOffEffectorMovementCurve>().Select(c => (c.timeInSeconds, c.on)));
 
+        // Shared out from half and half to Open alone, the weights' sum stays 1 and the lamp stays on.
+        curve = new DimensionalCurvedDriverMovementCurve(driver, new List<BezierCurve>
+        {
+            new BezierCurve(new Point(0f, 0.5f), new Point(0.3f, 0f), new Point(1f, 1f), new Point(-0.3f, 0f)),
+            new BezierCurve(new Point(0f, 0.5f), new Point(0.3f, 0f), new Point(1f, 0f), new Point(-0.3f, 0f))
+        });
+        Assert.Equal(new[] { true }, driver.GetAllMovementCurvesForReferenceMovementCurve(curve, true).OfType<OnOffEffectorMovementCurve>().Select(c => c.on));
+
         List<DimensionalCurvedDriverMovementCurve> eyeCurves = curves.OfType<DimensionalCurvedDriverMovementCurve>().Skip(1).ToList();
         Assert.All(eyeCurves, c => Assert.All(c.bezierCurves, b => Assert.Equal((c.bezierCurves[0].Start.X, c.bezierCurves[0].End.X), (b.Start.X, b.End.X))));
         Assert.Equal((0f, 1f), (eyeCurves.First().GetStartTimeInSeconds(), eyeCurves.Last().bezierCurves[0].End.X));
