@@ -124,6 +124,13 @@ public class TimelineTests : IDisposable
         // In the graph a key stands at its value's height, between 5 and 35 of the row's 40.
         RunningStudio.ShowGraph();
         Assert.Equal(new[] { -24f, 6f }, Mesh<ConsolidatedTrackKeyframesImageBuilder>(g => g.GetComponent<ConsolidatedGraphTrackKeyframesView>() != null).Select(v => v.position.y).Where((y, i) => i % 6 == 0).ToList());
+
+        // A key selected in the graph is drawn selected in the track area once that is shown again.
+        Vector3 graphRow = UnityEngine.Object.FindObjectOfType<ConsolidatedGraphTrackKeyframesView>().transform.position;
+        EventSystem.Press(new Vector2(graphRow.x - 450f, graphRow.y - 15f));
+        EventSystem.Release(new Vector2(graphRow.x - 450f, graphRow.y - 15f));
+        UnityEngine.Object.FindObjectOfType<TimeStampView>().GetComponentInChildren<AnimationKeyframesView>().gameObject.SetActive(true);
+        RunningStudio.Until(() => Keys(jawRow.imageBuilder).Select(k => k.Item3).SequenceEqual(new[] { yellow, white }));
     }
 
     [Fact]

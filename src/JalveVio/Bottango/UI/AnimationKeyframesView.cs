@@ -40,6 +40,10 @@ namespace JalveVio.Bottango.UI
             {
                 otherView.gameObject.SetActive(false);
             }
+            foreach (ConsolidatedTrackKeyframesView row in rows.Keys)
+            {
+                row.SetSelectionOnlyDirty();
+            }
         }
 
         private void OnDestroy()
@@ -166,7 +170,8 @@ namespace JalveVio.Bottango.UI
         }
 
         /// <summary>
-        /// Redraws the rows, in every keyframes view, whose keys joined or left the selection.
+        /// Redraws the rows, in every shown keyframes view, whose keys joined or left the selection;
+        /// a hidden view redraws its rows' selection when it is shown.
         /// </summary>
         public static void RedrawSelectionChange(IReadOnlyList<ISelectable> previous)
         {
