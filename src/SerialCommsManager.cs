@@ -56,6 +56,10 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
     /// </summary>
     private ConcurrentQueue<System.Action> serialTimeEvents = new ConcurrentQueue<System.Action>();
 
+    /// <summary>
+    /// Changed on the main thread and by OnControllerStopped on driver threads, so both lists are
+    /// used under a lock on stoppingControllers.
+    /// </summary>
     private List<SerialController> stoppingControllers = new List<SerialController>();
     private List<string> stoppingPorts = new List<string>();
 
@@ -433,21 +437,24 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
 
                 // A port still finishing its asynchronous stop cannot be reopened yet; the
                 // controller is retried on the next search pass.
-                foreach (SerialController stoppingController in stoppingControllers)
+                lock (stoppingControllers)
                 {
-                    if (stoppingController == controller || stoppingController.Port == foundPort)
+                    foreach (SerialController stoppingController in stoppingControllers)
                     {
-                        UpdateStatus(controller, SerialControllerStatus.PortStillClosing);
-                        return;
+                        if (stoppingController == controller || stoppingController.Port == foundPort)
+                        {
+                            UpdateStatus(controller, SerialControllerStatus.PortStillClosing);
+                            return;
+                        }
                     }
-                }
 
-                foreach (string port in stoppingPorts)
-                {
-                   if (port == foundPort)
+                    foreach (string port in stoppingPorts)
                     {
-                        UpdateStatus(controller, SerialControllerStatus.PortStillClosing);
-                        return;
+                       if (port == foundPort)
+                        {
+                            UpdateStatus(controller, SerialControllerStatus.PortStillClosing);
+                            return;
+                        }
                     }
                 }
 
@@ -468,10 +475,13 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
         else if (metaData.communicationType == SerialCommunicationType.NetworkedSockets)
         {
             // A controller still finishing its stop would close the new listener as it ends.
-            if (stoppingControllers.Contains(controller))
+            lock (stoppingControllers)
             {
-                UpdateStatus(controller, SerialControllerStatus.PortStillClosing);
-                return;
+                if (stoppingControllers.Contains(controller))
+                {
+                    UpdateStatus(controller, SerialControllerStatus.PortStillClosing);
+                    return;
+                }
             }
 
             // For network controllers the port number string serves as the port name, so two
@@ -515,10 +525,12 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
 
     public void OnHandshakeSuccessful(SerialController controller, string driverVersion)
     {
-        Utils.Log("sucessful handshake on controller with name: " + controllerMetaData[controller].Name);
+        Utils.Log("sucessful handshake on controller with name: " + controller.Name);
         // Called on a serial thread; metadata changes are deferred to Update on the main thread.
         serialTimeEvents.Enqueue(() =>
         {
+            // A controller deleted since this was queued has nothing left to update.
+            if (!controllerMetaData.ContainsKey(controller)) return;
             controllerMetaData[controller].LastSuccessfulPort = controllerMetaData[controller].LastOpenedPort;
             controllerMetaData[controller].DriverVersion = driverVersion;
             controllerMetaData[controller].AcceptingCommands = true;
@@ -528,9 +540,10 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
 
     public void OnHandshakeWrongVersion(SerialController source, string driverVersion)
     {
-        Utils.Log("incorrect handshake version on controller with name: " + controllerMetaData[source].Name);
+        Utils.Log("incorrect handshake version on controller with name: " + source.Name);
         serialTimeEvents.Enqueue(() =>
         {
+            if (!controllerMetaData.ContainsKey(source)) return;
             controllerMetaData[source].DriverVersion = driverVersion;
             UpdateStatus(source, SerialControllerStatus.BadVersion);
         });
@@ -538,9 +551,10 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
 
     public void OnHandshakeListenOnly(SerialController source, string driverVersion)
     {
-        Utils.Log("sucessful handshake (lisetn only) on controller with name: " + controllerMetaData[source].Name);
+        Utils.Log("sucessful handshake (lisetn only) on controller with name: " + source.Name);
         serialTimeEvents.Enqueue(() =>
         {
+            if (!controllerMetaData.ContainsKey(source)) return;
             controllerMetaData[source].DriverVersion = driverVersion;
             controllerMetaData[source].AcceptingCommands = false;
             UpdateStatus(source, SerialControllerStatus.NotAcceptingCommands);
@@ -556,7 +570,7 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
 
         if (capture != null)
         {
-            Utils.Log("error on controller with name: " + controllerMetaData[controller].Name + ". " + capture.SourceException.Message);
+            Utils.Log("error on controller with name: " + controller.Name + ". " + capture.SourceException.Message);
 
             string availablePortsList = "";
             foreach (string availablePort in SerialPortsUtility.GetAllPossiblePorts())
@@ -578,7 +592,7 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
                 {
                     Utils.Log(err.Message);
                 }
-                Utils.Log(controllerMetaData[aController].Name + " is " +
+                Utils.Log(aController.Name + " is " +
                     (aController.IsStarted ? "Started" : "Stopped") +
                     " and " +
                     (aController.IsOpen ? "Open" : "Closed") +
@@ -586,16 +600,17 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
             }
 
 
-            Utils.Log("error on controller with name: " + controllerMetaData[controller].Name + ". " + capture.SourceException.Message);
+            Utils.Log("error on controller with name: " + controller.Name + ". " + capture.SourceException.Message);
             GenericModalData modalData = new GenericModalData("Hardware driver error", "");
             Exception e = capture.SourceException;
             if (e is HandshakeTimeoutException ex)
             {
-                Utils.Log("handshake timeout on controller with name: " + controllerMetaData[controller].Name);
+                Utils.Log("handshake timeout on controller with name: " + controller.Name);
                 // A handshake timeout only updates status; the controller stays enabled and the
                 // search coroutine retries it.
                 serialTimeEvents.Enqueue(() =>
                 {
+                    if (!controllerMetaData.ContainsKey(controller)) return;
                     UpdateStatus(controller, SerialControllerStatus.HandshakeTimedOut);
                 });
             }
@@ -603,6 +618,7 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
             {
                 serialTimeEvents.Enqueue(() =>
                 {
+                    if (!controllerMetaData.ContainsKey(controller)) return;
                     Utils.Log("Device serial exception on controller with name: " + controllerMetaData[controller].Name);
                     controllerMetaData[controller].errorString = capture.SourceException.Message;
                     // Device errors disable the controller so the search coroutine stops reopening
@@ -627,7 +643,7 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
                     }
                     else if (exception.Message.Contains("Permission"))
                     {
-                        modalData.bodyText += ". ";
+                        modalData.bodyText += exception.Message + ". ";
                     }
                     else if (exception.Message.Contains("errServoCollision"))
                     {
@@ -674,9 +690,10 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
             }
             else if (e is CommandUndeliverableException)
             {
-                Utils.Log("Command Undeliverable exception on controller with name: " + controllerMetaData[controller].Name);
+                Utils.Log("Command Undeliverable exception on controller with name: " + controller.Name);
                 serialTimeEvents.Enqueue(() =>
                 {
+                    if (!controllerMetaData.ContainsKey(controller)) return;
                     controllerMetaData[controller].errorString = capture.SourceException.Message;
                     controllerMetaData[controller].Disabled = true;
                     StopController(controller);
@@ -687,9 +704,10 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
             }
             else if (e is DeviceResetException)
             {
-                Utils.Log("Device reset exception on controller with name: " + controllerMetaData[controller].Name);
+                Utils.Log("Device reset exception on controller with name: " + controller.Name);
                 serialTimeEvents.Enqueue(() =>
                 {
+                    if (!controllerMetaData.ContainsKey(controller)) return;
                     // A reset only stops the controller without disabling it, so the search loop
                     // reopens it once the port is free.
                     StopController(controller);
@@ -698,18 +716,20 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
             }
             else if (e is ThreadInterruptedException)
             {
-                Utils.Log("Thread interrupt exception on controller with name: " + controllerMetaData[controller].Name);
+                Utils.Log("Thread interrupt exception on controller with name: " + controller.Name);
                 serialTimeEvents.Enqueue(() =>
                 {
+                    if (!controllerMetaData.ContainsKey(controller)) return;
                     StopController(controller);
                     UpdateStatus(controller, SerialControllerStatus.ControllerNotLive);
                 });
             }
             else
             {
-                Utils.Log("Unhandled exception on controller with name: " + controllerMetaData[controller].Name);
+                Utils.Log("Unhandled exception on controller with name: " + controller.Name);
                 serialTimeEvents.Enqueue(() =>
                 {
+                    if (!controllerMetaData.ContainsKey(controller)) return;
                     controllerMetaData[controller].errorString = capture.SourceException.Message;
                     controllerMetaData[controller].Disabled = true;
                     StopController(controller);
@@ -730,7 +750,7 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
     private void UpdateStatus(SerialController controller, SerialControllerStatus status)
     {
         // The controller must be in controllerMetaData; queued updates for a removed controller
-        // would throw here.
+        // return before they reach here.
         controllerMetaData[controller].Status = status;
         EventsManager.Instance.SendEvent(new UIEvent_ControllerStatusChanged(controller, status));
     }
@@ -820,16 +840,19 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
         Utils.Log("Stop controller: " + controllerMetaData[controller].Name);
         if (controller.IsStarted)
         {
-            if (!stoppingControllers.Contains(controller))
+            lock (stoppingControllers)
             {
-                // The controller and its port are tracked until OnControllerStopped, so
-                // AttemptOpenSerialController will not reopen the port in the meantime.
-                stoppingControllers.Add(controller);
-            }
-            if (controller.Port != string.Empty &&
-                !stoppingPorts.Contains(controller.Port))
-            {
-                stoppingPorts.Add(controller.Port);
+                if (!stoppingControllers.Contains(controller))
+                {
+                    // The controller and its port are tracked until OnControllerStopped, so
+                    // AttemptOpenSerialController will not reopen the port in the meantime.
+                    stoppingControllers.Add(controller);
+                }
+                if (controller.Port != string.Empty &&
+                    !stoppingPorts.Contains(controller.Port))
+                {
+                    stoppingPorts.Add(controller.Port);
+                }
             }
 
             controller.Stop();
@@ -866,15 +889,19 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
 
     public void OnControllerStopped(SerialController source, string portName)
     {
-        // Can arrive after DeleteController removed the controller, so the name lookup is guarded.
-        Utils.Log("Stop controller completed on port: " + portName + (controllerMetaData.ContainsKey(source) ? " name: " + controllerMetaData[source].Name : ""));
-        if (stoppingControllers.Contains(source))
+        // Can arrive on a driver thread after DeleteController removed the controller, so the name
+        // comes from the controller and not from the metadata map.
+        Utils.Log("Stop controller completed on port: " + portName + " name: " + source.Name);
+        lock (stoppingControllers)
         {
-            stoppingControllers.Remove(source);
-        }
-        if (stoppingPorts.Contains(portName))
-        {
-            stoppingPorts.Remove(portName);
+            if (stoppingControllers.Contains(source))
+            {
+                stoppingControllers.Remove(source);
+            }
+            if (stoppingPorts.Contains(portName))
+            {
+                stoppingPorts.Remove(portName);
+            }
         }
     }
 }

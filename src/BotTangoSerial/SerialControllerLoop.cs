@@ -42,6 +42,7 @@ namespace BotTangoSerial
         }
 
         private Thread _loopThread;
+        private Thread _stoppingThread;
         private readonly SerialController _controller;
         private ISerialBridge _bridge;
         private PendingCommand _pendingCommand;
@@ -83,6 +84,9 @@ namespace BotTangoSerial
         /// </summary>
         private void OpenThread(BridgeStartArguments bridgeStartArguments)
         {
+            // A stopped run still cleaning up would close this run's bridge and reset its state,
+            // so it is waited for first.
+            _stoppingThread?.Join();
             _loopThread = new Thread(
                 (object s) =>
             {
@@ -212,6 +216,7 @@ namespace BotTangoSerial
             Utils.Log("SerialControllerLoop.Stop()");
             // Volatile so the worker thread sees the change without locking.
             terminateLoopThread = true;
+            _stoppingThread = _loopThread ?? _stoppingThread;
             _loopThread = null;
             _pendingCommand = null;
             //don't interrupt during normal stop

@@ -214,6 +214,10 @@ public class SerialCommsManagerTests : IDisposable
         Assert.Equal(new[] { effector }, manager.DeleteController(second));
         Assert.Same(first, effector.controller);
         Assert.Contains(studio.Events, e => e is UIEvent_ControllerDestroyed d && d.controller == second);
+        // What the deleted driver's loop reports as it ends changes nothing.
+        manager.OnHandshakeSuccessful(second, SerialCommsManager.DRIVER_VERSION);
+        manager.OnError(second, new DeviceResetException(), false);
+        UnityEngine.EngineLoop.Step(0.02f);
 
         manager.RestoreController(second, new SerialControllerMetaData("Second"), 0);
         Assert.Same(second, manager.GetDefaultController());

@@ -87,5 +87,21 @@ namespace Studio.Tests.Serial
             Assert.False(controller.IsStarted);
             Assert.IsType<DeviceResetException>(callbacks.Errors.Single());
         }
+
+        [Fact]
+        public void StartRightAfterStopRunsTheNewLoopOnly()
+        {
+            Assert.Equal("", board.ReadLine());
+            controller.Stop();
+            int port = TestBoard.FreePort();
+            controller.Start(port, "v1", callbacks);
+            using (TestBoard again = TestBoard.Connect(port))
+            {
+                Assert.Equal("", again.ReadLine());
+                Assert.StartsWith("hRQ,", again.ReadLine());
+                Assert.True(callbacks.Stopped.IsSet);
+                Assert.True(controller.IsStarted);
+            }
+        }
     }
 }
