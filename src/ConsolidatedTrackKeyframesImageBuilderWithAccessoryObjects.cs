@@ -43,12 +43,12 @@ public class ConsolidatedTrackKeyframesImageBuilderWithAccessoryObjects : Consol
     {
         if (accessoriesDirty)
         {
-            // Cleared before the null check, so a rebuild with no parent view is not retried every
-            // frame.
+            // Cleared before the null check, so a rebuild with no parent view or keyframes yet is
+            // not retried every frame.
             accessoriesDirty = false;
 
             int numUsed = 0;
-            if (parentConsolidatedView == null)
+            if (parentConsolidatedView == null || parentConsolidatedView.keyframes == null)
                 return;
 
             for (int i = 0; i < parentConsolidatedView.keyframes.Length; i++)

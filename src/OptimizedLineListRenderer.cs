@@ -44,7 +44,7 @@ public class OptimizedLineListRenderer : MaskableGraphic
     {
         get
         {
-            if (sprite.texture == null)
+            if (sprite == null || sprite.texture == null)
                 return s_WhiteTexture;
 
             return sprite.texture;
@@ -86,8 +86,8 @@ public class OptimizedLineListRenderer : MaskableGraphic
     {
         //get normal of line for perpendicular thickness
         float magnitude = Mathf.Sqrt(Mathf.Pow(p1.y - p2.y, 2) + Mathf.Pow(p2.x - p1.x, 2));
-        // A perpendicular of unit length. A zero-length segment divides by zero here.
-        Vector2 normal = new Vector2(p1.y - p2.y, p2.x - p1.x) / magnitude;
+        // A perpendicular of unit length; a zero-length segment has none and draws as a point.
+        Vector2 normal = magnitude > 0f ? new Vector2(p1.y - p2.y, p2.x - p1.x) / magnitude : Vector2.zero;
         Vector2 thicknessOffset = normal * (thickness / 2f);
 
         Vector2 topLeft = p1 - thicknessOffset;

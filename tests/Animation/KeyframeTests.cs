@@ -115,6 +115,12 @@ public class KeyframeTests : IDisposable
         Assert.Equal(0.5f, between.normalizedPosition, 5);
         Assert.Same(seven, track.GetTimeframePosition(0f, 30).botKeyframe1);
         Assert.Same(twenty, track.GetTimeframePosition(3f, 30).botKeyframe1);
+
+        // An initialized key given a new frame takes its new slot in the track.
+        twenty.Initialize();
+        twenty.Frame = 25;
+        Assert.Same(twenty, track.GetKeyframeFromFrame(25));
+        Assert.Null(track.GetKeyframeFromFrame(20));
     }
 
     [Fact]

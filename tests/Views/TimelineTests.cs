@@ -148,6 +148,9 @@ public class TimelineTests : IDisposable
         Assert.Equal((-150.0, 16.0), (Math.Round(triangles[^3].position.x, 1), Math.Round(triangles[^3].position.y, 1)));
         Assert.Equal(new Color32(51, 153, 255, 255), triangles[0].color);
         Assert.Equal(new Color32(255, 0, 0, 255), triangles[triangles.Count / 2].color);
+
+        // A line with no sprite set is drawn from the white texture.
+        Assert.NotNull(new GameObject("Line", typeof(RectTransform)).AddComponent<TrackLineImageBuilder>().mainTexture);
     }
 
     [Fact]
@@ -220,5 +223,10 @@ public class TimelineTests : IDisposable
         EventSystem.Release(key + new Vector2(150f, 0f));
         Assert.Equal((45, 45), (red.GetAllKeyframes()[1].Frame, green.GetAllKeyframes()[0].Frame));
         RunningStudio.Until(() => Quads(bar)[2].position.x == 450f);
+
+        // A bar row whose builder runs before its view has read any keys places no bars yet.
+        GameObject early = new GameObject("EarlyRow", typeof(RectTransform));
+        early.AddComponent<ConsolidatedTrackKeyframesImageBuilderWithAccessoryObjects>().Configure(early.AddComponent<ConsolidatedTrackKeyframesView>());
+        EngineLoop.Step(0.02f);
     }
 }

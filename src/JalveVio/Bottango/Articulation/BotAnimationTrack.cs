@@ -734,7 +734,7 @@ namespace JalveVio.Bottango.Articulation
             {
                 prevLeftKeyTarget = GetDriverTarget(((float)(recordingStartFrame - 1)/(float)parentClip.FPS));
             }
-            if (recordingEndFrame < parentClip.durationInFrames - 1)
+            if (recordingEndFrame < parentClip.durationInFrames)
             {
                 nextRightKeyTarget = GetDriverTarget(((float)(recordingEndFrame + 1) / (float)parentClip.FPS));
             }
@@ -810,7 +810,7 @@ namespace JalveVio.Bottango.Articulation
             }
 
             //right driver target
-            if (nextRightKeyTarget != null && recordingEndFrame < parentClip.durationInFrames - 1)
+            if (nextRightKeyTarget != null && recordingEndFrame < parentClip.durationInFrames)
             {
                 List<KeyframeInsertResult> results = SetKeyframeOrGetAnInsert(nextRightKeyTarget, recordingEndFrame + 1, null);
                 foreach (KeyframeInsertResult result in results)

@@ -21,7 +21,11 @@ namespace JalveVio.Bottango.Articulation
             }
             set
             {
-                _frame = value;
+                // An initialized keyframe in a track moves its slot in the track lookup with it.
+                if (initialized && animationTrack != null)
+                    animationTrack.MoveKeyframe(this, value);
+                else
+                    _frame = value;
             }
         }
 
