@@ -42,11 +42,16 @@ public abstract class BotMediaEffector : IHardwareEffector, IAnimatable
     public virtual void InitAsRestored()
     {
         // Any effector from before restore is dropped; one is only rebuilt through SetLive, so a
-        // restored effector starts offline.
+        // restored effector starts offline. With no controller listing it, the default one takes
+        // it, as when hardware playback is enabled.
         serialEffector = null;
         if (playOnHardware)
         {
             serialController = SerialCommsManager.Instance.GetControllerForHardwareEffector(this);
+            if (serialController == null)
+            {
+                serialController = SerialCommsManager.Instance.GetDefaultController();
+            }
             RegisterWithSerialController(serialController);
             // Forced false before the check so SetLive(true) sees a change of state and actually
             // creates the serial effector.
@@ -110,6 +115,7 @@ public abstract class BotMediaEffector : IHardwareEffector, IAnimatable
         {
             DestroyCurrentSerialEffector();
         }
+        serialController = null;
     }
 
     public bool CollidesWithEffector(IHardwareEffector otherEffector)

@@ -123,8 +123,9 @@ public class BotVideoEffector : BotMediaEffector
     {
         if (onVideoSizeUpdated != null)
         {
-            // Callbacks are added and never removed, so calling this repeatedly with the same
-            // callback runs it several times per update.
+            // A callback is taken off before it is added, so asking again with the same callback
+            // keeps it once.
+            this.onVideoSizeUpdated -= onVideoSizeUpdated;
             this.onVideoSizeUpdated += onVideoSizeUpdated;
         }
 

@@ -253,6 +253,7 @@ public class MovementManager : MonoBehaviour, IEventResponder
 
             foreach (IMovementCurve curve in curvesToAdd)
             {
+                curvesToPlay.Add(curve);
                 if (!driversToCurvesInOrder.ContainsKey(curve.GetAnimatableDriver()))
                 {
                     driversToCurvesInOrder.Add(curve.GetAnimatableDriver(), new List<IMovementCurve>());

@@ -153,10 +153,9 @@ public class OnOffEffectorMovementCurve : IMovementCurve
 
     public IAnimatableDriverTarget GetDriverTargetForPlaybackTimeInMS(long playbackTimeInMS)
     {
-        float timeInSec = playbackTimeInMS / 1000f;
-        // Unlike the trigger, the state holds from the switch time onward, so every later sample
-        // returns it.
-        if(timeInSeconds <= timeInSec)
+        // Unlike the trigger, the state holds from the millisecond of the switch onward, so every
+        // later sample returns it.
+        if(GetStartTimeInMS() <= playbackTimeInMS)
         {
             return new OnOffDriverTarget(animatableDriver, on);
         }

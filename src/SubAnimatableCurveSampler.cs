@@ -33,13 +33,13 @@ public class SubAnimatableCurveSampler
     {
         List<IMovementCurve> returnList = new List<IMovementCurve>();
         float durationInSeconds = movementCurve.GetDurrationInMS() / 1000f;
-        // Whole samples that fit in the duration, e.g. 1.25 s gives Floor(75) = 75 samples at t =
-        // 0 to 74/60 s.
+        // Whole sample intervals that fit in the duration, e.g. 1.26 s gives Floor(75.6) = 75,
+        // sampled at t = 0 to 75/60 s.
         long totalSamples = (long)Mathf.Floor(SAMPLES_PER_SECOND * durationInSeconds);
         
         float startTimeInSeconds = movementCurve.GetStartTimeInMS() / 1000f;
         // True only when duration times 60 is a whole number, e.g. 1.5 s gives 90 - 90 = 0; the
-        // end time is then sampled separately below.
+        // last sample is then the end time, which otherwise is sampled separately below.
         bool isCurveStartEquivalentToTarget = Mathf.Approximately(SAMPLES_PER_SECOND * durationInSeconds - totalSamples, 0f);
         float timeInterval = 1f / SAMPLES_PER_SECOND;
 
@@ -114,7 +114,7 @@ public class SubAnimatableCurveSampler
         }
 
         //for each individual time step
-        for (int i = 0; i < totalSamples; i++)
+        for (int i = 0; i <= totalSamples; i++)
         {
             // Time is computed from the index rather than accumulated, so float error does not
             // build up across samples.
@@ -122,7 +122,7 @@ public class SubAnimatableCurveSampler
         }
 
         //get final frame in event it does not fall within the total samples
-        if (isCurveStartEquivalentToTarget)
+        if (!isCurveStartEquivalentToTarget)
         {
             SampleForTime(startTimeInSeconds + (movementCurve.GetDurrationInMS() / 1000f));
         }

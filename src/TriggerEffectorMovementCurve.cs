@@ -167,10 +167,9 @@ public class TriggerEffectorMovementCurve : IMovementCurve
 
     public IAnimatableDriverTarget GetDriverTargetForPlaybackTimeInMS(long playbackTimeInMS)
     {
-        float timeInSec = playbackTimeInMS / 1000f;
-        // Matches only about the exact instant, so sampling yields the trigger at most at the one
-        // sample landing on it.
-        if (Mathf.Approximately(timeInSeconds, timeInSec))
+        // Matches only the millisecond the trigger starts in (as GetStartTimeInMS gives it), so
+        // sampling yields the trigger at most at the one sample landing on it.
+        if (GetStartTimeInMS() == playbackTimeInMS)
         {
             return new TriggerDriverTarget(animatableDriver);
         }

@@ -92,5 +92,13 @@ public class BlendTests
         List<DimensionalCurvedDriverMovementCurve> eyeCurves = curves.OfType<DimensionalCurvedDriverMovementCurve>().Skip(1).ToList();
         Assert.All(eyeCurves, c => Assert.All(c.bezierCurves, b => Assert.Equal((c.bezierCurves[0].Start.X, c.bezierCurves[0].End.X), (b.Start.X, b.End.X))));
         Assert.Equal((0f, 1f), (eyeCurves.First().GetStartTimeInSeconds(), eyeCurves.Last().bezierCurves[0].End.X));
+
+        // 1.01 s is no whole number of samples: the parts are sampled at its end too.
+        curve = new DimensionalCurvedDriverMovementCurve(driver, new List<BezierCurve>
+        {
+            new BezierCurve(new Point(0f, 0f), new Point(0f, 0f), new Point(1.01f, 1f), new Point(0f, 0f)),
+            new BezierCurve(new Point(0f, 0f), new Point(0f, 0f), new Point(1.01f, 0f), new Point(0f, 0f))
+        });
+        Assert.Equal(1.01f, driver.GetAllMovementCurvesForReferenceMovementCurve(curve, true).OfType<CurvedDriverMovementCurve>().Last().bezierCurve.End.X);
     }
 }

@@ -84,5 +84,11 @@ public class MovementCurveTests
         Assert.Null(onOff.GetDriverTargetForPlaybackTimeInMS(1000));
         Assert.Null(trigger.GetDriverTargetForPlaybackTimeInMS(1031));
         Assert.IsType<TriggerDriverTarget>(trigger.GetDriverTargetForPlaybackTimeInMS(1030));
+
+        // Between whole milliseconds (frame 1 at 30 fps), each is there at the millisecond it starts in.
+        foreach (IMovementCurve curve in new IMovementCurve[] { new OnOffEffectorMovementCurve(lamp.GetAnimatableDriver(), true, 1f / 30), new TriggerEffectorMovementCurve(lamp.GetAnimatableDriver(), 1f / 30) })
+        {
+            Assert.NotNull(curve.GetDriverTargetForPlaybackTimeInMS(curve.GetStartTimeInMS()));
+        }
     }
 }

@@ -87,6 +87,15 @@ public class MovementSequenceTests : IDisposable
         StepAt(1000);
         Assert.Equal(1f, viewA.movement);
         Assert.Equal(new List<bool> { true, true }, completions);
+
+        // A move merged into the running sequence is kept as well: B from 0.3 at 1.5 s to 1 at 2.2 s.
+        Move(MovementManager.MergeType.ReplaceSequenceAndIgnoreExistingCurves, Rise(motorA, 0f, 1f));
+        StepAt(1200);
+        Move(MovementManager.MergeType.MergeNewCurvesIntoExistingSequence, Rise(motorB, 0f, 1f));
+        StepAt(1500);
+        Move(MovementManager.MergeType.CreateNewSequenceAndKeepIncompleteCurves, Rise(motorA, 0f, 0.2f));
+        StepAt(1850);
+        Assert.Equal(0.65f, viewB.movement, 2);
     }
 
     [Fact]

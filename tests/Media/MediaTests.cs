@@ -140,6 +140,12 @@ public class MediaTests : IDisposable
         Assert.InRange(time, 1000, 3000);
         manager.SetLive(false);
         Assert.Equal(EffectorStatus.MasterNotLive, effector.GetEffectorStatus());
+
+        // Restored with hardware playback on but listed under no driver, it goes to the default one.
+        BotAudioEffector restored = AudioEffector("restored", 1f);
+        restored.playOnHardware = true;
+        restored.InitAsRestored();
+        Assert.Contains(restored, meta.Effectors);
     }
 
     [Fact]
