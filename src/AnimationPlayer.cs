@@ -473,7 +473,17 @@ public class AnimationPlayer : IEventResponder
 
                 if (attemptSetFrameEvent.isAPICalled)
                 {
-                    Action<bool> onComplete = null;
+                    // A seek alone ends its scrub lock once its jog is done; no mouse holds an API
+                    // seek, so the lock ends in None rather than a free scrub.
+                    Action<bool> onComplete = (bool jogCompleted) =>
+                    {
+                        if (jogCompleted && scrubState == ScrubState.LockedScrub)
+                        {
+                            EventsManager.Instance.SendEvent(new UIEvent_ScrubLockEnded());
+                            scrubState = ScrubState.None;
+                            lockedScrubOriginFrame = null;
+                        }
+                    };
                     if (attemptSetFrameEvent.recordOnComplete)
                     {
                         // Record or play only starts if the jog really reached its target; record
@@ -700,9 +710,13 @@ public class AnimationPlayer : IEventResponder
     public void StartPlay()
     {
         // A Play during play or pre-play jog is ignored, and it also cancels any pending record
-        // request.
+        // request, dropping its recorder.
         if(scrubState == ScrubState.Playing || scrubState == ScrubState.PrePlayJog)
         {
+            if (recordOnPlayExcecute)
+            {
+                animationRecorder = null;
+            }
             recordOnPlayExcecute = false;
             return;
         }
@@ -767,6 +781,13 @@ public class AnimationPlayer : IEventResponder
     /// </summary>
     public void StartRecord()
     {
+        // A Record during play or pre-play jog is ignored, as a Play is, so the running play or
+        // recording keeps its recorder.
+        if (Playing || PrePlayJogging)
+        {
+            return;
+        }
+
         recordOnPlayExcecute = true;
 
         int recordFrame = RecordAreaStart;
@@ -808,6 +829,8 @@ public class AnimationPlayer : IEventResponder
             // Recorded channels are left out; the recorder drives them from live input.
             movementCurves = animationRecorder.GetAllNonRecordingCurves();
 
+            // Curves left by a take paused before the record area end are not this take's.
+            postRecordAreaCurves = null;
             if (ControlSchemeManager.Instance.activeControlScheme.SchemePrePostRecordingBehavior == ControlScheme.PrePostRecordingBehavior.PlayAnimation)
             {
                 postRecordAreaCurves = animationRecorder.GetAllPostRecordingMovementCurves(WorkAreaEnd / FPS);

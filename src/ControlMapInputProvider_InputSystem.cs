@@ -105,7 +105,8 @@ public class ControlMapInputProvider_InputSystem : IControlMapInputProvider
         }
         else
         {
-            return InputControlPath.ToHumanReadableString(inputAction.bindings[0].effectivePath, InputControlPath.HumanReadableStringOptions.None);
+            // A provider not bound yet has no path to show.
+            return inputAction.bindings.Count == 0 ? string.Empty : InputControlPath.ToHumanReadableString(inputAction.bindings[0].effectivePath, InputControlPath.HumanReadableStringOptions.None);
         }
     }
 

@@ -32,12 +32,12 @@ public class DigitalButtonOnOffControlAxis : AbstractControlAxis {
                 }
                 break;
             case DigitalButtonOnOffControlAxis_SerializedConfiguration.ControlType.Toggle:
-                // Toggles once per press. pressed blocks repeats until the reading drops below 1.
+                // Toggles once per press. pressed blocks repeats until the reading falls back to 0.
                 if (reading > 0 && !pressed) {
                     lastOn = !lastOn;
                     pressed = true;
                 }
-                else if (reading < 1)
+                else if (reading <= 0)
                     pressed = false;
                 ret = new OnOffDriverTarget(driver, lastOn);                    
                 break;

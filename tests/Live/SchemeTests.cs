@@ -92,6 +92,10 @@ public class SchemeTests : IDisposable
         Assert.Equal("Left Stick X [Gamepad1]", map.GetBindingDisplayName(0));
         Assert.Equal(new[] { true, true }, new[] { b, restored[0] }.Select(s => s.GetControlMaps(true)[1].DeviceConnected));
         Assert.Equal(json, JsonConvert.SerializeObject(restored, settings));
+        // An input provider saved before it was bound shows no input.
+        ControlMapInputProvider_InputSystem unbound = JsonConvert.DeserializeObject<ControlMapInputProvider_InputSystem>("{}");
+        unbound.Restore();
+        Assert.Equal("", unbound.GetDisplayName());
         Microphone.Unplug("Mic");
     }
 

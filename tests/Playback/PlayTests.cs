@@ -144,6 +144,11 @@ public class PlayTests : IDisposable
         // The jaw is jogged once, to its target, not also home.
         Assert.Single(board.Received, raw => raw.StartsWith("sC,9,"));
 
+        // Asked as the API asks with no play: the lock also ends once the jog to 1 s is done.
+        JalveVio.Core.Events.EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(1f, true) { isAPICalled = true });
+        Assert.Equal(30, studio.Events.OfType<UIEvent_ScrubLock>().Last().selectedFrame);
+        RunUntil(() => studio.Events.OfType<UIEvent_ScrubLockEnded>().Count() > locksEnded + 1);
+
         // Asked as the API asks: play once the jog to 0.5 s is done.
         JalveVio.Core.Events.EventsManager.Instance.SendEvent(new UIEvent_AttemptSetPlaytime(0.5f, true) { isAPICalled = true, playOnComplete = true });
         Assert.False(Player.Playing);
@@ -157,6 +162,15 @@ public class PlayTests : IDisposable
         Assert.False(Player.Recording || Player.Playing);
         RunUntil(() => Player.Recording && Player.Playing);
         Assert.Equal(45, studio.Events.OfType<UIEvent_ScrubLock>().Last().selectedFrame);
+
+        // A play asked for while a recording jogs to the work area start plays without recording.
+        Player.RequestPause();
+        Player.WorkAreaStart = 55;
+        Player.StartRecord();
+        Player.StartPlay();
+        Assert.True(Player.PrePlayJogging);
+        RunUntil(() => Player.Playing);
+        Assert.False(Player.Recording);
     }
 
     [Fact]

@@ -40,9 +40,10 @@ public class RecordTests : IDisposable
     }
 
     /// <summary>
-    /// Records with the stick at 1 from the given frame on; blending is 15 frames each way.
+    /// Records with the stick at 1 from the given frame on; blending is 15 frames each way. Record
+    /// is asked for again at askAgainFrame, if given.
     /// </summary>
-    private void Record(ControlScheme.CaptureBehavior capture, int inputFrame)
+    private void Record(ControlScheme.CaptureBehavior capture, int inputFrame, int askAgainFrame = -1)
     {
         ControlScheme scheme = ControlSchemeManager.Instance.CreateNewControlScheme();
         ILiveControlMap map = motor.CreateNewControlMap();
@@ -59,6 +60,11 @@ public class RecordTests : IDisposable
         player.StartRecord();
         RunningStudio.Until(() => player.Playing && player.selectedFrame >= inputFrame);
         stickX.value = 1f;
+        if (askAgainFrame >= 0)
+        {
+            RunningStudio.Until(() => player.selectedFrame >= askAgainFrame);
+            player.StartRecord();
+        }
         RunningStudio.Until(() => !player.Recording);
     }
 
@@ -79,6 +85,24 @@ public class RecordTests : IDisposable
     {
         Record(ControlScheme.CaptureBehavior.OnFirstInput, 20);
         Assert.Equal((0f, 1f, 0f), (MotorAt(0.6f), MotorAt(1.4f), MotorAt(2f)), new RoundedTuple());
+    }
+
+    [Fact]
+    public void ARecordAskedForWhileRecordingOrPlayingChangesNothing()
+    {
+        // The take keeps its recorder, so it still holds the input from frame 0.
+        Record(ControlScheme.CaptureBehavior.Immediate, 0, 30);
+        Assert.Equal(1f, MotorAt(0.8f), 1);
+        StudioUndo.Instance.Undo();
+
+        // Plain playback records nothing.
+        AnimationPlayer player = AnimationManager.Instance.animationPlayer;
+        player.StartPlay();
+        RunningStudio.Until(() => player.Playing && player.selectedFrame >= 10);
+        player.StartRecord();
+        Assert.False(player.Recording);
+        RunningStudio.Until(() => !player.Playing);
+        Assert.Equal(2, clip.GetAnimationTrackForAnimatable(motor).GetAllKeyframes().Count);
     }
 
     [Fact]
