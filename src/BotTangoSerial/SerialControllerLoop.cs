@@ -386,25 +386,25 @@ namespace BotTangoSerial
                     {
                         Utils.Log($"<< (t{SerialTime.Now:0,0}) {_controller.Name} \"{response}\"");
                     }
-                    var resultParser = _handshakeValidator.Validate(response, _versionNumber, randNumber);
-                    if (resultParser.complete)
+                    var handshakeResult = _handshakeValidator.Validate(response, _versionNumber, randNumber);
+                    if (handshakeResult.complete)
                     {
-                        if (!resultParser.versionMatch)
+                        if (!handshakeResult.versionMatch)
                         {
                             Utils.Log("Handshake Bad Version");
-                            callbacks.OnHandshakeWrongVersion(_controller, resultParser.version);
+                            callbacks.OnHandshakeWrongVersion(_controller, handshakeResult.version);
                             _handshakeSuccess = false;
                             return;
                         }
-                        else if (!resultParser.acceptingCommands)
+                        else if (!handshakeResult.acceptingCommands)
                         {
                             Utils.Log("Handshake Listen Only");
-                            callbacks.OnHandshakeListenOnly(_controller, resultParser.version);
+                            callbacks.OnHandshakeListenOnly(_controller, handshakeResult.version);
                             _handshakeSuccess = false;
                             return;
                         }
                         Utils.Log("Handshake Successful");
-                        callbacks.OnHandshakeSuccessful(_controller, resultParser.version);
+                        callbacks.OnHandshakeSuccessful(_controller, handshakeResult.version);
                         _handshakeSuccess = true;
                         return;
                     }
