@@ -83,11 +83,11 @@ public class HardwareMenuDriverCell : MonoBehaviour, IEventResponder
         {
             if(undoStackChanged.stackChangeType == UIEvent_UndoStackChanged.StackChangeType.Apply)
             {
-                controllerName.text = (undoStackChanged.commandState as SerialControllerNameChangedCommandState).newName;
+                controllerName.text = nameState.newName;
             }
             else if(undoStackChanged.stackChangeType == UIEvent_UndoStackChanged.StackChangeType.Revert)
             {
-                controllerName.text = (undoStackChanged.commandState as SerialControllerNameChangedCommandState).oldName;
+                controllerName.text = nameState.oldName;
             }
         }
     }
