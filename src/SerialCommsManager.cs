@@ -603,7 +603,7 @@ public class SerialCommsManager : MonoBehaviour, IEventResponder, ISerialControl
             Utils.Log("error on controller with name: " + controller.Name + ". " + capture.SourceException.Message);
             GenericModalData modalData = new GenericModalData("Hardware driver error", "");
             Exception e = capture.SourceException;
-            if (e is HandshakeTimeoutException ex)
+            if (e is HandshakeTimeoutException)
             {
                 Utils.Log("handshake timeout on controller with name: " + controller.Name);
                 // A handshake timeout only updates status; the controller stays enabled and the
