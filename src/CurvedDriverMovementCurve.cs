@@ -241,23 +241,23 @@ public class CurvedDriverMovementCurve : IMovementCurve
     {
         MovementKeyframe firstFrame = new MovementKeyframe(
             parentTrack, 
-            Mathf.RoundToInt((float)bezierCurve.Start.X * parentTrack.parentClip.FPS), 
+            Mathf.RoundToInt(bezierCurve.Start.X * parentTrack.parentClip.FPS), 
             bezierCurve.Start.Y, 
             false);
 
         // Only two keyframes are produced. The outer tangents are zero and the Bezier control
         // points become the inner tangents.
         firstFrame.InTangent = new Point(0, 0);
-        firstFrame.OutTangent = new Point((float)bezierCurve.StartControl.X, (float)bezierCurve.StartControl.Y);
+        firstFrame.OutTangent = new Point(bezierCurve.StartControl.X, bezierCurve.StartControl.Y);
 
         MovementKeyframe lastFrame = new MovementKeyframe(
             parentTrack,
-            Mathf.RoundToInt((float)bezierCurve.End.X * parentTrack.parentClip.FPS),
+            Mathf.RoundToInt(bezierCurve.End.X * parentTrack.parentClip.FPS),
             bezierCurve.End.Y,
             false);
 
         lastFrame.OutTangent = new Point(0, 0);
-        lastFrame.InTangent = new Point((float)bezierCurve.EndControl.X, (float)bezierCurve.EndControl.Y);
+        lastFrame.InTangent = new Point(bezierCurve.EndControl.X, bezierCurve.EndControl.Y);
 
         List<BotKeyframe> result = new List<BotKeyframe>();
 

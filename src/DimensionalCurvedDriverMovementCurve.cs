@@ -22,7 +22,7 @@ public class DimensionalCurvedDriverMovementCurve : IMovementCurve
     public DimensionalCurvedDriverMovementCurve(IAnimatableDriver animatableDriver, List<BezierCurve> bezierCurves, List<IHardwareEffector> hardwareEffectors = null)
     {
         this.bezierCurves = bezierCurves;
-        this.animatableDriver = animatableDriver as IAnimatableDriver;
+        this.animatableDriver = animatableDriver;
 
         //we only round the start and end, which determine duration
         foreach (var curve in bezierCurves)

@@ -162,8 +162,8 @@ public class MediaMovementCurve : IMovementCurve
             duration = workAreaDuration;
         }
 
-        startTimeInMS = Convert.ToInt64((float)startTime * 1000f);
-        durationInMS = Convert.ToInt64((float)duration * 1000f);
+        startTimeInMS = Convert.ToInt64(startTime * 1000f);
+        durationInMS = Convert.ToInt64(duration * 1000f);
     }
 
     public void FinishForView()
