@@ -177,21 +177,21 @@ public class SamplesToMovementCurveGenerator
 
         foreach (float timePoint in bisectTimePoints)
         {
-            bool shouldAdd = false;
+            bool atSegmentEnd = false;
             foreach (BezierCurve curve in curves)
             {
                 // A break time already at one of this dimension's segment ends needs no split and
                 // is dropped.
                 if(Mathf.Approximately(curve.StartTime, timePoint) || Mathf.Approximately(curve.EndTime, timePoint))
                 {
-                    shouldAdd = true;
+                    atSegmentEnd = true;
                 }
-                if(shouldAdd)
+                if(atSegmentEnd)
                 {
                     break;
                 }
             }
-            if (!shouldAdd)
+            if (!atSegmentEnd)
             {
                 newBisectTimePoints.Add(timePoint); 
             }
