@@ -40,7 +40,7 @@ public class SubAnimatableCurveSampler
         float startTimeInSeconds = movementCurve.GetStartTimeInMS() / 1000f;
         // True only when duration times 60 is a whole number, e.g. 1.5 s gives 90 - 90 = 0; the
         // last sample is then the end time, which otherwise is sampled separately below.
-        bool isCurveStartEquivalentToTarget = Mathf.Approximately(SAMPLES_PER_SECOND * durationInSeconds - totalSamples, 0f);
+        bool lastSampleIsAtEnd = Mathf.Approximately(SAMPLES_PER_SECOND * durationInSeconds - totalSamples, 0f);
         float timeInterval = 1f / SAMPLES_PER_SECOND;
 
         //if the curve has no duration, just return a new curve from the current state to its end target
@@ -58,10 +58,10 @@ public class SubAnimatableCurveSampler
                         // Both end points share the same time, so the curve is a vertical step;
                         // the zero tangents keep it straight.
                         Point start = new Point(timeInSeconds, ((subDriverTargets[i].GetAnimatableDriver().GetCurrentTarget()) as MovementDriverTarget).targetMovement);
-                        Point secondPoint = new Point(timeInSeconds, (subDriverTargets[i]as MovementDriverTarget).targetMovement);
+                        Point end = new Point(timeInSeconds, (subDriverTargets[i]as MovementDriverTarget).targetMovement);
                         Point start2 = new Point(0, 0);
-                        Point end = new Point(0, 0);                        
-                        returnList.Add(new CurvedDriverMovementCurve(subDriverTargets[i].GetAnimatableDriver(), new BezierCurve(start, start2, secondPoint, end), subDriverTargets[i].GetAnimatableDriver().GetHardwareEffectors(false)));
+                        Point end2 = new Point(0, 0);                        
+                        returnList.Add(new CurvedDriverMovementCurve(subDriverTargets[i].GetAnimatableDriver(), new BezierCurve(start, start2, end, end2), subDriverTargets[i].GetAnimatableDriver().GetHardwareEffectors(false)));
                     }
                     else if (subDriverTargets[i] is DimensionalMovementDriverTarget)
                     {
@@ -70,10 +70,10 @@ public class SubAnimatableCurveSampler
                         for(int j = 0;  j < dimTarget.targetMovements.Count; j++)
                         {
                             Point start = new Point(timeInSeconds, (((subDriverTargets[i].GetAnimatableDriver().GetCurrentTarget()) as DimensionalMovementDriverTarget).targetMovements[j]).targetMovement);
-                            Point secondPoint = new Point(timeInSeconds, ((subDriverTargets[i] as DimensionalMovementDriverTarget).targetMovements[j]).targetMovement);
+                            Point end = new Point(timeInSeconds, ((subDriverTargets[i] as DimensionalMovementDriverTarget).targetMovements[j]).targetMovement);
                             Point start2 = new Point(0, 0);
-                            Point end = new Point(0, 0);
-                            bezierCurves.Add(new BezierCurve(start, start2, secondPoint, end));
+                            Point end2 = new Point(0, 0);
+                            bezierCurves.Add(new BezierCurve(start, start2, end, end2));
                         }
                         returnList.Add(new DimensionalCurvedDriverMovementCurve(subDriverTargets[i].GetAnimatableDriver(), bezierCurves, dimTarget.GetAnimatableDriver().GetHardwareEffectors(false)));
                     }
@@ -122,7 +122,7 @@ public class SubAnimatableCurveSampler
         }
 
         //get final frame in event it does not fall within the total samples
-        if (!isCurveStartEquivalentToTarget)
+        if (!lastSampleIsAtEnd)
         {
             SampleForTime(startTimeInSeconds + (movementCurve.GetDurrationInMS() / 1000f));
         }
