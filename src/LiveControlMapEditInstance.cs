@@ -86,9 +86,9 @@ public class LiveControlMapEditInstance
                     }
                 }
 
-                bool se3IsObscured = ObscuredAnimatableUtility.GetAnimatableThatObscuresAnimatable(part as IAnimatable, allAnimatables) != null;
+                bool isObscured = ObscuredAnimatableUtility.GetAnimatableThatObscuresAnimatable(part as IAnimatable, allAnimatables) != null;
 
-                if (!existsInOrDrivesControlSchemeMap && !se3IsObscured && !parentIsInMap)
+                if (!existsInOrDrivesControlSchemeMap && !isObscured && !parentIsInMap)
                 {
                     selectableParts.Add(part);
                 }
