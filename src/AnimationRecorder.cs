@@ -293,8 +293,7 @@ public class AnimationRecorder
         {
             List<IMovementCurve> movementCurvesToLoadKeyframesFor = new List<IMovementCurve>();
             var animatablesToRecord = GetRecordingAnimatables(true, true);
-            // This is the recording start time, even though it is named endTime.
-            float endTime = (float)startFrame / (float)AnimationManager.Instance.selectedAnimationClip.FPS;
+            float recordStartTime = (float)startFrame / (float)AnimationManager.Instance.selectedAnimationClip.FPS;
             foreach (var movementCurve in movementCurvesToKeep)
             {
                 if (animatablesToRecord.Contains(movementCurve.GetAnimatableDriver().GetAnimatable()))
@@ -302,13 +301,13 @@ public class AnimationRecorder
                     if (controlScheme.SchemePrePostRecordingBehavior == ControlScheme.PrePostRecordingBehavior.PlayAnimation)
                     {
                         // Trim changes the clip's curve object in place.
-                        if (movementCurve.GetStartTimeInSeconds() < endTime && (movementCurve.GetStartTimeInSeconds() + movementCurve.GetDurrationInSeconds()) > endTime)
+                        if (movementCurve.GetStartTimeInSeconds() < recordStartTime && (movementCurve.GetStartTimeInSeconds() + movementCurve.GetDurrationInSeconds()) > recordStartTime)
                         {
                             //this curve is part of what WILL be recorded, and it has one foot in starting before, and another leaking beyond. Only the portion before will be kept, so we need to trim it
-                            movementCurve.Trim(movementCurve.GetStartTimeInSeconds(), endTime, true);
+                            movementCurve.Trim(movementCurve.GetStartTimeInSeconds(), recordStartTime, true);
                             movementCurvesToLoadKeyframesFor.Add(movementCurve);
                         }
-                        else if ((movementCurve.GetStartTimeInSeconds() + movementCurve.GetDurrationInSeconds()) <= endTime)
+                        else if ((movementCurve.GetStartTimeInSeconds() + movementCurve.GetDurrationInSeconds()) <= recordStartTime)
                         {
                             //this curve is part of what WILL be recorded, and it falls all before we start, so what we have is good
                             movementCurvesToLoadKeyframesFor.Add(movementCurve);
