@@ -63,25 +63,24 @@ public class DigitalButtonMovementControlAxis : AbstractControlAxis {
                     bool neededDeltaDown = false;
                     bool neededDeltaUp = false;
                     // The flags record a return to neutral so the step can be clamped at neutral
-                    // rather than overshooting it. Note that they are named opposite to their
-                    // direction.
+                    // rather than overshooting it.
                     if (delta == 0 && !Mathf.Approximately(lastIncrementalMovement, config.neutral)) {
                         if (lastIncrementalMovement > config.neutral) {
                             delta = -1;
-                            neededDeltaUp = true;
+                            neededDeltaDown = true;
                         }
                         else if (lastIncrementalMovement < config.neutral) {
                             delta = 1;
-                            neededDeltaDown = true;
+                            neededDeltaUp = true;
                         }
                     }
 
                     lastIncrementalMovement += delta * maxMovementPerSecond * deltaModifier * (config.speed / 100f);
-                    if (neededDeltaUp) {
+                    if (neededDeltaDown) {
                         if (lastIncrementalMovement < config.neutral)
                             lastIncrementalMovement = config.neutral;
                     }
-                    else if (neededDeltaDown) {
+                    else if (neededDeltaUp) {
                         if (lastIncrementalMovement > config.neutral)
                             lastIncrementalMovement = config.neutral;
                     }
