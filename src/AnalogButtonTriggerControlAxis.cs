@@ -16,19 +16,19 @@ public class AnalogButtonTriggerControlAxis : AbstractControlAxis {
         configPassThrough.smoothingMaster = (configuration as AnalogButtonTriggerControlAxis_SerializedConfiguration).smoothingMaster;
         // The comparison is strictly greater than, so a reading equal to the threshold counts as
         // released. With threshold 0.5, a reading of 0.5 is released and 0.51 is pressed.
-        bool reading = inputProviders[0].ReadCurrent(configPassThrough) > (configuration as AnalogButtonTriggerControlAxis_SerializedConfiguration).threshold;
+        bool pressed = inputProviders[0].ReadCurrent(configPassThrough) > (configuration as AnalogButtonTriggerControlAxis_SerializedConfiguration).threshold;
         bool fireTrigger = false;
         switch ((configuration as AnalogButtonTriggerControlAxis_SerializedConfiguration).controlType) {
             case AnalogButtonTriggerControlAxis_SerializedConfiguration.ControlType.FireOnPress:
-                if (reading && !wasPressed)
+                if (pressed && !wasPressed)
                     fireTrigger = true;
                 break;
             case AnalogButtonTriggerControlAxis_SerializedConfiguration.ControlType.FireOnRelease:
-                if (!reading && wasPressed)
+                if (!pressed && wasPressed)
                     fireTrigger = true;
                 break;
             case AnalogButtonTriggerControlAxis_SerializedConfiguration.ControlType.FireOnBoth:
-                if (reading != wasPressed)
+                if (pressed != wasPressed)
                     fireTrigger = true;
                 break;
             default:
@@ -37,7 +37,7 @@ public class AnalogButtonTriggerControlAxis : AbstractControlAxis {
         // The previous state is updated after the switch and whatever the control type, so each
         // edge is seen exactly once. Moving this above the switch would stop every trigger from
         // firing.
-        wasPressed = reading;
+        wasPressed = pressed;
 
         if (fireTrigger) {
             onInputCallback?.Invoke();

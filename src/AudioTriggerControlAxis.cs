@@ -41,27 +41,27 @@ public class AudioTriggerControlAxis : AbstractControlAxis, IAudioControlAxis {
     public override IAnimatableDriverTarget GetTarget(IAnimatableDriver driver) {
         GetSharedAudioSerializedConfig().WriteToConfigPassThrough(configPassThrough);
         // Strictly greater than: a level equal to the threshold counts as quiet.
-        bool reading = inputProviders[0].ReadCurrent(configPassThrough) > (configuration as AudioTriggerControlAxis_SerializedConfiguration).threshold;
+        bool pressed = inputProviders[0].ReadCurrent(configPassThrough) > (configuration as AudioTriggerControlAxis_SerializedConfiguration).threshold;
         bool fireTrigger = false;
 
         switch ((configuration as AudioTriggerControlAxis_SerializedConfiguration).controlType) {
             case AudioTriggerControlAxis_SerializedConfiguration.ControlType.FireOnVolumeIncrease:
-                if (reading && !wasPressed)
+                if (pressed && !wasPressed)
                     fireTrigger = true;
                 break;
             case AudioTriggerControlAxis_SerializedConfiguration.ControlType.FireOnVolumeDecrease:
-                if (!reading && wasPressed)
+                if (!pressed && wasPressed)
                     fireTrigger = true;
                 break;
             case AudioTriggerControlAxis_SerializedConfiguration.ControlType.FireOnBoth:
-                if (reading != wasPressed)
+                if (pressed != wasPressed)
                     fireTrigger = true;
                 break;
             default:
                 break;
         }
         // The last state is stored after every frame, so a sustained loud level fires only once.
-        wasPressed = reading;
+        wasPressed = pressed;
 
         if (fireTrigger) {
             onInputCallback?.Invoke();
