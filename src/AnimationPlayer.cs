@@ -760,7 +760,7 @@ public class AnimationPlayer : IEventResponder
         }
 
         scrubState = ScrubState.PrePlayJog;
-        JogToPlayTime((float)selectedFrame / (float)AnimationManager.Instance.selectedAnimationClip.FPS, false, true, recordOnPlayExcecute, previouslyExpressedFrame, EndPrePlayJog, UpdateFrameSetJog);
+        JogToPlayTime((float)selectedFrame / AnimationManager.Instance.selectedAnimationClip.FPS, false, true, recordOnPlayExcecute, previouslyExpressedFrame, EndPrePlayJog, UpdateFrameSetJog);
 
         float jogDuration = MovementManager.Instance.inProgressSequence == null ? 0 : MovementManager.Instance.inProgressSequence.GetDurration();
 
@@ -957,7 +957,7 @@ public class AnimationPlayer : IEventResponder
         }
 
         //otherwise, selectedFrame is our 'last expressed playtime'
-        return (float)selectedFrame / (float)AnimationManager.Instance.selectedAnimationClip.FPS;
+        return (float)selectedFrame / AnimationManager.Instance.selectedAnimationClip.FPS;
     }
 
     public void LateUpdate()

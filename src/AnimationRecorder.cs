@@ -87,14 +87,14 @@ public class AnimationRecorder
                     {
                         // Times are in seconds, from frame divided by FPS. For example, start
                         // frame 60 at 30 FPS gives 2.0 s.
-                        blendIn.x = (float)startFrame / (float)AnimationManager.Instance.selectedAnimationClip.FPS;
+                        blendIn.x = (float)startFrame / AnimationManager.Instance.selectedAnimationClip.FPS;
 
                         // A blend length of 2 frames or less gives a zero-width window with no
                         // real blend. For example, 15 frames at 30 FPS gives blendIn of 2.0 to 2.5
                         // s.
                         if (blendTimeNullable.Value.x > 2)
                         {
-                            blendIn.y = blendIn.x + (float)blendTimeNullable.Value.x / (float)AnimationManager.Instance.selectedAnimationClip.FPS;
+                            blendIn.y = blendIn.x + (float)blendTimeNullable.Value.x / AnimationManager.Instance.selectedAnimationClip.FPS;
                         }
                         else
                         {
@@ -103,11 +103,11 @@ public class AnimationRecorder
                     }
 
                     // Blend-out ends at the record area end and reaches back by the blend length.
-                    blendOut.y = (float)AnimationManager.Instance.animationPlayer.RecordAreaEnd / (float)AnimationManager.Instance.selectedAnimationClip.FPS;
+                    blendOut.y = (float)AnimationManager.Instance.animationPlayer.RecordAreaEnd / AnimationManager.Instance.selectedAnimationClip.FPS;
 
                     if (blendTimeNullable.Value.y > 2)
                     {
-                        blendOut.x = blendOut.y - (float)blendTimeNullable.Value.y / (float)AnimationManager.Instance.selectedAnimationClip.FPS;
+                        blendOut.x = blendOut.y - (float)blendTimeNullable.Value.y / AnimationManager.Instance.selectedAnimationClip.FPS;
                     }
                     else
                     {
@@ -152,7 +152,7 @@ public class AnimationRecorder
 
                 if (blendTimeNullable.Value.x > 2)
                 {
-                    blendIn.y = blendIn.x + (float)blendTimeNullable.Value.x / (float)AnimationManager.Instance.selectedAnimationClip.FPS;
+                    blendIn.y = blendIn.x + (float)blendTimeNullable.Value.x / AnimationManager.Instance.selectedAnimationClip.FPS;
                 }
                 else
                 {
@@ -293,7 +293,7 @@ public class AnimationRecorder
         {
             List<IMovementCurve> movementCurvesToLoadKeyframesFor = new List<IMovementCurve>();
             var animatablesToRecord = GetRecordingAnimatables(true, true);
-            float recordStartTime = (float)startFrame / (float)AnimationManager.Instance.selectedAnimationClip.FPS;
+            float recordStartTime = (float)startFrame / AnimationManager.Instance.selectedAnimationClip.FPS;
             foreach (var movementCurve in movementCurvesToKeep)
             {
                 if (animatablesToRecord.Contains(movementCurve.GetAnimatableDriver().GetAnimatable()))
@@ -361,7 +361,7 @@ public class AnimationRecorder
         {
             if (animatablesToRecord.Contains(movementCurve.GetAnimatableDriver().GetAnimatable()))
             {
-                float startTime = (float)AnimationManager.Instance.animationPlayer.RecordAreaEnd / (float)AnimationManager.Instance.selectedAnimationClip.FPS;
+                float startTime = (float)AnimationManager.Instance.animationPlayer.RecordAreaEnd / AnimationManager.Instance.selectedAnimationClip.FPS;
                 float curveStart = movementCurve.GetStartTimeInSeconds();
                 float curveEnd = movementCurve.GetStartTimeInSeconds() + movementCurve.GetDurrationInSeconds();
                 if (curveStart < startTime && curveEnd > startTime)
@@ -467,7 +467,7 @@ public class AnimationRecorder
             {
                 // Seconds left until the record area end. This can be negative if play starts
                 // after the end.
-                float timeTillRecordAreaEnd = (float)AnimationManager.Instance.animationPlayer.RecordAreaEnd / (float)AnimationManager.Instance.selectedAnimationClip.FPS - playtimeInSeconds;
+                float timeTillRecordAreaEnd = (float)AnimationManager.Instance.animationPlayer.RecordAreaEnd / AnimationManager.Instance.selectedAnimationClip.FPS - playtimeInSeconds;
                 controlScheme.InitializeForRecordingWillBegin(timeTillRecordAreaEnd);
                 // Start time for the exported audio clip.
                 beganRecordingTime = playtimeInSeconds;
@@ -478,8 +478,8 @@ public class AnimationRecorder
         //if we are wihin the bounds of the recording area
         bool withinRecordingBounds = false;
         // The bounds are inclusive at both ends.
-        if (playtimeInSeconds >= (float)AnimationManager.Instance.animationPlayer.RecordAreaStart / (float)AnimationManager.Instance.selectedAnimationClip.FPS &&
-            playtimeInSeconds <= (float)AnimationManager.Instance.animationPlayer.RecordAreaEnd / (float)AnimationManager.Instance.selectedAnimationClip.FPS)
+        if (playtimeInSeconds >= (float)AnimationManager.Instance.animationPlayer.RecordAreaStart / AnimationManager.Instance.selectedAnimationClip.FPS &&
+            playtimeInSeconds <= (float)AnimationManager.Instance.animationPlayer.RecordAreaEnd / AnimationManager.Instance.selectedAnimationClip.FPS)
         {
             withinRecordingBounds = true;
         }
