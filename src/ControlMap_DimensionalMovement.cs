@@ -405,7 +405,7 @@ public class ControlMap_DimensionalMovement : ILiveControlMap
     {
         foreach (var subMap in subMaps)
         {
-            if (((ILiveControlMap)subMap).BoundToMediaEffector(effector))
+            if (subMap.BoundToMediaEffector(effector))
             {
                 return true;
             }
@@ -417,7 +417,7 @@ public class ControlMap_DimensionalMovement : ILiveControlMap
     {
         foreach (var subMap in subMaps)
         {
-            ((ILiveControlMap)subMap).InitializeForRecordingWillBegin(expectedRecordingTime);
+            subMap.InitializeForRecordingWillBegin(expectedRecordingTime);
         }
     }
 
@@ -425,7 +425,7 @@ public class ControlMap_DimensionalMovement : ILiveControlMap
     {
         foreach (var subMap in subMaps)
         {
-            ((ILiveControlMap)subMap).FinalizeAtRecordingEnd();
+            subMap.FinalizeAtRecordingEnd();
         }
     }
 }
