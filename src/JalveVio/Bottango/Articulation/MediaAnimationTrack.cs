@@ -47,10 +47,10 @@ namespace JalveVio.Bottango.Articulation
                 // Between two keys, the earlier key's clip keeps playing. The later key only takes
                 // over once it is reached.
                 case TimeframePosition.UseType.UseNormalizedPositon:
-                    float localPlayTime3 = playTime - ((float)(timeframePosition.botKeyframe1.Frame) / (float)parentClip.FPS);
-                    if (localPlayTime3 <= bme.length)
+                    float localPlayTimeBetweenKeys = playTime - ((float)(timeframePosition.botKeyframe1.Frame) / (float)parentClip.FPS);
+                    if (localPlayTimeBetweenKeys <= bme.length)
                     {
-                        return new MediaDriverTarget(driver, timeframePosition.botKeyframe1 as MediaKeyframe, localPlayTime3);
+                        return new MediaDriverTarget(driver, timeframePosition.botKeyframe1 as MediaKeyframe, localPlayTimeBetweenKeys);
                     }
                     return new MediaDriverTarget(driver, null, 0f);
 
