@@ -220,8 +220,7 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
         else
             lastDraggedFrame = startFrame;
 
-        var startC = startFrame;
-        var clipDurationInFramesC = AnimationManager.Instance.selectedAnimationClip.durationInFrames;
+        var clipDurationInFrames = AnimationManager.Instance.selectedAnimationClip.durationInFrames;
         int? lowestFrame = null;
         int? highestFrame = null;
         // The earliest and latest dragged frames bound how far the group can move while staying
@@ -242,8 +241,8 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
 
         // Example: start 50, earliest keyframe 10, latest 90, duration 100: the target range is
         // 40..60, so the group shifts at most 10 frames either way.
-        minimumTargetFrame = startC - (lowestFrame.HasValue ? lowestFrame.Value : 0);
-        maximumTargetFrame = startC + clipDurationInFramesC - (highestFrame.HasValue ? highestFrame.Value : 0);
+        minimumTargetFrame = startFrame - (lowestFrame.HasValue ? lowestFrame.Value : 0);
+        maximumTargetFrame = startFrame + clipDurationInFrames - (highestFrame.HasValue ? highestFrame.Value : 0);
 
         // Auto-X recaching stays off until drag end so that each frame step does not recompute
         // curves; HandleDragEnd clears the flag again.
