@@ -25,15 +25,15 @@ public class ReferenceMediaView : PartView
     {
         base.Configure(arguments);
 
-        GameObject armatureSphereObj = GameObject.Instantiate(partSerializationDepot.referenceMediaModelPrefab, modelParent.transform);
-        boxCollider = armatureSphereObj.AddComponent<BoxCollider>();
+        GameObject referenceMediaModelObj = GameObject.Instantiate(partSerializationDepot.referenceMediaModelPrefab, modelParent.transform);
+        boxCollider = referenceMediaModelObj.AddComponent<BoxCollider>();
         // Placeholder unit size; mediaView.Configure resizes it to the canvas size right after.
         boxCollider.size = new Vector3(1f, 1f, 1f);
         partColliders = new List<Collider> { boxCollider };
 
         // Configure on the prefab calls back into UpdateColliderSize, so boxCollider must already
         // exist here.
-        mediaView = armatureSphereObj.GetComponent<ReferenceMediaViewPrefab>();
+        mediaView = referenceMediaModelObj.GetComponent<ReferenceMediaViewPrefab>();
 
         mediaView.Configure(part as ReferenceMedia);
         referenceMedia = part as ReferenceMedia;
@@ -190,10 +190,10 @@ public class ReferenceMediaView : PartView
             return;
         }
 
-        var time = track.GetDriverTarget((float)AnimationManager.Instance.SelectedFrame / (float)AnimationManager.Instance.selectedAnimationClip.FPS);
+        var driverTarget = track.GetDriverTarget((float)AnimationManager.Instance.SelectedFrame / (float)AnimationManager.Instance.selectedAnimationClip.FPS);
 
         BotVideoAnimatableDriver driver = track.animatable.GetAnimatableDriver() as BotVideoAnimatableDriver;
 
-        driver.ExpressScrub(time);
+        driver.ExpressScrub(driverTarget);
     }
 }
