@@ -356,7 +356,7 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
 
             //find the new selection as unselectedKeyframes offset by the first selected keyframe
             var offsetFromStart = updatedFrame - dragStartFrame;
-            List<BotKeyframe> newSelectionAsAnimationTracks = new List<BotKeyframe>();
+            List<BotKeyframe> newSelectionKeyframes = new List<BotKeyframe>();
             for (int frameNumber = 0; frameNumber < unselectedKeyframes.Length; ++frameNumber)
             {
                 if (unselectedKeyframes[frameNumber] != null)
@@ -370,7 +370,7 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
                             {
                                 if (keyframe.animationTrack == checkKeyframe.animationTrack)
                                 {
-                                    newSelectionAsAnimationTracks.Add(keyframe);
+                                    newSelectionKeyframes.Add(keyframe);
                                     break;
                                 }
                             }
@@ -380,9 +380,9 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
             }
 
             //find the keyframes out of that new selection that are obscuring keyframes and move maintain a reference to them
-            if (newSelectionAsAnimationTracks.Count > 0) 
+            if (newSelectionKeyframes.Count > 0) 
             {
-                var newlyObscuredTracksToKeyframes = AnimationManager.Instance.selectedAnimationClip.GetTracksForKeyframes(newSelectionAsAnimationTracks);
+                var newlyObscuredTracksToKeyframes = AnimationManager.Instance.selectedAnimationClip.GetTracksForKeyframes(newSelectionKeyframes);
                 foreach (var trackKVP in newlyObscuredTracksToKeyframes)
                 {
                     foreach (var keyframeToRemove in trackKVP.Value) //remove them from the unselected track as well
