@@ -194,7 +194,7 @@ namespace JalveVio.Bottango.Articulation
             // The next keyframe is looked for only at or after the earlier keyframe. When it was
             // substituted from the first keyframe and playTime lies before it, the result stays on
             // that single keyframe.
-            if (keyframeOrEarlier != null && playTime >= ((float)keyframeOrEarlier.Frame / (float)parentClip.FPS))
+            if (keyframeOrEarlier != null && playTime >= ((float)keyframeOrEarlier.Frame / parentClip.FPS))
             {
                 nextKeyframe = GetKeyframeAfterKeyframe(keyframeOrEarlier);
             }
@@ -211,8 +211,8 @@ namespace JalveVio.Bottango.Articulation
             // This uses the fps argument, but the checks above use parentClip.FPS, so callers
             // should pass the clip's rate. At 30 fps, keys at frames 30 and 60 with playTime 1.5
             // give 0.5.
-            float startPlaytime = (float)keyframeOrEarlier.Frame / (float)fps;
-            float endPlaytime = (float)nextKeyframe.Frame / (float)fps;
+            float startPlaytime = (float)keyframeOrEarlier.Frame / fps;
+            float endPlaytime = (float)nextKeyframe.Frame / fps;
             float normalizedPosition = UnityEngine.Mathf.InverseLerp(startPlaytime, endPlaytime, playTime);
 
             return new TimeframePosition(normalizedPosition, keyframeOrEarlier, nextKeyframe);
@@ -290,7 +290,7 @@ namespace JalveVio.Bottango.Articulation
 
             // Scans backward from the frame at or before playTime. A playTime past the clip end
             // would index outside the lookup.
-            for (int i = UnityEngine.Mathf.FloorToInt(playTime / (1f / (float)parentClip.FPS)); i >= 0; i--)
+            for (int i = UnityEngine.Mathf.FloorToInt(playTime / (1f / parentClip.FPS)); i >= 0; i--)
             {
                 if (KeyframeLookup[i] != null)
                 {
@@ -307,7 +307,7 @@ namespace JalveVio.Bottango.Articulation
                 return GetKeyframeFromExactPlaytime(playTime);
             }
 
-            for (int i = UnityEngine.Mathf.FloorToInt(playTime / (1f / (float)parentClip.FPS)); i < KeyframeLookup.Length; i++)
+            for (int i = UnityEngine.Mathf.FloorToInt(playTime / (1f / parentClip.FPS)); i < KeyframeLookup.Length; i++)
             {
                 if (KeyframeLookup[i] != null)
                 {
@@ -342,7 +342,7 @@ namespace JalveVio.Bottango.Articulation
             }
             else
             {
-                return GetKeyframeOrEarlier((float)targetFrame / (float)parentClip.FPS);
+                return GetKeyframeOrEarlier((float)targetFrame / parentClip.FPS);
             }
 
         }
@@ -359,7 +359,7 @@ namespace JalveVio.Bottango.Articulation
             }
             else
             {
-                return GetKeyframeOrLater((float)targetFrame / (float)parentClip.FPS);
+                return GetKeyframeOrLater((float)targetFrame / parentClip.FPS);
             }
         }
 
@@ -732,11 +732,11 @@ namespace JalveVio.Bottango.Articulation
             // GetDriverTarget returns.
             if(recordingStartFrame > 0)
             {
-                prevLeftKeyTarget = GetDriverTarget(((float)(recordingStartFrame - 1)/(float)parentClip.FPS));
+                prevLeftKeyTarget = GetDriverTarget(((float)(recordingStartFrame - 1)/parentClip.FPS));
             }
             if (recordingEndFrame < parentClip.durationInFrames)
             {
-                nextRightKeyTarget = GetDriverTarget(((float)(recordingEndFrame + 1) / (float)parentClip.FPS));
+                nextRightKeyTarget = GetDriverTarget(((float)(recordingEndFrame + 1) / parentClip.FPS));
             }
 
             //first record all the existing keys from within the recorded range

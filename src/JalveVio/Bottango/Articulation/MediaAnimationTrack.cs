@@ -37,9 +37,9 @@ namespace JalveVio.Bottango.Articulation
                 case TimeframePosition.UseType.UseKey1:
                     // Plays only while the local time lies within the media length. After that the
                     // target has no clip, so playback stops at the end.
-                    if (playTime >= (float)timeframePosition.botKeyframe1.Frame / (float)parentClip.FPS)
+                    if (playTime >= (float)timeframePosition.botKeyframe1.Frame / parentClip.FPS)
                     {
-                        float localPlayTime = playTime - ((float)(timeframePosition.botKeyframe1.Frame) / (float)parentClip.FPS);
+                        float localPlayTime = playTime - ((float)(timeframePosition.botKeyframe1.Frame) / parentClip.FPS);
                         if (localPlayTime <= bme.length)
                             return new MediaDriverTarget(driver, timeframePosition.botKeyframe1 as MediaKeyframe, localPlayTime);
                     }
@@ -47,7 +47,7 @@ namespace JalveVio.Bottango.Articulation
                 // Between two keys, the earlier key's clip keeps playing. The later key only takes
                 // over once it is reached.
                 case TimeframePosition.UseType.UseNormalizedPositon:
-                    float localPlayTimeBetweenKeys = playTime - ((float)(timeframePosition.botKeyframe1.Frame) / (float)parentClip.FPS);
+                    float localPlayTimeBetweenKeys = playTime - ((float)(timeframePosition.botKeyframe1.Frame) / parentClip.FPS);
                     if (localPlayTimeBetweenKeys <= bme.length)
                     {
                         return new MediaDriverTarget(driver, timeframePosition.botKeyframe1 as MediaKeyframe, localPlayTimeBetweenKeys);
@@ -101,11 +101,11 @@ namespace JalveVio.Bottango.Articulation
             foreach (BotKeyframe keyframe in keyframes)
             {
                 BotKeyframe nextKeyframe = GetKeyframeAfterKeyframe(keyframe);
-                long startTime = System.Convert.ToInt64(((float)keyframe.Frame / (float)parentClip.FPS) * 1000f);
+                long startTime = System.Convert.ToInt64(((float)keyframe.Frame / parentClip.FPS) * 1000f);
                 long duration = System.Convert.ToInt64(((animatable as BotMediaEffector).length) * 1000f);
                 if (nextKeyframe != null)
                 {
-                    long nextKeyframeEndTime = System.Convert.ToInt64(((float)(nextKeyframe.Frame) / (float)parentClip.FPS) * 1000f);
+                    long nextKeyframeEndTime = System.Convert.ToInt64(((float)(nextKeyframe.Frame) / parentClip.FPS) * 1000f);
 
                     if (nextKeyframeEndTime < startTime + duration)
                     {
@@ -113,7 +113,7 @@ namespace JalveVio.Bottango.Articulation
                     }
                 }
 
-                long clipEnd = System.Convert.ToInt64(((float)parentClip.durationInFrames / (float)parentClip.FPS) * 1000d);
+                long clipEnd = System.Convert.ToInt64(((float)parentClip.durationInFrames / parentClip.FPS) * 1000d);
 
                 if (startTime + duration > clipEnd)
                 {
