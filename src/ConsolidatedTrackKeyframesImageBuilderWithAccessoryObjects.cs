@@ -72,12 +72,12 @@ public class ConsolidatedTrackKeyframesImageBuilderWithAccessoryObjects : Consol
                     float distToNextKeyframe = 0f;
                     // Position comes from the slot index over the animation length; slot 30 of 120
                     // on a 400-wide rect gives x = 100.
-                    float xPosition = rectTransform.rect.width * ((float)i / (float)parentConsolidatedView.animationLengthInFrames);
+                    float xPosition = rectTransform.rect.width * ((float)i / parentConsolidatedView.animationLengthInFrames);
                     if(nextFrame != null)
                     {
                         // Width is measured to the next keyframe's own frame, which matches its
                         // slot index.
-                        distToNextKeyframe = rectTransform.rect.width * ((float)nextFrame.Frame / (float)parentConsolidatedView.animationLengthInFrames) - xPosition;
+                        distToNextKeyframe = rectTransform.rect.width * ((float)nextFrame.Frame / parentConsolidatedView.animationLengthInFrames) - xPosition;
                     }
 
                     if(numUsed+1 > spawnedAccessories.Count)

@@ -137,7 +137,7 @@ public class ConsolidatedTrackKeyframesView : UIBehaviour
     void UpdateSpacing()
     {
         // Pixels per frame; a zero animation length yields infinity or NaN.
-        xSpacing = (float)rtWidth / animationLengthInFrames;
+        xSpacing = rtWidth / animationLengthInFrames;
     }
 
     void UpdateRTSize()

@@ -85,7 +85,7 @@ public class MediaKeyframeAccessoryObject : MonoBehaviour, IConsolidatedTrackKey
         {
             // A negative value means the media would still be playing at the next keyframe, so the
             // bar stops at that keyframe.
-            var maxTime = nextFrame.Frame / (float)FPS - totalTime;
+            var maxTime = nextFrame.Frame / FPS - totalTime;
             if (maxTime < 0)
             {
                 posX = timeStampView.GetRectTransformPositionFromFrame(nextFrame.Frame);

@@ -190,7 +190,7 @@ public class ReferenceMediaView : PartView
             return;
         }
 
-        var driverTarget = track.GetDriverTarget((float)AnimationManager.Instance.SelectedFrame / (float)AnimationManager.Instance.selectedAnimationClip.FPS);
+        var driverTarget = track.GetDriverTarget((float)AnimationManager.Instance.SelectedFrame / AnimationManager.Instance.selectedAnimationClip.FPS);
 
         BotVideoAnimatableDriver driver = track.animatable.GetAnimatableDriver() as BotVideoAnimatableDriver;
 

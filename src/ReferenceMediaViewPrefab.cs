@@ -141,7 +141,7 @@ public class ReferenceMediaViewPrefab : MonoBehaviour
                 bool usedForKeyframe = false;
                 if (EventsDispatcherManager.Instance.GetCurrentMode() == EventsDispatcherManager.Mode.Animate)
                 {
-                    List<IAnimatableDriverTarget> targets = AnimationManager.Instance.selectedAnimationClip.GetTargetsForPlaytime((float)AnimationManager.Instance.SelectedFrame / (float)AnimationManager.Instance.selectedAnimationClip.FPS);
+                    List<IAnimatableDriverTarget> targets = AnimationManager.Instance.selectedAnimationClip.GetTargetsForPlaytime((float)AnimationManager.Instance.SelectedFrame / AnimationManager.Instance.selectedAnimationClip.FPS);
                     foreach(var target in targets)
                     {
                         // Tells the effector whether a keyframe drives it at the selected frame,
