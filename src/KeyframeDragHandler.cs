@@ -220,8 +220,7 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
         else
             lastDraggedFrame = startFrame;
 
-        var startC = startFrame;
-        var clipDurationInFramesC = AnimationManager.Instance.selectedAnimationClip.durationInFrames;
+        var clipDurationInFrames = AnimationManager.Instance.selectedAnimationClip.durationInFrames;
         int? lowestFrame = null;
         int? highestFrame = null;
         // The earliest and latest dragged frames bound how far the group can move while staying
@@ -242,8 +241,8 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
 
         // Example: start 50, earliest keyframe 10, latest 90, duration 100: the target range is
         // 40..60, so the group shifts at most 10 frames either way.
-        minimumTargetFrame = startC - (lowestFrame.HasValue ? lowestFrame.Value : 0);
-        maximumTargetFrame = startC + clipDurationInFramesC - (highestFrame.HasValue ? highestFrame.Value : 0);
+        minimumTargetFrame = startFrame - (lowestFrame.HasValue ? lowestFrame.Value : 0);
+        maximumTargetFrame = startFrame + clipDurationInFrames - (highestFrame.HasValue ? highestFrame.Value : 0);
 
         // Auto-X recaching stays off until drag end so that each frame step does not recompute
         // curves; HandleDragEnd clears the flag again.
@@ -357,7 +356,7 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
 
             //find the new selection as unselectedKeyframes offset by the first selected keyframe
             var offsetFromStart = updatedFrame - dragStartFrame;
-            List<BotKeyframe> newSelectionAsAnimationTracks = new List<BotKeyframe>();
+            List<BotKeyframe> newSelectionKeyframes = new List<BotKeyframe>();
             for (int frameNumber = 0; frameNumber < unselectedKeyframes.Length; ++frameNumber)
             {
                 if (unselectedKeyframes[frameNumber] != null)
@@ -371,7 +370,7 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
                             {
                                 if (keyframe.animationTrack == checkKeyframe.animationTrack)
                                 {
-                                    newSelectionAsAnimationTracks.Add(keyframe);
+                                    newSelectionKeyframes.Add(keyframe);
                                     break;
                                 }
                             }
@@ -381,9 +380,9 @@ public class KeyframeDragHandler : MonoBehaviour, IEventResponder
             }
 
             //find the keyframes out of that new selection that are obscuring keyframes and move maintain a reference to them
-            if (newSelectionAsAnimationTracks.Count > 0) 
+            if (newSelectionKeyframes.Count > 0) 
             {
-                var newlyObscuredTracksToKeyframes = AnimationManager.Instance.selectedAnimationClip.GetTracksForKeyframes(newSelectionAsAnimationTracks);
+                var newlyObscuredTracksToKeyframes = AnimationManager.Instance.selectedAnimationClip.GetTracksForKeyframes(newSelectionKeyframes);
                 foreach (var trackKVP in newlyObscuredTracksToKeyframes)
                 {
                     foreach (var keyframeToRemove in trackKVP.Value) //remove them from the unselected track as well
